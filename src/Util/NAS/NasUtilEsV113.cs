@@ -1,0 +1,195 @@
+using System.Net;
+using System.Xml;
+using ZENRATEC.VSClient.Util.Unit;
+
+namespace ZENRATEC.VSClient.Util.NAS
+{
+    /// <summary>
+    /// Firmware-specific variant that overrides LUN creation, share creation and the default option
+    /// set, and inherits everything else from NasUtilEsV111.
+    /// </summary>
+    class NasUtilEsV113: NasUtilEsV111
+    {
+        public NasUtilEsV113(Nas nas)
+            :base(nas)
+        { }
+        
+
+        /// <summary>
+        /// Returns the LUN index reported by the appliance, or null on no response, a negative
+        /// result, a LUN that never finishes creating, or any exception.
+        /// </summary>
+        public override string CreateIscsiLun(string lunName, IscsiPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup,int timeout = 30000)
+        {
+            HttpWebResponse resp = null;
+            XmlReader xmlReader = null;
+            string str_dedupe = "";
+            int dedup_ = dedup;
+            // Only 1 turns deduplication on; every other value, including negatives, sends "off".
+            switch (dedup_)
+            {
+                case 0:
+                    str_dedupe = "off";
+                    break;
+                case 1:
+                    str_dedupe = "sha256";
+                    break;
+                default:
+                    str_dedupe = "off";
+                    break;
+            }
+            try
+            {
+                
+               string thinStr = "0";
+               if(thin)
+               {
+                   thinStr = "1";
+               }
+               
+                // Capacity and target index go into the form unescaped, so a value containing '&'
+                // or '=' changes the request. SSD cache is on only when ssdCache is exactly 1.
+                string request
+                    = string.Format("func=add_lun&FileIO=no&LUNName={0}&LUNPath={0}&poolID={1}&LUNCapacity={2}&LUNThinAllocate={3}&targetIndex={4}&lv_threshold=80&lv_ifssd={5}&compression={6}&dedup={7}", lunName, pool.ID, capacity, thinStr, targetIndex,ssdCache == 1? "yes":"no",compress,str_dedupe); //lv_threshold=80 means threshold = 80%
+
+               
+
+                resp = NasUtil.GetResponseByPost(_nas, "/cgi-bin/disk/iscsi_lun_setting.cgi", request, timeout);
+                if (resp == null)
+                {
+                    return null;
+                }
+                xmlReader = XmlReader.Create(resp.GetResponseStream());
+                // A response without a numeric result element makes int.Parse throw, which the
+                // catch turns into null.
+                xmlReader.ReadToFollowing("result");
+                string result = xmlReader.ReadString();
+                if (int.Parse(result) < 0)
+                {
+                    return null;
+                }
+                // The appliance answers before the LUN exists, so success is reported only after
+                // it finishes creating, using the default timeout rather than the caller's.
+                bool creating = WaitLunCreating(result, DEFAULT_TIMEOUT);
+                if (creating == false)
+                {
+                    return null;
+                }
+                return result;
+            }
+            catch
+            {
+                return null;
+            }
+            finally
+            {
+                if (xmlReader != null)
+                {
+                    xmlReader.Close();
+                }
+                if (resp != null)
+                {
+                    resp.Close();
+                }
+                
+            }
+        }
+
+        /// <summary>
+        /// Deduplication starts unchecked for both LUNs and shares, while the other options start
+        /// checked.
+        /// </summary>
+        public override StructDefaultSet GetDefaultSet()
+        {
+            return new StructDefaultSet
+               {
+                   iscsi_allocation_check = true,
+                   iscsi_compression_check = true,
+                   iscsi_deduplication_check = false,
+                   iscsi_ssdCache_check = true,
+                   nfs_allocation_check = true,
+                   nfs_compression_check = true,
+                   nfs_deduplication_check = false,
+                   nfs_ssdCache_check = true,
+               };
+        }
+
+        /// <summary>
+        /// Creates a hidden share that only NFS exports. Capacity is a whole number of gigabytes,
+        /// converted to bytes before sending.
+        /// </summary>
+        public override bool CreateNfsShareOnPool(string shareName, string poolName, string capacity, bool thin,
+                                                  int ssdCache, int compress,int dedup, int timeout = 60000)
+        {
+            HttpWebResponse resp = null;
+            XmlReader xmlReader = null;
+            string str_dedupe = "";
+            int dedup_ = dedup;
+            switch (dedup_)
+            {
+                case 0:
+                    str_dedupe = "off";
+                    break;
+                case 1:
+                    // Shares use a different deduplication algorithm name from the one LUN
+                    // creation sends.
+                    str_dedupe = "sha512";
+                    break;
+                default:
+                    str_dedupe = "off";
+                    break;
+            }
+            try
+            {
+                string thinStr = thin ? "1" : "0";
+                // Example: "10" becomes 10 * UnitUtil.GB bytes. Decimal arithmetic avoids
+                // overflowing int on large sizes. A non-integer string throws and returns false.
+                decimal capacityByte = (decimal) int.Parse(capacity) * UnitUtil.GB; 
+                string request
+                    = string.Format("vol_name={0}&vol_size={1}&pool_name={2}&thin_pro={3}&hidden=1&threshold=80&dedup={4}&compression={5}&cache={6}&nfs_enable=1&cifs_enable=0&afp_enable=0&ftp_enable=0&encryption=0&password=&password_save=0&comment=&oplocks=1&sync=always&wizard_filter=&user_wizard_filter=&userd_len=0&userw_len=0&useno_len=0&access_r=setup_users&img_file_path=&path_type=auto&recycle_bin=1&recycle_bin_administrators_only=0",
+                                    shareName, capacityByte.ToString(), poolName, thinStr, str_dedupe, compress, ssdCache); //threshold=80 means threshold = 80%
+                
+                string act = "wiz_func=share_create&action=add_share";
+                resp = NasUtil.GetResponseByPost(_nas, "/cgi-bin/wizReq.cgi", act, request, timeout);
+                if (resp == null)
+                {
+                    return false;
+                }
+                xmlReader = XmlReader.Create(resp.GetResponseStream());
+                xmlReader.ReadToFollowing("authPassed");
+                string authPassed = xmlReader.ReadString();
+                // An authPassed other than "1" means the session expired. After one successful
+                // login the call is repeated. Each retry needs another successful login, so a
+                // failed login ends the loop with false.
+                if (authPassed != "1")
+                {
+                    resp.Close();
+                    resp = null;
+                    if (Login(DEFAULT_TIMEOUT))
+                    {
+                        return CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
+                    }
+                    return false;
+                }
+                // Success here means only that authentication passed; no other result field is
+                // checked.
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+                if (xmlReader != null)
+                {
+                    xmlReader.Close();
+                }
+                if (resp != null)
+                {
+                    resp.Close();
+                }
+            }
+        }
+    }
+}
