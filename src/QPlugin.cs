@@ -320,7 +320,7 @@ namespace ZENRATEC.VSClient
 			if (IsNfsDs(dsMor))
 			{
 				String dsName = VscUtil.GetInstance().GetEntryName(dsMor);
-				VsDatastore dsEntry = PluginCtrl.GetInstance().GetDatastore(dsName);
+				Util.VSphere.VsDatastore dsEntry = PluginCtrl.GetInstance().GetDatastore(dsName);
 				if (!dsEntry.Accessible)
 				{
 					tsmi.Visible = false;
@@ -472,7 +472,7 @@ namespace ZENRATEC.VSClient
 		private bool IsManagedDs(ManagedObjectReference dsMor)
 		{
 			String dsName = VscUtil.GetInstance().GetEntryName(dsMor);
-			VsDatastore dsEntry = PluginCtrl.GetInstance().GetDatastore(dsName);
+			Util.VSphere.VsDatastore dsEntry = PluginCtrl.GetInstance().GetDatastore(dsName);
 
 			if (dsEntry == null)
 			{
@@ -498,8 +498,8 @@ namespace ZENRATEC.VSClient
 		private bool IsNfsDs(ManagedObjectReference dsMor)
 		{
 			String dsName = VscUtil.GetInstance().GetEntryName(dsMor);
-			VsDatastore dsEntry = PluginCtrl.GetInstance().GetDatastore(dsName);			
-			if(dsEntry.Type == VsDatastore.TypeEnum.NFT)
+			Util.VSphere.VsDatastore dsEntry = PluginCtrl.GetInstance().GetDatastore(dsName);			
+			if(dsEntry.Type == VsUtil.DsType.NFS)
 			{
 				return true;
 			}
@@ -509,7 +509,7 @@ namespace ZENRATEC.VSClient
 		private bool IsConnectedDs(ManagedObjectReference dsMor)
 		{
 			String dsName = VscUtil.GetInstance().GetEntryName(dsMor);
-			VsDatastore dsEntry = PluginCtrl.GetInstance().GetDatastore(dsName);
+			Util.VSphere.VsDatastore dsEntry = PluginCtrl.GetInstance().GetDatastore(dsName);
 
 			if (dsEntry.IsMounted)
 			{

@@ -126,7 +126,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                         if (dsObj is VsDatastore)
                         {
                             VsDatastore queryDs = dsObj as VsDatastore;
-                            if (queryDs.Type == VsUtil.DsType.NFS_Normal)
+                            if (queryDs.Type == VsUtil.DsType.NFS)
                             {
                                 if (ConnectNfsDs(hs, queryDs))
                                     continue;
@@ -145,7 +145,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                             // through the iSCSI path.
                             if (queryDsMap.DsType == VsUtil.DsType.VMFS)
                                 continue;
-                            else if (queryDsMap.DsType == VsUtil.DsType.NFS_Normal)
+                            else if (queryDsMap.DsType == VsUtil.DsType.NFS)
                             {
                                 PluginCtrl.NfsDsMap nfsDsMap = queryDsMap as PluginCtrl.NfsDsMap;
                                 if (!ConnectNfsDs(hs, nfsDsMap.DsName, nfsDsMap.NasServer, nfsDsMap.RemotePath, nfsDsMap.RemoteShareName))
@@ -244,7 +244,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             bool isReadyToProcess = GuiCommonUtil._isAllNasReadyToProcess(ds);
             if (!isReadyToProcess)
                 return false;
-            if (ds.Type == VsUtil.DsType.NFS_Normal)
+            if (ds.Type == VsUtil.DsType.NFS)
                 return false;
             //case1
             if (ds.IsUnmountedOnHost(hs))
@@ -459,7 +459,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
         // called by ConnectIscsiDs
         private string _getPreferedTargetIqnByDs(VsDatastore ds)
         {
-            if (ds.Type == VsUtil.DsType.NFS_Normal)
+            if (ds.Type == VsUtil.DsType.NFS)
                 return null;
             VsRemoteNas remoteNas = ds.RemoteNasList[0];
             VsRemoteIscsi remoteIscsi = remoteNas as VsRemoteIscsi;
@@ -477,7 +477,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
 
         private bool _addIscsiACL(VsHostSystem hs, VsDatastore ds, string hbaIqn)
         {
-            if (ds.Type == VsUtil.DsType.NFS_Normal)
+            if (ds.Type == VsUtil.DsType.NFS)
                 return false;
             string preferedTargetIQN = this._getPreferedTargetIqnByDs(ds);
             if (preferedTargetIQN == null)
@@ -498,7 +498,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
         //return false if any error occurred.
         private bool _addStaticTarget(VsHostSystem hs, VsDatastore ds)
         {
-            if (ds.Type == VsUtil.DsType.NFS_Normal)
+            if (ds.Type == VsUtil.DsType.NFS)
                 return false;
             HostInternetScsiHba hba = hs.GetIscsiHba(this._pageSelectHba.getSelectedHbaIqn(ds.Name));
             VsRemoteNas remoteNas = ds.RemoteNasList[0];

@@ -2,17 +2,13 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using VpxClientCommon.WizardFramework;
-using ZENRATEC.VSClient.GUI.CreateDsWizard;
 using ZENRATEC.VSClient.Util;
 using System.ComponentModel;
 using ZENRATEC.VSClient.Util.Unit;
-using ZENRATEC.VSClient.UI.MessageBox;
-using ZENRATEC.VSClient.Extension;
 using ZENRATEC.VSClient.Util.Controller;
 using ZENRATEC.VSClient.Util.VSphere;
 using System.Text.RegularExpressions;
 using ZENRATEC.VSClient.Strings;
-using ZENRATEC.VSClient.Util.VcApi;
 using ZENRATEC.VSClient.Util.NAS;
 
 namespace ZENRATEC.VSClient.GUI.CreateDatastore
@@ -40,13 +36,13 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
         private string _shareName;
         private string _nfsDsName;
         private string _newVolumeName;
-        private NasObject _preSelectedNas;
+        private CreateDsWizard.NasObject _preSelectedNas;
         private bool _isActivated;
         private bool _hasAvailablePool;
         private bool _hasAvailableVolume;
         private bool _dedupSupport;
 
-        private CreateDsWizard.CreateDsWizard _wizard;
+        private CreateDsWizard _wizard;
 
         public string DsName
         {
@@ -177,7 +173,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             }
         }
 
-        public CreateDsNfsPage(CreateDsWizard.CreateDsWizard myWizard, string tocEntry, string title, string subtitle)
+        public CreateDsNfsPage(CreateDsWizard myWizard, string tocEntry, string title, string subtitle)
             : base(myWizard)
         {
             InitializeComponent();
@@ -185,7 +181,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             mTocEntry = tocEntry;
             mTitle = title;
             mSubtitle = subtitle;
-            _wizard = mWizard as CreateDsWizard.CreateDsWizard;
+            _wizard = mWizard as CreateDsWizard;
             
             /* Generate pseudo NFS DS name ZENRATEC-yyyyMMddHHmmss */
             string nowTime = System.DateTime.Now.ToString("yyyyMMddHHmmss");
@@ -712,7 +708,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             // When any selected host's version starts with "4.1", the limit is forced to 2047 GB.
             // This applies even if the pool limit is smaller, because it assigns rather than takes
             // the minimum.
-            foreach (HsObject hostH in _wizard.SelectedHosts)
+            foreach (CreateDsWizard.HsObject hostH in _wizard.SelectedHosts)
             {
                 if (hostH.Hs.Version.StartsWith("4.1"))
                 {

@@ -275,7 +275,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                                 return;
                             }
 
-                            if (nas.Status == Nas.NasStatus.UNKNOWN)
+                            if (nas.Status == NasUtil.NAS_STATUS.Unknow)
                             {
                                 // A cancelled result adds nothing, but it still counts toward
                                 // nasCnt so the last completion can still finish the page.

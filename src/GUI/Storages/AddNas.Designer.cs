@@ -135,7 +135,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
                     ZENRATEC.VSClient.Util.Controller.PluginCtrl.GetInstance().WriteToDatabase();
                     bool nfsEnabled = nas.NfsProtocolEnabled;
                     bool iscsiEnabled = nas.IscsiProtocolEnabled;
-                    ZENRATEC.VSClient.Util.NAS.Nas.STATUS status = nas.Status;
+                    ZENRATEC.VSClient.Util.NAS.NasUtil.NAS_STATUS status = nas.Status;
 
                     args.Result = nas;
                 };

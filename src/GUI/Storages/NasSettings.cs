@@ -31,7 +31,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
         {
             InitializeComponent();
             _setNasEventHandler = setNasEventHandler;
-            iaWaiting.Image = Resource.GetImage("misc/wait2");
+            iaWaiting.Image = VpxClientCommon.Localization.Resource.GetImage("misc/wait2");
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using ZENRATEC.VSClient.Util.Controller;
 using ZENRATEC.VSClient.Util.NAS;
 using ZENRATEC.VSClient.Util.VSphere;
 using ZENRATEC.VSClient.Strings;
-using ZENRATEC.VSClient.Common.Util;
 using VpxClientCommon.WizardFramework;
 
 using Vim25Api;

@@ -8,11 +8,9 @@ using ZENRATEC.VSClient.Strings;
 using ZENRATEC.VSClient.Util.Controller;
 using ZENRATEC.VSClient.Util.VSphere;
 using ZENRATEC.VSClient.Util.NAS;
-using ZENRATEC.VSClient.Util.DB;
 using System.ComponentModel;
 using System.Threading;
 
-using Vim25Api = Vim25Service;
 
 
 namespace ZENRATEC.VSClient.GUI.UnmountDatastore {

@@ -105,7 +105,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                     // In Destroy mode a NAS datastore is listed only if some known, online NAS
                     // reports its export as destroyable. The last matching NAS decides, with a
                     // 30000 timeout per check.
-                    if (_funcMode == UnmountDsWizard.FUNCTION_MODE.Destroy && ds.Type == VsUtil.DsType.Nas)
+                    if (_funcMode == UnmountDsWizard.FUNCTION_MODE.Destroy && ds.Type == VsUtil.DsType.NFS)
                     {
                         isNasOnline = false;
                         foreach (VsRemoteNas remoteNas in ds.RemoteNasList)
@@ -122,9 +122,9 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                             continue;
                     }
 
-                    // Disconnect mode skips VMFS 3 volumes; the finish step unmounts only VMFS
+                    // Unmount mode skips VMFS 3 volumes; the finish step unmounts only VMFS
                     // volumes above major version 3.
-                    if (_funcMode == UnmountDsWizard.FUNCTION_MODE.Disconnect && ds.Type == VsUtil.DsType.VMFS && ds.VmfsMajorVersion == 3)
+                    if (_funcMode == UnmountDsWizard.FUNCTION_MODE.Unmount && ds.Type == VsUtil.DsType.VMFS && ds.VmfsMajorVersion == 3)
                         continue;
 
                     bool isDisconnected = false;
@@ -134,8 +134,8 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                         isDisconnected = !ds.IsMounted;
 
                     // A datastore that is already disconnected has nothing to disconnect, so it is
-                    // hidden in Disconnect mode.
-                    if (_funcMode == UnmountDsWizard.FUNCTION_MODE.Disconnect && isDisconnected)
+                    // hidden in Unmount mode.
+                    if (_funcMode == UnmountDsWizard.FUNCTION_MODE.Unmount && isDisconnected)
                         continue;
 
                     DsObject obj = new DsObject();

@@ -7,7 +7,6 @@ using ZENRATEC.VSClient.Util.Controller;
 using ZENRATEC.VSClient.Util.VSphere;
 using ZENRATEC.VSClient.Util.NAS;
 using ZENRATEC.VSClient.Strings;
-using ZENRATEC.VSClient.Common.Util;
 
 namespace ZENRATEC.VSClient.GUI.UnmountDatastore
 {

@@ -101,7 +101,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
 
                     // 2. Destroy datastore for NAS or UnmountVmfsVolume for VMFS 5
                     task.SetProgressAndDescription(60, "Unmount datastore");
-                    if (vsDs.Type == VsUtil.DsType.Nas)
+                    if (vsDs.Type == VsUtil.DsType.NFS)
                     {
                         foreach (VsHostSystem vsHost in vsDs.MountedHostList)
                         {
