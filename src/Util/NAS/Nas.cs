@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Net;
 
-using ZENRATEC.VSClient.Config;
 using ZENRATEC.VSClient.Util;
-using ZENRATEC.VSClient.Messages;
 
 
 namespace ZENRATEC.VSClient.Util.NAS
@@ -44,6 +42,27 @@ namespace ZENRATEC.VSClient.Util.NAS
         public Dictionary<int, StructVolSummary> VolsInfo { get; set; }
         public string internalModelName { get; set; }
         public bool bDHCP { get; set; }
+
+        /// <summary>
+        /// LUNStatus codes. Normal = 2 is the "done" code of the LUN creation poll (which treats 1,
+        /// 0, -1 and -2 as "creating"); the other values are not known and are set apart from those.
+        /// </summary>
+        public enum IscsiLunStatus
+        {
+            Normal = 2,
+            MigrationDataProcessing = 3,
+            PreparingForMigration = 4,
+            Disable = 5,
+            PartitionStructureError = 6
+        }
+
+        /// <summary>
+        /// targetStatus codes; edit_target sends 0 to enable a target.
+        /// </summary>
+        public enum IscsiTargetStatus
+        {
+            Enable = 0
+        }
 
         public Nas(string server, int port,
             NasUtil.PROTOCOL_TYPE protocolType,

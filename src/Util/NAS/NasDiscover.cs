@@ -349,7 +349,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         public void CheckNetworkInterface(List<string> acceptIPList, List<string> denyIPList)
         {
             bool isReceive = true;
-            foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
+            foreach (System.Net.NetworkInformation.NetworkInterface adapter in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
             {
                 foreach (UnicastIPAddressInformation ip in adapter.GetIPProperties().UnicastAddresses)
                 {

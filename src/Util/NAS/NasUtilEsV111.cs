@@ -7,9 +7,6 @@ using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using System.Xml.Linq;
 using ZENRATEC.VSClient;
-using ZENRATEC.VSClient.Log;
-using ZENRATEC.VSClient.ControlElement;
-using ZENRATEC.VSPlugin.Local;
 using ZENRATEC.VSClient.Util.Unit;
 
 namespace ZENRATEC.VSClient.Util.NAS
@@ -1513,7 +1510,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 int tmpKey = entry.Key;
                 StructVolSummary tmpVolSummary = entry.Value;
                 string volLabel = tmpVolSummary.volLabel;
-                string volID = tmpVolSummary.volID;
+                string volID = tmpVolSummary.volID.ToString();
                 if (tmpVolSummary.volPath.Equals(remotePath))
                 {
                     // Only volumes whose label starts with "ds" may be destroyed.
@@ -1655,7 +1652,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     while (subReader1.ReadToFollowing("LUNInfo"))
                     {
                         StructLunInfo tmpLunInfo = new StructLunInfo();
-                        tmpLunInfo.lunType = NasStorageType.iSCSILun;
+                        tmpLunInfo.lunType = 1; // block-based LUN, as V381 sets for VolumeBase other than "yes"
                         using (XmlReader subReader2 = subReader1.ReadSubtree())
                         {
                             while (subReader2.Read())

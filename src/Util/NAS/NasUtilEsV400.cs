@@ -8,7 +8,6 @@ using System.Web;
 using System.Linq;
 using System.Xml.Linq;
 using ZENRATEC.VSClient.Util.Unit;
-using ZENRATEC.VSClient.Util.Client;
 using System.Xml.XPath;
 
 namespace ZENRATEC.VSClient.Util.NAS
@@ -82,17 +81,14 @@ namespace ZENRATEC.VSClient.Util.NAS
                     xmlReader_TargetList.ReadToNextSibling("targetName");
                     share.TargetName = xmlReader_TargetList.ReadString();
                     xmlReader_TargetList.ReadToNextSibling("targetIQN");
-                    // The attribute must be read while the reader is on the element, because
-                    // ReadString moves past it.
-                    share.TargetIqn_active = xmlReader_TargetList.GetAttribute("active");
                     share.TargetIqn = xmlReader_TargetList.ReadString();
                     xmlReader_TargetList.ReadToNextSibling("targetIQN_scb");
-                    share.TargetIqn_scb_active = xmlReader_TargetList.GetAttribute("active");
                     share.TargetIqn_scb = xmlReader_TargetList.ReadString();
                     xmlReader_TargetList.ReadToNextSibling("targetAlias");
                     share.TargetAlias = xmlReader_TargetList.ReadString();
                     xmlReader_TargetList.ReadToNextSibling("targetStatus");
                     share.TargetStatus = xmlReader_TargetList.ReadString();
+                    share.TargetOwner = xmlReader_TargetList.ReadToNextSibling("target_owner") ? xmlReader_TargetList.ReadString() : "";
 
                     //get LunList
                     List<string> targetLunList = new List<string>();
@@ -875,9 +871,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     //Raid Info
                     xmlReaderPoolInfo.ReadToNextSibling("Pool_Raid_Info");
                     xmlReaderPoolInfo.ReadToFollowing("raid_level");
-                    pool.RaidLevel = xmlReaderPoolInfo.ReadString();
+                    pool.RaidLevel = new List<string> { xmlReaderPoolInfo.ReadString() };
                     xmlReaderPoolInfo.ReadToNextSibling("member_status");
-                    pool.RaidStatusString = xmlReaderPoolInfo.ReadString();
+                    pool.RaidStatusString = new List<string> { xmlReaderPoolInfo.ReadString() };
 
                     //Pool Info
                     xmlReaderPoolInfo.ReadToFollowing("pool_status");
@@ -1485,6 +1481,13 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response.Close();
                 }
             }
+        }
+
+        public class ServiceCode
+        {
+            public const int ISCSI = 1;
+            public const int NFS = 2;
+            public const int ISCSINFS = 3;
         }
 
         public class ControllerName

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Linq;
 
-using ZENRATEC.VSClient.Util.Http;
 using ZENRATEC.VSClient.Util.Unit;
 
 namespace ZENRATEC.VSClient.Util.NAS
@@ -632,7 +631,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     }
                 }
 
-                // NasUtil.NAS_STATUS order: Error, Unknow, Warning, OK
+                // NasUtil.NAS_STATUS order: Unknow < OK < Warning < Error
                 if (tempStatus > nasStatus)
                 {
                     nasStatus = tempStatus;

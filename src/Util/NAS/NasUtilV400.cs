@@ -1,10 +1,3 @@
-using ZENRATEC.VSClient.Util.BOA.Cgi;
-using ZENRATEC.VSClient.Util.BOA.Process;
-using ZENRATEC.VSClient.Util.NAS.Enum;
-using ZENRATEC.VSClient.Util.NAS.Generic.Process;
-using ZENRATEC.VSClient.Util.NAS.IO.Cgi;
-using ZENRATEC.VSClient.Util.NAS.Unit;
-using ZENRATEC.VSClient.Util.Performance;
 using ZENRATEC.VSClient.Util.Unit;
 using System;
 using System.Collections.Generic;
