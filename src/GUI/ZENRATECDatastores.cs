@@ -554,8 +554,8 @@ namespace ZENRATEC.VSClient.GUI
         }
 
         /// <summary>
-        /// Shared setup for both datastore lists. The resources must hold the entries name +
-        /// ".Groups" and name + ".Groups1" for the given name.
+        /// Shared setup for both datastore lists. The two list groups are made here, since Mono
+        /// cannot read a ListViewGroup back from the resources.
         /// </summary>
         private static void SetupDatastoreListView(System.ComponentModel.ComponentResourceManager resources, VMware.CustomControls.ListViewEx listView, string name, VMware.CustomControls.ColumnHeaderEx[] columns)
         {
@@ -604,8 +604,8 @@ namespace ZENRATEC.VSClient.GUI
             listView.EscapeEdit = false;
             listView.FullRowSelect = true;
             listView.Groups.AddRange(new System.Windows.Forms.ListViewGroup[] {
-                (System.Windows.Forms.ListViewGroup)resources.GetObject(name + ".Groups"),
-                (System.Windows.Forms.ListViewGroup)resources.GetObject(name + ".Groups1")});
+                new System.Windows.Forms.ListViewGroup("NFS"),
+                new System.Windows.Forms.ListViewGroup("VMFS")});
             listView.HasEmbeddedControls = false;
             listView.HasFilterControl = false;
             listView.HeaderColumnsWidthProp = "";
