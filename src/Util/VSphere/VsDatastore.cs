@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Vim25Api = VimClient.XmlMapping.Vim25Api;
-using VimUtil = VimClient.ExtendUtility.VimUtil;
 
 namespace ZENRATEC.VSClient.Util.VSphere
 {
