@@ -1,6 +1,9 @@
 using Xunit;
 using ZENRATEC.VSClient.Util.Unit;
 
+// The plug-in's controller is a process-wide singleton, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZENRATEC.VSClient.Tests
 {
 	public class UnitUtilTests
