@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Windows.Forms;
+using ApplianceStandIn;
+using VMware.VIClient.Plugins2;
+using VpxClientCommon.WizardFramework;
+using ZENRATEC.VSClient.Util.Controller;
+using ZENRATEC.VSClient.Util.NAS;
+
+namespace ZENRATEC.VSClient.Tests
+{
+	/// <summary>
+	/// What the tests share: the appliance stand-in on a free port, and the plug-in loaded by the
+	/// tests as the client stand-in loads it (one server whose service URL names the server
+	/// stand-in's inventory; each URL gets a fresh copy of stubs/Vim/inventory.xml).
+	/// </summary>
+	static class Harness
+	{
+		public const string Password = "secret";
+
+		static Harness()
+		{
+			ServicePointManager.DefaultConnectionLimit = 50;
+		}
+
+		public static ApplianceServer StartAppliance(string model = "TS-1253U", string fw = "4.2.0")
+		{
+			var server = new ApplianceServer(new ApplianceOptions
+			{
+				Port = ApplianceOptions.FreePort(), Model = model, Firmware = fw, Password = Password
+			});
+			server.Start();
+			return server;
+		}
+
+		/// <summary>Loads a new QPlugin on a new VIApp whose server is a fresh inventory.</summary>
+		public static VIApp LoadPlugin(string name, string apiType = "VirtualCenter", string apiVersion = "5.5")
+		{
+			var app = new VIApp();
+			string url = string.Format("https://{0}.test/sdk?apiType={1}&apiVersion={2}", name, apiType, apiVersion);
+			app.ServerList.Add(new ServerInfo(url, new Cookie("session", name)));
+			new QPlugin().Load(app);
+			PluginCtrl.GetInstance().ClearNasList();
+			PluginCtrl.GetInstance().ClearDsCache();
+			return app;
+		}
+
+		/// <summary>Registers the appliance stand-in with the plug-in, as Add does.</summary>
+		public static Nas AddAppliance(ApplianceServer server)
+		{
+			var nas = new Nas("127.0.0.1", server.Port, NasUtil.PROTOCOL_TYPE.HTTP, "admin", Password);
+			nas.NfsSecurityEnabled = true;
+			nas.IscsiSecurityEnabled = true;
+			PluginCtrl.GetInstance().AddNas(nas);
+			return nas;
+		}
+
+		/// <summary>
+		/// Names an inventory object for the host (as the client's tree does) and returns the
+		/// host's reference to it.
+		/// </summary>
+		public static ManagedObjectReference Mor(VIApp app, string type, string value, string name)
+		{
+			var mor = new ManagedObjectReference(type, value);
+			app.Inventory.SetName(mor, name);
+			return mor;
+		}
+
+		/// <summary>
+		/// Runs a modal wizard: <paramref name="drive"/> is called on the UI thread once the
+		/// wizard shows, to fill its pages and press its buttons. Returns what run returned.
+		/// </summary>
+		public static bool RunWizard(Func<bool> run, Action<TocWizard> drive)
+		{
+			Exception error = null;
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				TocWizard wizard = Application.OpenForms.OfType<TocWizard>().FirstOrDefault(w => w.Visible);
+				if (wizard == null)
+					return;
+				timer.Stop();
+				try { drive(wizard); }
+				catch (Exception e) { error = e; wizard.Close(); }
+			};
+			timer.Start();
+			bool result = run();
+			timer.Stop();
+			if (error != null)
+				throw new Exception("driving the wizard failed", error);
+			return result;
+		}
+
+		/// <summary>Stops the appliance after the plug-in forgot it (else the settings write asks it).</summary>
+		public static void Stop(ApplianceServer server)
+		{
+			PluginCtrl.GetInstance().ClearNasList();
+			server.Stop();
+		}
+	}
+}
