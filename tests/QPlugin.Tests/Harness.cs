@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
 using VpxClientCommon.WizardFramework;
 using ZENRATEC.VSClient.Util.Controller;
 using ZENRATEC.VSClient.Util.NAS;
+using ZENRATEC.VSClient.Util.VSphere;
+using Timer = System.Windows.Forms.Timer;
 
 namespace ZENRATEC.VSClient.Tests
 {
@@ -37,6 +42,7 @@ namespace ZENRATEC.VSClient.Tests
 		/// <summary>Loads a new QPlugin on a new VIApp whose server is a fresh inventory.</summary>
 		public static VIApp LoadPlugin(string name, string apiType = "VirtualCenter", string apiVersion = "5.5")
 		{
+			VscUtil.Destory();	// else the first test's VIApp keeps the inventory names
 			var app = new VIApp();
 			string url = string.Format("https://{0}.test/sdk?apiType={1}&apiVersion={2}", name, apiType, apiVersion);
 			app.ServerList.Add(new ServerInfo(url, new Cookie("session", name)));
@@ -90,6 +96,52 @@ namespace ZENRATEC.VSClient.Tests
 			if (error != null)
 				throw new Exception("driving the wizard failed", error);
 			return result;
+		}
+
+		/// <summary>Pumps the UI thread's messages until <paramref name="done"/> holds; fails after the timeout.</summary>
+		public static void WaitFor(Func<bool> done, int timeoutMs = 15000)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+			while (!done())
+			{
+				if (DateTime.Now > end)
+					throw new TimeoutException("the condition did not come true");
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+		}
+
+		/// <summary>
+		/// Closes every message box the code shows, on any thread, while the UI thread pumps
+		/// messages, and keeps their texts. Dispose to stop.
+		/// </summary>
+		public sealed class MessageBoxes : IDisposable
+		{
+			public readonly List<string> Texts = new List<string>();
+			readonly HashSet<Form> _seen = new HashSet<Form>();
+			readonly Timer _timer = new Timer { Interval = 50 };
+
+			public MessageBoxes()
+			{
+				_timer.Tick += delegate
+				{
+					foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+					{
+						if (!f.GetType().FullName.Contains("MessageBox") || !_seen.Add(f))
+							continue;
+						FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+						lock (Texts)
+							Texts.Add(text != null ? (string)text.GetValue(f) : f.Text);
+						f.BeginInvoke(new Action(f.Close));
+					}
+				};
+				_timer.Start();
+			}
+
+			public void Dispose()
+			{
+				_timer.Stop();
+			}
 		}
 
 		/// <summary>Stops the appliance after the plug-in forgot it (else the settings write asks it).</summary>
