@@ -59,6 +59,7 @@ namespace Vim25Api
 		public List<DsNode> Datastores = new List<DsNode>();
 		public VirtualMachinePowerState Power;
 		public bool Connected = true;
+		public bool Tools = true;	// guest tools running: a guest shutdown needs them
 		public readonly List<VirtualMachineSnapshotTree> Snapshots = new List<VirtualMachineSnapshotTree>();
 	}
 
@@ -207,7 +208,7 @@ namespace Vim25Api
 							ds = NewVmfs(hosts[0], name, (string)el.Attribute("disk"), DefaultMajor);
 							break;
 						case "vm":
-							var vm = (VmNode)Add(new VmNode { Type = "VirtualMachine", Name = name, Host = hosts[0], Power = (VirtualMachinePowerState)Enum.Parse(typeof(VirtualMachinePowerState), (string)el.Attribute("power") ?? "poweredOff") }, dc, "vm-", false);
+							var vm = (VmNode)Add(new VmNode { Type = "VirtualMachine", Name = name, Host = hosts[0], Power = (VirtualMachinePowerState)Enum.Parse(typeof(VirtualMachinePowerState), (string)el.Attribute("power") ?? "poweredOff"), Tools = (bool?)el.Attribute("tools") ?? true }, dc, "vm-", false);
 							vm.Datastores = ((string)el.Attribute("datastore")).Split(' ').Select(d => Stores().First(s => s.Name == d)).ToList();
 							break;
 					}

@@ -270,6 +270,8 @@ namespace Vim25Api
 				var vm = (VmNode)inv.Find(_this, "VirtualMachine");
 				if (vm.Power != VirtualMachinePowerState.poweredOn)
 					throw Inventory.Fault("InvalidPowerState", vm.Name);
+				if (!vm.Tools)
+					throw Inventory.Fault("ToolsUnavailable", vm.Name);
 				vm.Power = VirtualMachinePowerState.poweredOff;
 			});
 		}

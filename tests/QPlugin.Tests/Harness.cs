@@ -40,11 +40,14 @@ namespace ZENRATEC.VSClient.Tests
 		}
 
 		/// <summary>Loads a new QPlugin on a new VIApp whose server is a fresh inventory.</summary>
-		public static VIApp LoadPlugin(string name, string apiType = "VirtualCenter", string apiVersion = "5.5")
+		/// <param name="inventory">Another inventory file for the server stand-in (see stubs/Vim/Inventory.cs).</param>
+		public static VIApp LoadPlugin(string name, string apiType = "VirtualCenter", string apiVersion = "5.5", string inventory = null)
 		{
 			VscUtil.Destory();	// else the first test's VIApp keeps the inventory names
 			var app = new VIApp();
 			string url = string.Format("https://{0}.test/sdk?apiType={1}&apiVersion={2}", name, apiType, apiVersion);
+			if (inventory != null)
+				url += "&inventory=" + Uri.EscapeDataString(inventory);
 			app.ServerList.Add(new ServerInfo(url, new Cookie("session", name)));
 			new QPlugin().Load(app);
 			PluginCtrl.GetInstance().ClearNasList();

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using System.Windows.Forms;
 using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
@@ -85,6 +87,17 @@ namespace ZENRATEC.VSClient.Tests
 					Assert.NotNull(hs.CreateIscsiDatastore(ds, iqn));
 			}
 			return iqn;
+		}
+
+		/// <summary>The stand-in's inventory.xml with more elements in its datacenter, as a new file.</summary>
+		static string Inventory(string name, params XElement[] more)
+		{
+			string dir = Path.GetDirectoryName(new Uri(typeof(Vim25Api.VimService).Assembly.CodeBase).LocalPath);
+			XElement doc = XElement.Load(Path.Combine(dir, "inventory.xml"));
+			doc.Element("datacenter").Add(more);
+			string file = Path.Combine(Path.GetTempPath(), name + ".xml");
+			doc.Save(file);
+			return file;
 		}
 
 		[Fact]
@@ -206,6 +219,130 @@ namespace ZENRATEC.VSClient.Tests
 				Assert.Null(nas.GetIscsiShare(iqn));
 				Assert.Empty(nas.IscsiLunList);
 				Assert.DoesNotContain(Host("esx1.lab.local").FirstSwIscsiHba.configuredStaticTarget, t => t.iScsiName == iqn);
+			}
+			finally { Harness.Stop(server); }
+		}
+
+		[Fact]
+		public void AVmWithDisksOnOtherDatastoresIsNamedAndKeepsNextDisabled()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				VIApp app = Harness.LoadPlugin("unmount-vm-rule", inventory: Inventory("unmount-vm-rule",
+					new XElement("vm", new XAttribute("name", "app01"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance iscsi-appliance"))));
+				Harness.AddAppliance(server);
+				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
+
+				bool nextEnabled = true;
+				using (var boxes = new Harness.MessageBoxes())
+				{
+					Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
+					{
+						Harness.WaitFor(() => boxes.Texts.Count > 0);
+						// later, as the box may have been shown before this ran, by the page's handler still on the stack
+						w.BeginInvoke(new Action(() => { nextEnabled = w.NextEnabled; w.PressCancel(); }));
+					});
+					Assert.False(nextEnabled);
+					Assert.Equal("These virtual machines also use other datastores:" + Environment.NewLine + Environment.NewLine + " - app01" + Environment.NewLine, boxes.Texts.Single());
+				}
+				Assert.NotNull(PluginCtrl.GetInstance().VsUtil.GetMor("VirtualMachine", "app01"));
+			}
+			finally { Harness.Stop(server); }
+		}
+
+		[Fact]
+		public void TheDatastoreMenuShowsOnlyForDatastoresOfARegisteredAppliance()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				VIApp app = Harness.LoadPlugin("unmount-menu");
+				Harness.AddAppliance(server);
+				Extension ext = app.GetExtensions("InventoryMenus.Datastore")[0];
+				ext.RaiseActivated();
+				var menu = (ToolStripMenuItem)ext.Content;
+
+				ext.RaiseContextChanged(Harness.Mor(app, "Datastore", "datastore-21", "nfs-other"));
+				Assert.False(menu.Available);
+				ext.RaiseContextChanged(Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"));
+				Assert.True(menu.Available);
+			}
+			finally { Harness.Stop(server); }
+		}
+
+		[Fact]
+		public void ASecondWizardIsRefusedWhileOneRuns()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				VIApp app = Harness.LoadPlugin("unmount-twice");
+				Harness.AddAppliance(server);
+				ToolStripMenuItem unmount = MenuItem(app, "InventoryMenus.HostSystem", Harness.Mor(app, "HostSystem", "host-5", "esx1.lab.local"), "Unmount Datastore");
+				ToolStripMenuItem destroy = MenuItem(app, "InventoryMenus.HostSystem", Harness.Mor(app, "HostSystem", "host-5", "esx1.lab.local"), "Destroy Datastore");
+
+				using (var boxes = new Harness.MessageBoxes())
+				{
+					Harness.RunWizard(() => { unmount.PerformClick(); return true; }, w =>
+					{
+						destroy.PerformClick();
+						w.PressCancel();
+					});
+					Assert.StartsWith("Another datastore task is running.", boxes.Texts.Single());
+				}
+				Assert.False(new UnmountDsWizard().IsRunning());
+			}
+			finally { Harness.Stop(server); }
+		}
+
+		[Fact]
+		public void DestroyIsNotRunForADatastoreTheApplianceCannotDestroy()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				VIApp app = Harness.LoadPlugin("destroy-refused");
+				Harness.AddAppliance(server);
+				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Destroy Datastore");
+
+				using (var boxes = new Harness.MessageBoxes())
+				{
+					item.PerformClick();
+					Harness.WaitFor(() => boxes.Texts.Count > 0);
+					Assert.Equal("Datastore is not destroyabled!", boxes.Texts.Single());
+				}
+				Assert.Empty(Application.OpenForms.OfType<TocWizard>());
+				Assert.NotNull(PluginCtrl.GetInstance().VsUtil.GetMor("Datastore", "nfs-appliance"));
+			}
+			finally { Harness.Stop(server); }
+		}
+
+		[Fact]
+		public void AVmThatCannotBeUnregisteredStopsTheUnmountBeforeTheDatastore()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				VIApp app = Harness.LoadPlugin("unmount-vm-stays", inventory: Inventory("unmount-vm-stays",
+					new XElement("vm", new XAttribute("name", "app02"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance"),
+						new XAttribute("power", "poweredOn"), new XAttribute("tools", "false"))));
+				Harness.AddAppliance(server);
+				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
+
+				using (var boxes = new Harness.MessageBoxes())
+				{
+					Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
+					{
+						Next(w);
+						Next(w);
+					});
+					Harness.WaitFor(() => !new UnmountDsWizard().IsRunning());
+					Assert.Equal("Failed to unregister virtual machine app02.", boxes.Texts.Single());
+				}
+				Assert.NotNull(PluginCtrl.GetInstance().VsUtil.GetMor("VirtualMachine", "app02"));
+				PluginCtrl.GetInstance().ClearDsCache();
+				Assert.Equal(2, PluginCtrl.GetInstance().GetDatastore("nfs-appliance").MountedHostList.Count);
 			}
 			finally { Harness.Stop(server); }
 		}
