@@ -43,6 +43,7 @@ namespace ZENRATEC.VSClient.Tests
 			new QPlugin().Load(app);
 			PluginCtrl.GetInstance().ClearNasList();
 			PluginCtrl.GetInstance().ClearDsCache();
+			PluginCtrl.GetInstance().DsMapList.Clear();
 			return app;
 		}
 

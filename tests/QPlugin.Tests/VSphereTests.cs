@@ -28,6 +28,7 @@ namespace ZENRATEC.VSClient.Tests
 				ctrl.DbCtrl = DatabaseCtrl.CreateInstance();
 			ctrl.ClearNasList();
 			ctrl.ClearDsCache();
+			ctrl.DsMapList.Clear();	// maps the settings file held for the stand-in's server
 			return ctrl;
 		}
 
@@ -90,6 +91,7 @@ namespace ZENRATEC.VSClient.Tests
 			DatabaseCtrl db = DatabaseCtrl.CreateInstance();
 			Assert.Equal("4", db.VERSION);
 			db.Language = "en"; db.VcServer = "vc.test"; db.VcUsername = "user"; db.VcPassword = "pw";
+			ctrl.ClearNasList();	// CreateInstance read what the settings file held before
 			var nas = new Nas("192.0.2.10", 8080, NasUtil.PROTOCOL_TYPE.HTTP, "admin", "secret") { SerialNumber = "Q0123456789" };
 			ctrl.AddNas(nas);
 			var maps = ctrl.CreateDsMapList("other-server-uuid");
