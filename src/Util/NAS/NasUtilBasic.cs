@@ -16,34 +16,9 @@ namespace ZENRATEC.VSClient.Util.NAS
 		public const string DEFAULT_CONTROLLER = "SCA";
 
 		/// <summary>
-		/// Service names in the order of the tagService elements of the service binding reply
-		/// (index 2 = NFS, 4 = iSCSI).
-		/// </summary>
-		private static readonly string[] SERVICE_NAMES = new string[]
-			{
-				"Mircosoft Networking",         // 0
-				"Apple Networking",             // 1
-				"NFS Service",                  // 2
-				"FTP Service",                  // 3
-				"iSCSI Service",                // 4
-				"TFTP Service",                 // 5
-				"NAS Web Management Interface", // 6
-				"SSH Service",                  // 7
-				"Telnet Service",               // 8
-				"SNMP",                         // 9
-				"Web Server",                   // 10
-				"Phone Home",                   // 11
-				"MySQL Server",                 // 12
-				"RTRR Server",                  // 13
-				"Rsync Server",                 // 14
-			};
-
-		/// <summary>
 		/// Login sets 0, or -1 when the appliance rejects the credentials.
 		/// </summary>
 		protected int _errorCode = 0;
-		protected string[] serviceNameTable = SERVICE_NAMES;
-		protected string[] serviceNameList = SERVICE_NAMES;
 
 		protected NasUtilBasic(Nas nas) : base(nas)
 		{

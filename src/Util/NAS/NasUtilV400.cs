@@ -1149,10 +1149,10 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     StructServiceBinding temp = new StructServiceBinding();
 
-                    // Service names come from serviceNameTable by position, so the nth tagService
+                    // Service names come from arrayServiceName by position, so the nth tagService
                     // element takes the nth name; more tagService elements than table entries
                     // throw, and the catch then returns null.
-                    temp.serviceName = serviceNameTable[serviceCnt];
+                    temp.serviceName = arrayServiceName[serviceCnt];
                     serviceCnt++;
 
                     // Each tagService value is a bitmask of the interfaces the service is bound

@@ -73,8 +73,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     var sb = new StructServiceBinding();
                     // Services are matched to names by position, so more tagService elements than
-                    // serviceNameList entries throws and returns null.
-                    sb.serviceName = serviceNameList[j];
+                    // arrayServiceName entries throws and returns null.
+                    sb.serviceName = arrayServiceName[j];
                     j++;
                     var status = long.Parse(item.Value);
                     long value = 1;
