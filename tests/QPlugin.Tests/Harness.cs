@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Diagnostics;
 using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
@@ -40,6 +42,7 @@ namespace ZENRATEC.VSClient.Tests
 			var app = new VIApp();
 			string url = string.Format("https://{0}.test/sdk?apiType={1}&apiVersion={2}", name, apiType, apiVersion);
 			app.ServerList.Add(new ServerInfo(url, new Cookie("session", name)));
+			ZENRATEC.VSClient.Util.VSphere.VscUtil.Destory();	// the client loads once per process; the first VIApp would win
 			new QPlugin().Load(app);
 			PluginCtrl.GetInstance().ClearNasList();
 			PluginCtrl.GetInstance().ClearDsCache();
@@ -90,6 +93,35 @@ namespace ZENRATEC.VSClient.Tests
 			if (error != null)
 				throw new Exception("driving the wizard failed", error);
 			return result;
+		}
+
+		/// <summary>
+		/// Opens the plug-in's inventory menu at <paramref name="point"/> for an object as the client
+		/// does (activate, context change, submenu opening) and returns its item named
+		/// <paramref name="text"/>, or null.
+		/// </summary>
+		public static ToolStripMenuItem MenuItem(VIApp app, string point, ManagedObjectReference mor, string text)
+		{
+			Extension ext = app.GetExtensions(point)[0];
+			ext.RaiseActivated();
+			ext.RaiseContextChanged(mor);
+			var menu = (ToolStripMenuItem)ext.Content;
+			typeof(ToolStripDropDownItem).GetMethod("OnDropDownShow", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { EventArgs.Empty });
+			return menu.DropDownItems.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == text);
+		}
+
+		/// <summary>Runs the UI thread's messages until <paramref name="done"/> holds; false after the timeout.</summary>
+		public static bool PumpUntil(Func<bool> done, int timeoutMs = 15000)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!done())
+			{
+				if (clock.ElapsedMilliseconds > timeoutMs)
+					return false;
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(20);
+			}
+			return true;
 		}
 
 		/// <summary>Stops the appliance after the plug-in forgot it (else the settings write asks it).</summary>
