@@ -114,6 +114,16 @@ namespace ApplianceStandIn
                 return share == null ? null : share.Nfs.Select(h => h.Host).ToList();
             }
         }
+        /// <summary>The initiators in the ACL of a target's first IQN, or null for no such target.</summary>
+        public IList<string> TargetInitiators(string targetName)
+        {
+            lock (_s)
+            {
+                var t = _s.Targets.FirstOrDefault(x => x.Name == targetName);
+                List<string> acl;
+                return t != null && _s.TargetAcl.TryGetValue(_s.TargetIqn(t, 0, _o.IsEs), out acl) ? acl.ToList() : null;
+            }
+        }
         public ApplianceOptions Options { get { return _o; } }
 
         /// <summary>The address reported for the data interface.</summary>

@@ -461,6 +461,7 @@ namespace Vim25Api
 					return new VirtualMachineRuntimeInfo { host = vm.Host.Mor, powerState = vm.Power, connectionState = vm.Connected ? VirtualMachineConnectionState.connected : VirtualMachineConnectionState.disconnected };
 				case "VirtualMachine datastore": return Mors(vm.Datastores);
 				case "VirtualMachine snapshot": return vm.Snapshots.Count == 0 ? null : new VirtualMachineSnapshotInfo { rootSnapshotList = vm.Snapshots.ToArray() };
+				case "TaskManager recentTask": return Mors(all.OfType<TaskNode>());
 				case "Task info": return new TaskInfo { task = task.Mor, state = task.Info.state, result = task.Info.result };
 				case "Task info.state": return task.Info.state;
 				case "Task info.error": return task.Error;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms;
@@ -40,6 +41,10 @@ namespace ZENRATEC.VSClient.Tests
 			var app = new VIApp();
 			string url = string.Format("https://{0}.test/sdk?apiType={1}&apiVersion={2}", name, apiType, apiVersion);
 			app.ServerList.Add(new ServerInfo(url, new Cookie("session", name)));
+			// As in a new client process: the client helper keeps the first app it is given, and
+			// the controller binds its datastore map list once to the first server.
+			ZENRATEC.VSClient.Util.VSphere.VscUtil.Destory();
+			typeof(PluginCtrl).GetField("_dsMapList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(PluginCtrl.GetInstance(), null);
 			new QPlugin().Load(app);
 			PluginCtrl.GetInstance().ClearNasList();
 			PluginCtrl.GetInstance().ClearDsCache();
@@ -91,6 +96,59 @@ namespace ZENRATEC.VSClient.Tests
 			if (error != null)
 				throw new Exception("driving the wizard failed", error);
 			return result;
+		}
+
+		/// <summary>Pumps the UI thread until <paramref name="done"/> holds; false after the timeout.</summary>
+		public static bool WaitFor(Func<bool> done, int timeoutMs = 15000)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!done())
+			{
+				if (clock.ElapsedMilliseconds > timeoutMs)
+					return false;
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(20);
+			}
+			return true;
+		}
+
+		/// <summary>Waits until the wizard enables Next (pages load in the background), then presses it.</summary>
+		public static bool Next(TocWizard wizard)
+		{
+			return WaitFor(() => wizard.NextEnabled) && wizard.PressNext();
+		}
+
+		/// <summary>The control named <paramref name="name"/> (the designer's name) inside <paramref name="root"/>.</summary>
+		public static T Find<T>(Control root, string name) where T : Control
+		{
+			return (T)root.Controls.Find(name, true).Single();
+		}
+
+		/// <summary>
+		/// Runs <paramref name="body"/> while a timer answers every message box (from any thread)
+		/// with its default button; returns the texts of the boxes answered.
+		/// </summary>
+		public static List<string> AnswerMessages(Action body)
+		{
+			var texts = new List<string>();
+			var closing = new HashSet<Form>();
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
+				{
+					if (!closing.Add(box))
+						continue;
+					// Mono's message box keeps its text in a private field.
+					var field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+					lock (texts) texts.Add(field == null ? box.Text : (string)field.GetValue(box));
+					box.BeginInvoke((Action)box.Close);
+				}
+			};
+			timer.Start();
+			try { body(); }
+			finally { timer.Stop(); }
+			return texts;
 		}
 
 		/// <summary>Stops the appliance after the plug-in forgot it (else the settings write asks it).</summary>
