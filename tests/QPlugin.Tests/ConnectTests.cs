@@ -69,15 +69,15 @@ namespace ZENRATEC.VSClient.Tests
 			{
 				choose(wizard);
 				while (wizard.Visible)
-					Assert.True(Harness.PumpUntil(() => wizard.NextEnabled) && wizard.PressNext());
+					Assert.True(Harness.WaitFor(() => wizard.NextEnabled) && wizard.PressNext());
 			}));
-			Assert.True(Harness.PumpUntil(() => done.Count > 0, 20000));
+			Assert.True(Harness.WaitFor(() => done.Count > 0, 20000));
 		}
 
 		static void Pick(TocWizard wizard, string list, string text)
 		{
 			var box = (ListBox)wizard.Controls.Find(list, true)[0];
-			Assert.True(Harness.PumpUntil(() => box.Items.Cast<object>().Any(i => i.ToString().StartsWith(text))));
+			Assert.True(Harness.WaitFor(() => box.Items.Cast<object>().Any(i => i.ToString().StartsWith(text))));
 			box.SetSelected(box.Items.Cast<object>().ToList().FindIndex(i => i.ToString().StartsWith(text)), true);
 		}
 
