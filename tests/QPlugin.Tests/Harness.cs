@@ -1,17 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Diagnostics;
 using System.Net;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
 using VpxClientCommon.WizardFramework;
 using ZENRATEC.VSClient.Util.Controller;
 using ZENRATEC.VSClient.Util.NAS;
-using ZENRATEC.VSClient.Util.VSphere;
-using Timer = System.Windows.Forms.Timer;
 
 namespace ZENRATEC.VSClient.Tests
 {
@@ -43,15 +41,19 @@ namespace ZENRATEC.VSClient.Tests
 		/// <param name="inventory">Another inventory file for the server stand-in (see stubs/Vim/Inventory.cs).</param>
 		public static VIApp LoadPlugin(string name, string apiType = "VirtualCenter", string apiVersion = "5.5", string inventory = null)
 		{
-			VscUtil.Destory();	// else the first test's VIApp keeps the inventory names
 			var app = new VIApp();
 			string url = string.Format("https://{0}.test/sdk?apiType={1}&apiVersion={2}", name, apiType, apiVersion);
 			if (inventory != null)
 				url += "&inventory=" + Uri.EscapeDataString(inventory);
 			app.ServerList.Add(new ServerInfo(url, new Cookie("session", name)));
+			// As in a new client process: the client helper keeps the first app it is given, and
+			// the controller binds its datastore map list once to the first server.
+			ZENRATEC.VSClient.Util.VSphere.VscUtil.Destory();
+			typeof(PluginCtrl).GetField("_dsMapList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(PluginCtrl.GetInstance(), null);
 			new QPlugin().Load(app);
 			PluginCtrl.GetInstance().ClearNasList();
 			PluginCtrl.GetInstance().ClearDsCache();
+			PluginCtrl.GetInstance().DsMapList.Clear();
 			return app;
 		}
 
@@ -101,50 +103,72 @@ namespace ZENRATEC.VSClient.Tests
 			return result;
 		}
 
-		/// <summary>Pumps the UI thread's messages until <paramref name="done"/> holds; fails after the timeout.</summary>
-		public static void WaitFor(Func<bool> done, int timeoutMs = 15000)
+		/// <summary>
+		/// Opens the plug-in's inventory menu at <paramref name="point"/> for an object as the client
+		/// does (activate, context change, submenu opening) and returns its item named
+		/// <paramref name="text"/>, or null.
+		/// </summary>
+		public static ToolStripMenuItem MenuItem(VIApp app, string point, ManagedObjectReference mor, string text)
 		{
-			DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+			Extension ext = app.GetExtensions(point)[0];
+			ext.RaiseActivated();
+			ext.RaiseContextChanged(mor);
+			var menu = (ToolStripMenuItem)ext.Content;
+			typeof(ToolStripDropDownItem).GetMethod("OnDropDownShow", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { EventArgs.Empty });
+			return menu.DropDownItems.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == text);
+		}
+
+		/// <summary>Pumps the UI thread until <paramref name="done"/> holds; false after the timeout.</summary>
+		public static bool WaitFor(Func<bool> done, int timeoutMs = 15000)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
 			while (!done())
 			{
-				if (DateTime.Now > end)
-					throw new TimeoutException("the condition did not come true");
+				if (clock.ElapsedMilliseconds > timeoutMs)
+					return false;
 				Application.DoEvents();
-				Thread.Sleep(10);
+				System.Threading.Thread.Sleep(20);
 			}
+			return true;
+		}
+
+		/// <summary>Waits until the wizard enables Next (pages load in the background), then presses it.</summary>
+		public static bool Next(TocWizard wizard)
+		{
+			return WaitFor(() => wizard.NextEnabled) && wizard.PressNext();
+		}
+
+		/// <summary>The control named <paramref name="name"/> (the designer's name) inside <paramref name="root"/>.</summary>
+		public static T Find<T>(Control root, string name) where T : Control
+		{
+			return (T)root.Controls.Find(name, true).Single();
 		}
 
 		/// <summary>
-		/// Closes every message box the code shows, on any thread, while the UI thread pumps
-		/// messages, and keeps their texts. Dispose to stop.
+		/// Runs <paramref name="body"/> while a timer answers every message box (from any thread)
+		/// with its default button; returns the texts of the boxes answered.
 		/// </summary>
-		public sealed class MessageBoxes : IDisposable
+		public static List<string> AnswerMessages(Action body)
 		{
-			public readonly List<string> Texts = new List<string>();
-			readonly HashSet<Form> _seen = new HashSet<Form>();
-			readonly Timer _timer = new Timer { Interval = 50 };
-
-			public MessageBoxes()
+			var texts = new List<string>();
+			var closing = new HashSet<Form>();
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
 			{
-				_timer.Tick += delegate
+				foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
 				{
-					foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-					{
-						if (!f.GetType().FullName.Contains("MessageBox") || !_seen.Add(f))
-							continue;
-						FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-						lock (Texts)
-							Texts.Add(text != null ? (string)text.GetValue(f) : f.Text);
-						f.BeginInvoke(new Action(f.Close));
-					}
-				};
-				_timer.Start();
-			}
-
-			public void Dispose()
-			{
-				_timer.Stop();
-			}
+					if (!closing.Add(box))
+						continue;
+					// Mono's message box keeps its text in a private field.
+					var field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+					lock (texts) texts.Add(field == null ? box.Text : (string)field.GetValue(box));
+					box.BeginInvoke((Action)box.Close);
+				}
+			};
+			timer.Start();
+			try { body(); }
+			finally { timer.Stop(); }
+			return texts;
 		}
 
 		/// <summary>Stops the appliance after the plug-in forgot it (else the settings write asks it).</summary>

@@ -28,33 +28,6 @@ namespace ZENRATEC.VSClient.Tests
 			PluginCtrl.GetInstance().WriteToDatabase();
 		}
 
-		/// <summary>The item of the plug-in's submenu for the object, as the client shows it.</summary>
-		static ToolStripMenuItem MenuItem(VIApp app, string point, ManagedObjectReference mor, string text)
-		{
-			Extension ext = app.GetExtensions(point)[0];
-			ext.RaiseActivated();
-			ext.RaiseContextChanged(mor);
-			var menu = (ToolStripMenuItem)ext.Content;
-			var strip = new ContextMenuStrip();
-			strip.Items.Add(menu);
-			strip.Show(System.Drawing.Point.Empty);
-			menu.ShowDropDown();
-			strip.Close();
-			return menu.DropDownItems.Cast<ToolStripMenuItem>().FirstOrDefault(i => i.Text == text);
-		}
-
-		static T Find<T>(Control parent, string name) where T : Control
-		{
-			return (T)parent.Controls.Find(name, true)[0];
-		}
-
-		/// <summary>Waits for the current page's work, then presses Next.</summary>
-		static void Next(TocWizard w)
-		{
-			Harness.WaitFor(() => w.NextEnabled);
-			Assert.True(w.PressNext());
-		}
-
 		static VsHostSystem Host(string name)
 		{
 			VsUtil vs = PluginCtrl.GetInstance().VsUtil;
@@ -109,21 +82,21 @@ namespace ZENRATEC.VSClient.Tests
 				VIApp app = Harness.LoadPlugin("unmount-nfs");
 				Harness.AddAppliance(server);
 				PluginCtrl.GetInstance().DiscoverDatastores();
-				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Cluster", Harness.Mor(app, "ClusterComputeResource", "domain-c4", "Cluster1"), "Unmount Datastore");
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Cluster", Harness.Mor(app, "ClusterComputeResource", "domain-c4", "Cluster1"), "Unmount Datastore");
 				string[] vms = null;
 
 				Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
 				{
-					Harness.WaitFor(() => w.NextEnabled);
-					ComboBox cb = Find<ComboBox>(w, "cbDatastore");
+					Assert.True(Harness.WaitFor(() => w.NextEnabled));
+					ComboBox cb = Harness.Find<ComboBox>(w, "cbDatastore");
 					cb.SelectedItem = cb.Items.Cast<object>().Single(o => o.ToString().StartsWith("nfs-appliance "));
-					Next(w);
-					Harness.WaitFor(() => w.NextEnabled);
-					vms = Find<ListBox>(w, "lbVmList").Items.Cast<object>().Select(o => o.ToString()).ToArray();
-					Next(w);
-					Next(w);
+					Assert.True(Harness.Next(w));
+					Assert.True(Harness.WaitFor(() => w.NextEnabled));
+					vms = Harness.Find<ListBox>(w, "lbVmList").Items.Cast<object>().Select(o => o.ToString()).ToArray();
+					Assert.True(Harness.Next(w));
+					Assert.True(Harness.Next(w));
 				});
-				Harness.WaitFor(() => !new UnmountDsWizard().IsRunning());
+				Assert.True(Harness.WaitFor(() => !new UnmountDsWizard().IsRunning()));
 
 				Assert.Equal(new[] { "esx1.lab.local - web01 (Power On)" }, vms);
 				Assert.Null(PluginCtrl.GetInstance().VsUtil.GetMor("VirtualMachine", "web01"));
@@ -142,17 +115,17 @@ namespace ZENRATEC.VSClient.Tests
 				VIApp app = Harness.LoadPlugin("unmount-iscsi");
 				Harness.AddAppliance(server);
 				PluginCtrl.GetInstance().DiscoverDatastores();
-				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "iscsi-appliance"), "Unmount Datastore");
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "iscsi-appliance"), "Unmount Datastore");
 				string[] vms = null;
 
 				Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
 				{
-					Harness.WaitFor(() => w.NextEnabled);
-					vms = Find<ListBox>(w, "lbVmList").Items.Cast<object>().Select(o => o.ToString()).ToArray();
-					Next(w);
-					Next(w);
+					Assert.True(Harness.WaitFor(() => w.NextEnabled));
+					vms = Harness.Find<ListBox>(w, "lbVmList").Items.Cast<object>().Select(o => o.ToString()).ToArray();
+					Assert.True(Harness.Next(w));
+					Assert.True(Harness.Next(w));
 				});
-				Harness.WaitFor(() => !new UnmountDsWizard().IsRunning());
+				Assert.True(Harness.WaitFor(() => !new UnmountDsWizard().IsRunning()));
 
 				Assert.Equal(new[] { "esx2.lab.local - db01 (Power Off)" }, vms);
 				Assert.Null(PluginCtrl.GetInstance().VsUtil.GetMor("VirtualMachine", "db01"));
@@ -174,14 +147,14 @@ namespace ZENRATEC.VSClient.Tests
 				MakeNfsDatastore(nas, "ds2001", "nfs-new", "esx1.lab.local", "esx3.lab.local");
 				PluginCtrl.GetInstance().DiscoverDatastores();
 				Assert.Contains(PluginCtrl.GetInstance().DsMapList, m => m.DsName == "nfs-new");
-				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-30", "nfs-new"), "Destroy Datastore");
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-30", "nfs-new"), "Destroy Datastore");
 
 				Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
 				{
-					Next(w);
-					Next(w);
+					Assert.True(Harness.Next(w));
+					Assert.True(Harness.Next(w));
 				});
-				Harness.WaitFor(() => !PluginCtrl.GetInstance().DsMapList.Any(m => m.DsName == "nfs-new"));
+				Assert.True(Harness.WaitFor(() => !PluginCtrl.GetInstance().DsMapList.Any(m => m.DsName == "nfs-new")));
 
 				Assert.Null(PluginCtrl.GetInstance().VsUtil.GetMor("Datastore", "nfs-new"));
 				Assert.Null(server.NfsHosts("ds2001"));
@@ -201,18 +174,18 @@ namespace ZENRATEC.VSClient.Tests
 				string iqn = MakeIscsiDatastore(nas, "ds2002", "iscsi-new", "esx1.lab.local", "esx3.lab.local");
 				PluginCtrl.GetInstance().DiscoverDatastores();
 				Assert.Contains(PluginCtrl.GetInstance().DsMapList, m => m.DsName == "iscsi-new");
-				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datacenter", Harness.Mor(app, "Datacenter", "datacenter-2", "DC1"), "Destroy Datastore");
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datacenter", Harness.Mor(app, "Datacenter", "datacenter-2", "DC1"), "Destroy Datastore");
 
 				Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
 				{
-					Harness.WaitFor(() => w.NextEnabled);
-					ComboBox cb = Find<ComboBox>(w, "cbDatastore");
+					Assert.True(Harness.WaitFor(() => w.NextEnabled));
+					ComboBox cb = Harness.Find<ComboBox>(w, "cbDatastore");
 					cb.SelectedItem = cb.Items.Cast<object>().Single(o => o.ToString().StartsWith("iscsi-new "));
-					Next(w);
-					Next(w);
-					Next(w);
+					Assert.True(Harness.Next(w));
+					Assert.True(Harness.Next(w));
+					Assert.True(Harness.Next(w));
 				});
-				Harness.WaitFor(() => !PluginCtrl.GetInstance().DsMapList.Any(m => m.DsName == "iscsi-new"));
+				Assert.True(Harness.WaitFor(() => !PluginCtrl.GetInstance().DsMapList.Any(m => m.DsName == "iscsi-new")));
 
 				Assert.False(PluginCtrl.GetInstance().VsUtil.CreateDatastore(PluginCtrl.GetInstance().VsUtil.GetMor("Datastore", "iscsi-new")).IsMounted);
 				nas.ClearCache();
@@ -232,20 +205,27 @@ namespace ZENRATEC.VSClient.Tests
 				VIApp app = Harness.LoadPlugin("unmount-vm-rule", inventory: Inventory("unmount-vm-rule",
 					new XElement("vm", new XAttribute("name", "app01"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance iscsi-appliance"))));
 				Harness.AddAppliance(server);
-				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
 
 				bool nextEnabled = true;
-				using (var boxes = new Harness.MessageBoxes())
+				var texts = Harness.AnswerMessages(() => Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
 				{
-					Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
+					// Polled from the wizard's own loop: the page's handler shows the box before it
+					// stops the throbber, and may do so before this runs.
+					var poll = new System.Windows.Forms.Timer { Interval = 50 };
+					poll.Tick += delegate
 					{
-						Harness.WaitFor(() => boxes.Texts.Count > 0);
-						// later, as the box may have been shown before this ran, by the page's handler still on the stack
-						w.BeginInvoke(new Action(() => { nextEnabled = w.NextEnabled; w.PressCancel(); }));
-					});
-					Assert.False(nextEnabled);
-					Assert.Equal("These virtual machines also use other datastores:" + Environment.NewLine + Environment.NewLine + " - app01" + Environment.NewLine, boxes.Texts.Single());
-				}
+						if (Harness.Find<PictureBox>(w, "mWait").Visible)
+							return;
+						poll.Stop();
+						nextEnabled = w.NextEnabled;
+						w.PressCancel();
+					};
+					poll.Start();
+				}));
+
+				Assert.False(nextEnabled);
+				Assert.Equal("These virtual machines also use other datastores:" + Environment.NewLine + Environment.NewLine + " - app01" + Environment.NewLine, texts.Single());
 				Assert.NotNull(PluginCtrl.GetInstance().VsUtil.GetMor("VirtualMachine", "app01"));
 			}
 			finally { Harness.Stop(server); }
@@ -279,18 +259,16 @@ namespace ZENRATEC.VSClient.Tests
 			{
 				VIApp app = Harness.LoadPlugin("unmount-twice");
 				Harness.AddAppliance(server);
-				ToolStripMenuItem unmount = MenuItem(app, "InventoryMenus.HostSystem", Harness.Mor(app, "HostSystem", "host-5", "esx1.lab.local"), "Unmount Datastore");
-				ToolStripMenuItem destroy = MenuItem(app, "InventoryMenus.HostSystem", Harness.Mor(app, "HostSystem", "host-5", "esx1.lab.local"), "Destroy Datastore");
+				ToolStripMenuItem unmount = Harness.MenuItem(app, "InventoryMenus.HostSystem", Harness.Mor(app, "HostSystem", "host-5", "esx1.lab.local"), "Unmount Datastore");
+				ToolStripMenuItem destroy = Harness.MenuItem(app, "InventoryMenus.HostSystem", Harness.Mor(app, "HostSystem", "host-5", "esx1.lab.local"), "Destroy Datastore");
 
-				using (var boxes = new Harness.MessageBoxes())
+				var texts = Harness.AnswerMessages(() => Harness.RunWizard(() => { unmount.PerformClick(); return true; }, w =>
 				{
-					Harness.RunWizard(() => { unmount.PerformClick(); return true; }, w =>
-					{
-						destroy.PerformClick();
-						w.PressCancel();
-					});
-					Assert.StartsWith("Another datastore task is running.", boxes.Texts.Single());
-				}
+					destroy.PerformClick();
+					w.PressCancel();
+				}));
+
+				Assert.StartsWith("Another datastore task is running.", texts.Single());
 				Assert.False(new UnmountDsWizard().IsRunning());
 			}
 			finally { Harness.Stop(server); }
@@ -304,14 +282,11 @@ namespace ZENRATEC.VSClient.Tests
 			{
 				VIApp app = Harness.LoadPlugin("destroy-refused");
 				Harness.AddAppliance(server);
-				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Destroy Datastore");
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Destroy Datastore");
 
-				using (var boxes = new Harness.MessageBoxes())
-				{
-					item.PerformClick();
-					Harness.WaitFor(() => boxes.Texts.Count > 0);
-					Assert.Equal("Datastore is not destroyabled!", boxes.Texts.Single());
-				}
+				var texts = Harness.AnswerMessages(item.PerformClick);
+
+				Assert.Equal("Datastore is not destroyabled!", texts.Single());
 				Assert.Empty(Application.OpenForms.OfType<TocWizard>());
 				Assert.NotNull(PluginCtrl.GetInstance().VsUtil.GetMor("Datastore", "nfs-appliance"));
 			}
@@ -328,18 +303,19 @@ namespace ZENRATEC.VSClient.Tests
 					new XElement("vm", new XAttribute("name", "app02"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance"),
 						new XAttribute("power", "poweredOn"), new XAttribute("tools", "false"))));
 				Harness.AddAppliance(server);
-				ToolStripMenuItem item = MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
 
-				using (var boxes = new Harness.MessageBoxes())
+				var texts = Harness.AnswerMessages(() =>
 				{
 					Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
 					{
-						Next(w);
-						Next(w);
+						Assert.True(Harness.Next(w));
+						Assert.True(Harness.Next(w));
 					});
-					Harness.WaitFor(() => !new UnmountDsWizard().IsRunning());
-					Assert.Equal("Failed to unregister virtual machine app02.", boxes.Texts.Single());
-				}
+					Assert.True(Harness.WaitFor(() => !new UnmountDsWizard().IsRunning()));
+				});
+
+				Assert.Equal("Failed to unregister virtual machine app02.", texts.Single());
 				Assert.NotNull(PluginCtrl.GetInstance().VsUtil.GetMor("VirtualMachine", "app02"));
 				PluginCtrl.GetInstance().ClearDsCache();
 				Assert.Equal(2, PluginCtrl.GetInstance().GetDatastore("nfs-appliance").MountedHostList.Count);
