@@ -30,6 +30,7 @@ namespace Vim25Api
 	{
 		public string Version, Iqn;
 		public string[] Ips;
+		public bool Connected = true, Iscsi = true;	// connected to the server; has the iSCSI software adapter
 		public Node Datacenter, DsSystem, StorageSystem, NetworkSystem;
 		public readonly List<HostInternetScsiHbaStaticTarget> Targets = new List<HostInternetScsiHbaStaticTarget>();
 		public readonly List<string> LocalDisks = new List<string>();
@@ -44,7 +45,7 @@ namespace Vim25Api
 
 	internal class DsNode : Node
 	{
-		public bool Nfs;
+		public bool Nfs, Down;	// Down: the NFS server does not answer
 		public string RemoteHost, RemotePath, Disk, Uuid;
 		public HostNode LocalTo;	// VMFS on a host's local disk
 		public int Major;
@@ -191,6 +192,7 @@ namespace Vim25Api
 						case "nfs":
 							foreach (HostNode h in hosts)
 								ds = MountNfs(h, name, (string)el.Attribute("remoteHost"), (string)el.Attribute("remotePath"));
+							ds.Down = !((bool?)el.Attribute("accessible") ?? true);
 							break;
 						case "iscsi":
 							string iqn = (string)el.Attribute("target");
@@ -230,6 +232,7 @@ namespace Vim25Api
 				Version = (string)el.Attribute("version") ?? (About.apiVersion == "4.1" ? "4.1.0" : About.apiVersion + ".0"),
 				Iqn = (string)el.Attribute("iqn") ?? "iqn.1998-01.local.hypervisor:" + name.Split('.')[0] + "-" + Hash(name).Substring(0, 8),
 				Ips = ((string)el.Attribute("ip") ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries),
+				Connected = (bool?)el.Attribute("connected") ?? true, Iscsi = (bool?)el.Attribute("iscsi") ?? true,
 			}, parent, "host-");
 			h.DsSystem = Add(new Node { Type = "HostDatastoreSystem", Id = "datastoreSystem-" + h.Id }, h, null, false);
 			h.StorageSystem = Add(new Node { Type = "HostStorageSystem", Id = "storageSystem-" + h.Id }, h, null, false);
@@ -270,7 +273,7 @@ namespace Vim25Api
 		// ---- storage model ----
 
 		public IEnumerable<string> Disks(HostNode h) { return h.LocalDisks.Concat(h.Luns.Select(l => l.Naa)).ToList(); }
-		public bool Sees(HostNode h, DsNode ds) { return ds.Nfs || ((ds.LocalTo == null || ds.LocalTo == h) && Disks(h).Contains(ds.Disk) && !h.Detached.Contains(ds.Disk)); }
+		public bool Sees(HostNode h, DsNode ds) { return ds.Nfs ? !ds.Down : ((ds.LocalTo == null || ds.LocalTo == h) && Disks(h).Contains(ds.Disk) && !h.Detached.Contains(ds.Disk)); }
 		bool Accessible(DsNode ds, Mount m) { return m.Mounted && Sees(m.Host, ds); }
 
 		static HostScsiDisk Disk(HostNode h, string name)
@@ -289,7 +292,7 @@ namespace Vim25Api
 			var luns = new List<Lun>();
 			foreach (HostInternetScsiHbaStaticTarget t in h.Targets)
 			{
-				if (!appliances.Contains(t.address))
+				if (!appliances.Contains(t.address) || !h.Iscsi)	// no adapter, no paths
 					continue;
 				string naa = NaaFor(t.iScsiName);
 				Lun lun = luns.Find(l => l.Naa == naa);
@@ -408,10 +411,10 @@ namespace Vim25Api
 			}
 			return new HostStorageDeviceInfo
 			{
-				hostBusAdapter = new[] { local, hba },
+				hostBusAdapter = h.Iscsi ? new[] { local, hba } : new[] { local },
 				scsiLun = Disks(h).Select(d => (ScsiLun)Disk(h, d)).ToArray(),
 				multipathInfo = new HostMultipathInfo { lun = units.ToArray() },
-				softwareInternetScsiEnabled = true,
+				softwareInternetScsiEnabled = h.Iscsi,
 			};
 		}
 
@@ -438,7 +441,7 @@ namespace Vim25Api
 				case "ComputeResource datastore": return Mors(Stores().Where(d => n.Children.Any(c => d.MountOn((HostNode)c) != null)));
 				case "HostSystem datastore": return Mors(Stores().Where(d => d.MountOn(h) != null));
 				case "HostSystem vm": return Mors(Vms().Where(v => v.Host == h));
-				case "HostSystem runtime": return new HostRuntimeInfo { connectionState = HostSystemConnectionState.connected, powerState = HostSystemPowerState.poweredOn };
+				case "HostSystem runtime": return new HostRuntimeInfo { connectionState = h.Connected ? HostSystemConnectionState.connected : HostSystemConnectionState.disconnected, powerState = HostSystemPowerState.poweredOn };
 				case "HostSystem summary.config.product.version": return h.Version;
 				case "HostSystem config.storageDevice": return StorageInfo(h);
 				case "HostSystem config.storageDevice.multipathInfo": return StorageInfo(h).multipathInfo;

@@ -187,9 +187,9 @@ namespace Vim25Api
 			});
 		}
 
-		static void CheckHba(string device, bool iscsiOnly)
+		static void CheckHba(HostNode h, string device, bool iscsiOnly)
 		{
-			if (device != Inventory.SwHba && (iscsiOnly || device != Inventory.LocalHba))
+			if (!(device == Inventory.SwHba && h.Iscsi) && (iscsiOnly || device != Inventory.LocalHba))
 				throw Inventory.Fault("NotFound", "adapter " + device);
 		}
 
@@ -198,7 +198,7 @@ namespace Vim25Api
 			Call(inv =>
 			{
 				HostNode h = inv.HostOf(_this, "HostStorageSystem");
-				CheckHba(hbaDevice, false);
+				CheckHba(h, hbaDevice, false);
 				inv.Rescan(h);
 			});
 		}
@@ -208,7 +208,7 @@ namespace Vim25Api
 			Call(inv =>
 			{
 				HostNode h = inv.HostOf(_this, "HostStorageSystem");
-				CheckHba(iScsiHbaDevice, true);
+				CheckHba(h, iScsiHbaDevice, true);
 				foreach (HostInternetScsiHbaStaticTarget t in targets)
 				{
 					int port = t.port == 0 ? 3260 : t.port;
@@ -223,7 +223,7 @@ namespace Vim25Api
 			Call(inv =>
 			{
 				HostNode h = inv.HostOf(_this, "HostStorageSystem");
-				CheckHba(iScsiHbaDevice, true);
+				CheckHba(h, iScsiHbaDevice, true);
 				foreach (HostInternetScsiHbaStaticTarget t in targets)
 					h.Targets.RemoveAll(x => x.address == t.address && x.iScsiName == t.iScsiName && (t.port == 0 || x.port == t.port));
 			});

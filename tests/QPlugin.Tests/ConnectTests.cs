@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
 using VpxClientCommon.WizardFramework;
@@ -92,10 +93,10 @@ namespace ZENRATEC.VSClient.Tests
 		/// back and rewrites the settings file without the appliance, as both outlive the test (the
 		/// map list stays bound to the first server's id, so a host-mode run would add its ids to it).
 		/// </summary>
-		static void WithAppliance(string name, string apiType, Action<VIApp, Nas, ApplianceServer> test)
+		static void WithAppliance(string name, string apiType, Action<VIApp, Nas, ApplianceServer> test, string inventory = null)
 		{
 			ApplianceServer appliance = Harness.StartAppliance();
-			VIApp app = Harness.LoadPlugin(name, apiType, apiType == "HostAgent" ? "6.0" : "5.5");
+			VIApp app = Harness.LoadPlugin(name, apiType, apiType == "HostAgent" ? "6.0" : "5.5", inventory);
 			List<PluginCtrl.DsMap> maps = PluginCtrl.GetInstance().DsMapList.ToList();
 			try
 			{
@@ -161,6 +162,74 @@ namespace ZENRATEC.VSClient.Tests
 				Assert.Contains(Host(esx3).FirstIscsiHba.configuredStaticTarget, t => t.iScsiName == iqn);
 				Assert.True(PluginCtrl.GetInstance().GetDatastore("cvc").IsMountedOnHost(Host(esx3)));
 			});
+		}
+
+		static XElement NewHost(string name, string attribute)
+		{
+			return new XElement("host", new XAttribute("name", name), new XAttribute("ip", "10.0.0.15"), new XAttribute(attribute, "false"));
+		}
+
+		[Fact]
+		public void AHostThatIsNotConnectedIsNotOfferedAndItsOwnMenuRefusesIt()
+		{
+			const string esx5 = "esx5.lab.local";
+			WithAppliance("connect-down", "VirtualCenter", (app, nas, appliance) =>
+			{
+				string[] hosts = null;
+				bool nextEnabled = true;
+				ToolStripMenuItem fromDc = Harness.MenuItem(app, "InventoryMenus.Datacenter", Harness.Mor(app, "Datacenter", "datacenter-2", "DC1"), "Mount Datastore to Hosts");
+				Harness.RunWizard(() => { fromDc.PerformClick(); return true; }, w =>
+				{
+					ListBox list = Harness.Find<ListBox>(w, "lbHostList");
+					Assert.True(Harness.WaitFor(() => !Harness.Find<PictureBox>(w, "mWait").Visible && list.Items.Count > 0));
+					hosts = list.Items.Cast<object>().Select(i => i.ToString()).ToArray();
+					w.PressCancel();
+				});
+				ToolStripMenuItem fromHost = Harness.MenuItem(app, "InventoryMenus.HostSystem", MorOf(app, Host(esx5)), "Mount Datastore");
+				var texts = Harness.AnswerMessages(() => Harness.RunWizard(() => { fromHost.PerformClick(); return true; }, w =>
+				{
+					// Polled from the wizard's own loop: the page shows the box as the wizard opens.
+					var poll = new Timer { Interval = 50 };
+					poll.Tick += delegate
+					{
+						if (Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm" && f.Visible))
+							return;
+						poll.Stop();
+						nextEnabled = w.NextEnabled;
+						w.PressCancel();
+					};
+					poll.Start();
+				}));
+
+				Assert.Contains(Esx1, hosts);
+				Assert.DoesNotContain(esx5, hosts);
+				Assert.Equal("Host is not connected", texts.Single());
+				Assert.False(nextEnabled);
+			}, Harness.Inventory("connect-down", NewHost(esx5, "connected")));
+		}
+
+		[Fact]
+		public void AnIscsiDatastoreOnAHostWithoutAnIscsiAdapterFindsNoHba()
+		{
+			const string esx5 = "esx5.lab.local";
+			WithAppliance("connect-nohba", "VirtualCenter", (app, nas, appliance) =>
+			{
+				UnmountedIscsi(nas, "cnohba");
+				string[] hbas = null;
+				bool nextEnabled = true;
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.HostSystem", MorOf(app, Host(esx5)), "Mount Datastore");
+				Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
+				{
+					Pick(w, "lbDsList", "cnohba");
+					Assert.True(Harness.Next(w));
+					hbas = Harness.Find<GroupBox>(w, "gpBoxIniaiators").Controls.OfType<ComboBox>().Single().Items.Cast<object>().Select(i => i.ToString()).ToArray();
+					nextEnabled = w.NextEnabled;
+					w.PressCancel();
+				});
+
+				Assert.Equal(new[] { "Cannot find any HBAs!" }, hbas);
+				Assert.False(nextEnabled);
+			}, Harness.Inventory("connect-nohba", NewHost(esx5, "iscsi")));
 		}
 	}
 }

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
 using VpxClientCommon.WizardFramework;
@@ -55,6 +57,17 @@ namespace ZENRATEC.VSClient.Tests
 			PluginCtrl.GetInstance().ClearDsCache();
 			PluginCtrl.GetInstance().DsMapList.Clear();
 			return app;
+		}
+
+		/// <summary>The stand-in's inventory.xml with more elements in its datacenter, as a new file.</summary>
+		public static string Inventory(string name, params XElement[] more)
+		{
+			string dir = Path.GetDirectoryName(new Uri(typeof(Vim25Api.VimService).Assembly.CodeBase).LocalPath);
+			XElement doc = XElement.Load(Path.Combine(dir, "inventory.xml"));
+			doc.Element("datacenter").Add(more);
+			string file = Path.Combine(Path.GetTempPath(), name + ".xml");
+			doc.Save(file);
+			return file;
 		}
 
 		/// <summary>Registers the appliance stand-in with the plug-in, as Add does.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Windows.Forms;
@@ -60,17 +59,6 @@ namespace ZENRATEC.VSClient.Tests
 					Assert.NotNull(hs.CreateIscsiDatastore(ds, iqn));
 			}
 			return iqn;
-		}
-
-		/// <summary>The stand-in's inventory.xml with more elements in its datacenter, as a new file.</summary>
-		static string Inventory(string name, params XElement[] more)
-		{
-			string dir = Path.GetDirectoryName(new Uri(typeof(Vim25Api.VimService).Assembly.CodeBase).LocalPath);
-			XElement doc = XElement.Load(Path.Combine(dir, "inventory.xml"));
-			doc.Element("datacenter").Add(more);
-			string file = Path.Combine(Path.GetTempPath(), name + ".xml");
-			doc.Save(file);
-			return file;
 		}
 
 		[Fact]
@@ -202,7 +190,7 @@ namespace ZENRATEC.VSClient.Tests
 			ApplianceServer server = Harness.StartAppliance();
 			try
 			{
-				VIApp app = Harness.LoadPlugin("unmount-vm-rule", inventory: Inventory("unmount-vm-rule",
+				VIApp app = Harness.LoadPlugin("unmount-vm-rule", inventory: Harness.Inventory("unmount-vm-rule",
 					new XElement("vm", new XAttribute("name", "app01"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance iscsi-appliance"))));
 				Harness.AddAppliance(server);
 				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
@@ -237,7 +225,9 @@ namespace ZENRATEC.VSClient.Tests
 			ApplianceServer server = Harness.StartAppliance();
 			try
 			{
-				VIApp app = Harness.LoadPlugin("unmount-menu");
+				VIApp app = Harness.LoadPlugin("unmount-menu", inventory: Harness.Inventory("unmount-menu",
+					new XElement("nfs", new XAttribute("name", "nfs-down"), new XAttribute("remoteHost", "127.0.0.1"), new XAttribute("remotePath", "/Down"),
+						new XAttribute("hosts", "esx3.lab.local"), new XAttribute("accessible", "false"))));
 				Harness.AddAppliance(server);
 				Extension ext = app.GetExtensions("InventoryMenus.Datastore")[0];
 				ext.RaiseActivated();
@@ -247,6 +237,8 @@ namespace ZENRATEC.VSClient.Tests
 				Assert.False(menu.Available);
 				ext.RaiseContextChanged(Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"));
 				Assert.True(menu.Available);
+				ext.RaiseContextChanged(Harness.Mor(app, "Datastore", PluginCtrl.GetInstance().VsUtil.GetMor("Datastore", "nfs-down").Value, "nfs-down"));
+				Assert.False(menu.Available);
 			}
 			finally { Harness.Stop(server); }
 		}
@@ -299,7 +291,7 @@ namespace ZENRATEC.VSClient.Tests
 			ApplianceServer server = Harness.StartAppliance();
 			try
 			{
-				VIApp app = Harness.LoadPlugin("unmount-vm-stays", inventory: Inventory("unmount-vm-stays",
+				VIApp app = Harness.LoadPlugin("unmount-vm-stays", inventory: Harness.Inventory("unmount-vm-stays",
 					new XElement("vm", new XAttribute("name", "app02"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance"),
 						new XAttribute("power", "poweredOn"), new XAttribute("tools", "false"))));
 				Harness.AddAppliance(server);
