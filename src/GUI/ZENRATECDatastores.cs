@@ -119,8 +119,8 @@ namespace ZENRATEC.VSClient.GUI
 
         /// <summary>
         /// This menu is attached to lveOfflineDS. It is cancelled when nothing is selected, while a
-        /// reload is running, or when the row's type is "iSCSI". Rows added from DsMapList carry no
-        /// Type, so they never match "iSCSI".
+        /// reload is running, or when the row's type is "iSCSI". Rows added from DsMapList carry
+        /// the map's type string.
         /// </summary>
         private void cmsLveOnlineDS_Opening(object sender, CancelEventArgs e)
         {
@@ -415,7 +415,7 @@ namespace ZENRATEC.VSClient.GUI
                                 lvItem.Tag = item;
                                 DatastoreLabel dl = new DatastoreLabel();
                                 dl.UID = ds.DsUID;
-
+                                dl.Type = ds.DsTypeSting;
                                 item.Tag = dl;
 
                                 lveOfflineDS.Items.Add(lvItem);

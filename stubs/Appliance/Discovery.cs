@@ -26,11 +26,10 @@ namespace ApplianceStandIn
 
         public void Start()
         {
-            // Bound to the broadcast address of the listen address's /24 (on Linux a socket bound
-            // there still receives the broadcast), so a client on the same host keeps its own
+            // Bound to 255.255.255.255, where the plug-in sends its request (on Linux a socket
+            // bound there receives that broadcast), so a client on the same host keeps its own
             // <address>:8097. The reply is sent from a socket bound to the listen address.
-            var b = _address.GetAddressBytes();
-            var bind = _address.Equals(IPAddress.Any) ? IPAddress.Any : new IPAddress(new byte[] { b[0], b[1], b[2], 255 });
+            var bind = _address.Equals(IPAddress.Any) ? IPAddress.Any : IPAddress.Broadcast;
             if (Environment.OSVersion.Platform != PlatformID.Unix) bind = _address;
             _socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
