@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -29,12 +29,14 @@ namespace ZENRATEC.VSClient.Tests
 			ServicePointManager.DefaultConnectionLimit = 50;
 		}
 
-		public static ApplianceServer StartAppliance(string model = "TS-1253U", string fw = "4.2.0")
+		public static ApplianceServer StartAppliance(string model = "TS-1253U", string fw = "4.2.0", Action<ApplianceOptions> options = null)
 		{
-			var server = new ApplianceServer(new ApplianceOptions
+			var o = new ApplianceOptions
 			{
 				Port = ApplianceOptions.FreePort(), Model = model, Firmware = fw, Password = Password
-			});
+			};
+			if (options != null) options(o);
+			var server = new ApplianceServer(o);
 			server.Start();
 			return server;
 		}
@@ -131,6 +133,48 @@ namespace ZENRATEC.VSClient.Tests
 			return menu.DropDownItems.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == text);
 		}
 
+		/// Answers the forms the code opens (modal ones included): every 50 ms each visible open
+		/// form not answered yet is passed to <paramref name="answer"/> on the UI thread, which
+		/// returns true once it has dealt with it. Stop the returned timer when done.
+		/// </summary>
+		public static Timer Answer(Func<Form, bool> answer)
+		{
+			var done = new HashSet<Form>();
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+					if (form.Visible && !done.Contains(form) && answer(form))
+						done.Add(form);
+			};
+			timer.Start();
+			return timer;
+		}
+
+		/// <summary>The text of a message box form (Mono's MessageBoxForm), or null for another form.</summary>
+		public static string MessageText(Form form)
+		{
+			FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+			return text == null ? null : (string)text.GetValue(form);
+		}
+
+		/// <summary>
+		/// Fills Mono's open/save file dialog form with a file name and presses its Open/Save
+		/// button (Mono's timer does not tick again inside its own tick); false for another form.
+		/// </summary>
+		public static bool AnswerFileDialog(Form form, string path)
+		{
+			FileDialog dialog = form.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+				.Select(f => f.GetValue(form) as FileDialog).FirstOrDefault(d => d != null);
+			if (dialog == null)
+				return false;
+			Field<ComboBox>(dialog, "fileNameComboBox", typeof(FileDialog)).Text = path;
+			Button button = Field<Button>(dialog, "openSaveButton", typeof(FileDialog));
+			// Later, so that a message box it opens is answered by the next tick.
+			form.BeginInvoke((Action)button.PerformClick);
+			return true;
+		}
+
 		/// <summary>Pumps the UI thread until <paramref name="done"/> holds; false after the timeout.</summary>
 		public static bool WaitFor(Func<bool> done, int timeoutMs = 15000)
 		{
@@ -172,9 +216,7 @@ namespace ZENRATEC.VSClient.Tests
 				{
 					if (!closing.Add(box))
 						continue;
-					// Mono's message box keeps its text in a private field.
-					var field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-					lock (texts) texts.Add(field == null ? box.Text : (string)field.GetValue(box));
+					lock (texts) texts.Add(MessageText(box) ?? box.Text);
 					box.BeginInvoke((Action)box.Close);
 				}
 			};
@@ -182,6 +224,18 @@ namespace ZENRATEC.VSClient.Tests
 			try { body(); }
 			finally { timer.Stop(); }
 			return texts;
+		}
+
+		/// <summary>A private field of the plug-in's forms and views.</summary>
+		public static T Field<T>(object target, string name, Type type = null)
+		{
+			return (T)(type ?? target.GetType()).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+		}
+
+		/// <summary>Calls a private handler of the plug-in's forms and views, as its control would.</summary>
+		public static object Call(object target, string name, params object[] args)
+		{
+			return target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(target, args);
 		}
 
 		/// <summary>Stops the appliance after the plug-in forgot it (else the settings write asks it).</summary>
