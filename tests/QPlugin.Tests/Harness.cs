@@ -168,6 +168,8 @@ namespace ZENRATEC.VSClient.Tests
 				.Select(f => f.GetValue(form) as FileDialog).FirstOrDefault(d => d != null);
 			if (dialog == null)
 				return false;
+			// Mono's dialog refuses a name while its folder, by default the Desktop, does not exist.
+			Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Desktop"));
 			Field<ComboBox>(dialog, "fileNameComboBox", typeof(FileDialog)).Text = path;
 			Button button = Field<Button>(dialog, "openSaveButton", typeof(FileDialog));
 			// Later, so that a message box it opens is answered by the next tick.
