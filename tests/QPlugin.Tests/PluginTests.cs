@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
 using Xunit;
 using ZENRATEC.VSClient.GUI;
@@ -25,6 +26,49 @@ namespace ZENRATEC.VSClient.Tests
 			view.RaiseActivated();
 			Assert.IsType<MainView>(view.Content);
 			Assert.NotNull(PluginCtrl.GetInstance().VsUtil.FindExtension("com.zenratec.taskExtension.key"));
+		}
+
+		/// <summary>The client's panel that holds the view; the view reads the object shown from it.</summary>
+		class ViewHost : Panel
+		{
+			public VirtualInfrastructure.ManagedObject ManagedObject { get; set; }
+		}
+
+		[Fact]
+		public void DatastoreViewListsWhatTheSelectedHostOrClusterMounts()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				VIApp app = Harness.LoadPlugin("view-scope");
+				Harness.AddAppliance(server);
+				Extension ext = app.GetExtensions("InventoryView.HostSystem")[0];
+				ext.RaiseActivated();
+				var host = new ViewHost { Dock = DockStyle.Fill };
+				host.Controls.Add((MainView)ext.Content);
+				var form = new Form();
+				form.Controls.Add(host);
+				form.Show();
+				var datastores = Harness.Field<ZENRATECDatastores>(ext.Content, "_datastores");
+				ListView online = Harness.Field<ListView>(datastores, "lveOnlineDS"), offline = Harness.Field<ListView>(datastores, "lveOfflineDS");
+				System.Func<string, string, string[]> show = (type, id) =>
+				{
+					host.ManagedObject = new VirtualInfrastructure.ManagedObject { WsdlTypeName = type, Id = id };
+					ext.RaiseContextChanged(new ManagedObjectReference(type, id));
+					Assert.True(Harness.WaitFor(() => Harness.Field<object>(datastores, "_bgWorkReload") == null));
+					return online.Items.Cast<ListViewItem>().Select(r => r.SubItems[0].Text).OrderBy(n => n).ToArray();
+				};
+
+				Assert.Equal(new[] { "iscsi-appliance", "nfs-appliance" }, show("ClusterComputeResource", "domain-c4"));
+				Assert.Empty(show("HostSystem", "host-8"));	// esx3 mounts neither
+				PluginCtrl.GetInstance().VsUtil.CreateHostSystem(new Vim25Api.ManagedObjectReference { type = "HostSystem", Value = "host-5" })
+					.UnmountVmfsVolume(PluginCtrl.GetInstance().GetDatastore("iscsi-appliance"));	// from esx1 only
+				PluginCtrl.GetInstance().AddDsMap(new PluginCtrl.NfsDsMap("gone-uid", "gone-nfs", "/gone", "127.0.0.1"));
+				Assert.Equal(new[] { "nfs-appliance" }, show("HostSystem", "host-5"));
+				Assert.Equal(new[] { "gone-nfs" }, offline.Items.Cast<ListViewItem>().Select(r => r.SubItems[0].Text));
+				form.Close();
+			}
+			finally { Harness.Stop(server); }
 		}
 
 		[Fact]
