@@ -44,7 +44,7 @@ namespace ZENRATEC.VSClient.Tests
 				Harness.RunWizard(() => { item.PerformClick(); return true; }, w => { _wizard = (CreateDsWizard)w; fill(w); });
 				Assert.True(Harness.WaitFor(() => !_wizard.IsRunning(), 20000), "the create wizard did not finish");
 				// Read at once: test runs in other work trees on this machine write the same file.
-				_settings = File.ReadAllText(SettingsFile);
+				_settings = File.Exists(SettingsFile) ? File.ReadAllText(SettingsFile) : "";	// not there until a first write
 			}));
 		}
 
