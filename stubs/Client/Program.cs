@@ -37,6 +37,8 @@ namespace Client
                 try { plugin.Unload(); }
                 catch (Exception e) { Console.Error.WriteLine("Unload: " + e); }
             };
+            // As a host does: an error in a plug-in's handler is shown, not fatal.
+            Application.ThreadException += delegate (object s, System.Threading.ThreadExceptionEventArgs e) { MessageBox.Show(window, e.Exception.Message); };
             Application.Run(window);
             return 0;
         }
