@@ -16,7 +16,6 @@ namespace ZENRATEC.VSClient.Tests
 	/// <summary>The create-datastore wizards, started from the inventory menus, against the stand-ins.</summary>
 	public class CreateTests
 	{
-		static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "QSVCPlugin", "QVSCPlugin.xml");
 
 		ApplianceServer _server;
 		VIApp _app;
@@ -44,7 +43,7 @@ namespace ZENRATEC.VSClient.Tests
 				Harness.RunWizard(() => { item.PerformClick(); return true; }, w => { _wizard = (CreateDsWizard)w; fill(w); });
 				Assert.True(Harness.WaitFor(() => !_wizard.IsRunning(), 20000), "the create wizard did not finish");
 				// Read at once: test runs in other work trees on this machine write the same file.
-				_settings = File.Exists(SettingsFile) ? File.ReadAllText(SettingsFile) : "";	// not there until a first write
+				_settings = File.Exists(Harness.SettingsFile) ? File.ReadAllText(Harness.SettingsFile) : "";	// not there until a first write
 			}));
 		}
 

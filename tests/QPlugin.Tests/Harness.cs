@@ -24,6 +24,9 @@ namespace ZENRATEC.VSClient.Tests
 	{
 		public const string Password = "secret";
 
+		/// <summary>The plug-in's settings file under Mono (its common application-data folder).</summary>
+		public static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "QSVCPlugin", "QVSCPlugin.xml");
+
 		static Harness()
 		{
 			ServicePointManager.DefaultConnectionLimit = 50;

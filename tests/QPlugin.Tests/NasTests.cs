@@ -11,22 +11,7 @@ namespace ZENRATEC.VSClient.Tests
 	/// </summary>
 	public class NasTests
 	{
-		static NasTests()
-		{
-			ServicePointManager.DefaultConnectionLimit = 50;
-		}
-
-		static ApplianceServer StartAppliance(string model = "TS-1253U", string fw = "4.2.0")
-		{
-			var server = new ApplianceServer(new ApplianceOptions
-			{
-				Port = ApplianceOptions.FreePort(), Model = model, Firmware = fw, Password = "secret"
-			});
-			server.Start();
-			return server;
-		}
-
-		static Nas Connect(ApplianceServer server, string password = "secret")
+		static Nas Connect(ApplianceServer server, string password = Harness.Password)
 		{
 			var nas = new Nas("127.0.0.1", server.Port, NasUtil.PROTOCOL_TYPE.HTTP, "admin", password);
 			nas.NfsSecurityEnabled = true;
@@ -37,7 +22,7 @@ namespace ZENRATEC.VSClient.Tests
 		[Fact]
 		public void AddingAnApplianceLogsInAndIsSupported()
 		{
-			var server = StartAppliance();
+			var server = Harness.StartAppliance();
 			try
 			{
 				var nas = Connect(server);
@@ -52,7 +37,7 @@ namespace ZENRATEC.VSClient.Tests
 		[Fact]
 		public void WrongPasswordIsRefused()
 		{
-			var server = StartAppliance();
+			var server = Harness.StartAppliance();
 			try
 			{
 				var nas = Connect(server, "wrong");
@@ -65,7 +50,7 @@ namespace ZENRATEC.VSClient.Tests
 		[Fact]
 		public void SystemInformationAndCapacity()
 		{
-			var server = StartAppliance();
+			var server = Harness.StartAppliance();
 			try
 			{
 				var nas = Connect(server);
@@ -85,7 +70,7 @@ namespace ZENRATEC.VSClient.Tests
 		[InlineData("ES1640dc", "1.1.3", "NasUtilEsV113")]
 		public void SubclassFollowsModelAndFirmware(string model, string fw, string expected)
 		{
-			var server = StartAppliance(model, fw);
+			var server = Harness.StartAppliance(model, fw);
 			try
 			{
 				Assert.Equal(expected, Connect(server).Util.GetType().Name);
@@ -96,7 +81,7 @@ namespace ZENRATEC.VSClient.Tests
 		[Fact]
 		public void NfsShareIsCreatedGivenAnAclAndRemoved()
 		{
-			var server = StartAppliance();
+			var server = Harness.StartAppliance();
 			try
 			{
 				var nas = Connect(server);
@@ -120,7 +105,7 @@ namespace ZENRATEC.VSClient.Tests
 		[Fact]
 		public void IscsiTargetAndLunAreCreatedGivenAnAclAndRemoved()
 		{
-			var server = StartAppliance();
+			var server = Harness.StartAppliance();
 			try
 			{
 				var nas = Connect(server);

@@ -75,7 +75,7 @@ namespace ZENRATEC.VSClient.Tests
 		public void UnloadWritesTheSettingsFile()
 		{
 			Harness.LoadPlugin("unload");
-			string path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "QSVCPlugin", "QVSCPlugin.xml");
+			string path = Harness.SettingsFile;
 			File.Delete(path);
 
 			new QPlugin().Unload();

@@ -17,7 +17,6 @@ namespace ZENRATEC.VSClient.Tests
 	/// <summary>The jobs of the plug-in's view: the Storages list and the Datastores list.</summary>
 	public class ViewTests
 	{
-		static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "QSVCPlugin", "QVSCPlugin.xml");
 
 		/// <summary>The text the plug-in's string table gives a key.</summary>
 		static string S(string key)
@@ -109,7 +108,7 @@ namespace ZENRATEC.VSClient.Tests
 
 				Assert.Empty(messages);
 				Nas nas = PluginCtrl.GetInstance().NasList.Single();
-				Assert.Contains(nas.SerialNumber, File.ReadAllText(SettingsFile));
+				Assert.Contains(nas.SerialNumber, File.ReadAllText(Harness.SettingsFile));
 				Assert.Equal("127.0.0.1", Rows(view).Items[0].SubItems[1].Text);
 				Assert.Contains("NFS", Rows(view).Items[0].SubItems[6].Text);
 				Assert.True(Fresh(server).NfsProtocolEnabled);
@@ -166,7 +165,7 @@ namespace ZENRATEC.VSClient.Tests
 				timer.Stop();
 
 				Assert.False(nas.NfsSecurityEnabled);
-				Assert.Contains("<NfsSecurityEnabled><![CDATA[no]]>", File.ReadAllText(SettingsFile));
+				Assert.Contains("<NfsSecurityEnabled><![CDATA[no]]>", File.ReadAllText(Harness.SettingsFile));
 			}
 			finally { Harness.Stop(server); }
 		}
@@ -193,7 +192,7 @@ namespace ZENRATEC.VSClient.Tests
 				Assert.Equal(new[] { S("MAIN_APP_MSG_confirm_remove") }, asked);
 				Assert.Empty(Rows(view).Items);
 				Assert.Empty(PluginCtrl.GetInstance().NasList);
-				Assert.DoesNotContain(serial, File.ReadAllText(SettingsFile));
+				Assert.DoesNotContain(serial, File.ReadAllText(Harness.SettingsFile));
 			}
 			finally { Harness.Stop(server); }
 		}
@@ -354,8 +353,8 @@ namespace ZENRATEC.VSClient.Tests
 			Harness.Call(view, "tsmiForget_Click", null, EventArgs.Empty);
 
 			Assert.DoesNotContain(ctrl.DsMapList, m => m.DsUID == "gone-nfs");
-			Assert.DoesNotContain("gone-nfs", File.ReadAllText(SettingsFile));
-			Assert.Contains("gone-lun", File.ReadAllText(SettingsFile));
+			Assert.DoesNotContain("gone-nfs", File.ReadAllText(Harness.SettingsFile));
+			Assert.Contains("gone-lun", File.ReadAllText(Harness.SettingsFile));
 		}
 
 		/// <summary>
