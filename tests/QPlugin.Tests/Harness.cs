@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
 using VpxClientCommon.WizardFramework;
+using Xunit;
 using ZENRATEC.VSClient.Util.Controller;
 using ZENRATEC.VSClient.Util.NAS;
 
@@ -56,6 +57,17 @@ namespace ZENRATEC.VSClient.Tests
 			// As in a new client process: the client helper keeps the first app it is given, and
 			// the controller binds its datastore map list once to the first server.
 			ZENRATEC.VSClient.Util.VSphere.VscUtil.Destory();
+			// Mono posts every WinForms callback, BackgroundWorker completions among them, to one
+			// control made on the first thread that used WinForms. xunit may run a later test class
+			// on another pool thread, where those callbacks would never arrive; a client has one UI
+			// thread, so the control is made again on this one.
+			FieldInfo invoke = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+			if (invoke != null && ((Control)invoke.GetValue(null)).InvokeRequired)
+			{
+				var control = new Control();
+				control.CreateControl();
+				invoke.SetValue(null, control);
+			}
 			typeof(PluginCtrl).GetField("_dsMapList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(PluginCtrl.GetInstance(), null);
 			new QPlugin().Load(app);
 			PluginCtrl.GetInstance().ClearNasList();
@@ -98,24 +110,22 @@ namespace ZENRATEC.VSClient.Tests
 
 		/// <summary>
 		/// Runs a modal wizard: <paramref name="drive"/> is called on the UI thread once the
-		/// wizard shows, to fill its pages and press its buttons. Returns what run returned.
+		/// wizard shows, to fill its pages and press its buttons. Returns what run returned; fails
+		/// as <see cref="Answer"/> does when the wizard is still open after 60 s.
 		/// </summary>
 		public static bool RunWizard(Func<bool> run, Action<TocWizard> drive)
 		{
 			Exception error = null;
-			var timer = new Timer { Interval = 50 };
-			timer.Tick += delegate
+			bool result = false;
+			Answer(f =>
 			{
-				TocWizard wizard = Application.OpenForms.OfType<TocWizard>().FirstOrDefault(w => w.Visible);
+				var wizard = f as TocWizard;
 				if (wizard == null)
-					return;
-				timer.Stop();
+					return false;
 				try { drive(wizard); }
 				catch (Exception e) { error = e; wizard.Close(); }
-			};
-			timer.Start();
-			bool result = run();
-			timer.Stop();
+				return true;
+			}, () => result = run());
 			if (error != null)
 				throw new Exception("driving the wizard failed", error);
 			return result;
@@ -136,22 +146,30 @@ namespace ZENRATEC.VSClient.Tests
 			return menu.DropDownItems.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == text);
 		}
 
-		/// Answers the forms the code opens (modal ones included): every 50 ms each visible open
-		/// form not answered yet is passed to <paramref name="answer"/> on the UI thread, which
-		/// returns true once it has dealt with it. Stop the returned timer when done.
+		/// <summary>
+		/// Runs <paramref name="body"/>, which opens forms (modal ones included), while every 50 ms
+		/// each visible form it opened and not answered yet is passed to <paramref name="answer"/> on
+		/// the UI thread, which returns true once it has dealt with it. Forms still open after 60 s
+		/// are closed and the test fails, so that a modal loop that never ends does not stop the run.
 		/// </summary>
-		public static Timer Answer(Func<Form, bool> answer)
+		public static void Answer(Func<Form, bool> answer, Action body)
 		{
 			var done = new HashSet<Form>();
+			List<Form> before = Application.OpenForms.Cast<Form>().ToList();
+			var clock = Stopwatch.StartNew();
+			bool late = false;
 			var timer = new Timer { Interval = 50 };
 			timer.Tick += delegate
 			{
-				foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-					if (form.Visible && !done.Contains(form) && answer(form))
+				foreach (Form form in Application.OpenForms.Cast<Form>().Except(before).ToList())
+					if (clock.ElapsedMilliseconds > 60000) { late = true; form.BeginInvoke((Action)form.Close); }
+					else if (form.Visible && !done.Contains(form) && answer(form))
 						done.Add(form);
 			};
 			timer.Start();
-			return timer;
+			try { body(); }
+			finally { timer.Stop(); }
+			Assert.False(late, "forms still open after 60 s were closed");
 		}
 
 		/// <summary>The text of a message box form (Mono's MessageBoxForm), or null for another form.</summary>

@@ -38,6 +38,7 @@ namespace ZENRATEC.VSClient.Tests
 		public void DatastoreViewListsWhatTheSelectedHostOrClusterMounts()
 		{
 			ApplianceServer server = Harness.StartAppliance();
+			var form = new Form();
 			try
 			{
 				VIApp app = Harness.LoadPlugin("view-scope");
@@ -46,7 +47,6 @@ namespace ZENRATEC.VSClient.Tests
 				ext.RaiseActivated();
 				var host = new ViewHost { Dock = DockStyle.Fill };
 				host.Controls.Add((MainView)ext.Content);
-				var form = new Form();
 				form.Controls.Add(host);
 				form.Show();
 				var datastores = Harness.Field<ZENRATECDatastores>(ext.Content, "_datastores");
@@ -66,9 +66,8 @@ namespace ZENRATEC.VSClient.Tests
 				PluginCtrl.GetInstance().AddDsMap(new PluginCtrl.NfsDsMap("gone-uid", "gone-nfs", "/gone", "127.0.0.1"));
 				Assert.Equal(new[] { "nfs-appliance" }, show("HostSystem", "host-5"));
 				Assert.Equal(new[] { "gone-nfs" }, offline.Items.Cast<ListViewItem>().Select(r => r.SubItems[0].Text));
-				form.Close();
 			}
-			finally { Harness.Stop(server); }
+			finally { form.Close(); Harness.Stop(server); }
 		}
 
 		[Fact]

@@ -15,8 +15,15 @@ using ZENRATEC.VSClient.Util.NAS;
 namespace ZENRATEC.VSClient.Tests
 {
 	/// <summary>The jobs of the plug-in's view: the Storages list and the Datastores list.</summary>
-	public class ViewTests
+	public class ViewTests : IDisposable
 	{
+		/// <summary>Closes the forms the test opened, also when one of its waits ran out.</summary>
+		public void Dispose()
+		{
+			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+				if (form.InvokeRequired) form.BeginInvoke((Action)form.Close);
+				else form.Close();
+		}
 
 		/// <summary>The text the plug-in's string table gives a key.</summary>
 		static string S(string key)
@@ -60,7 +67,7 @@ namespace ZENRATEC.VSClient.Tests
 		{
 			var messages = new List<string>();
 			AddNas dialog = null;
-			Timer timer = Harness.Answer(f =>
+			Harness.Answer(f =>
 			{
 				string text = Harness.MessageText(f);
 				if (text != null) { messages.Add(text); f.Close(); return true; }
@@ -74,9 +81,7 @@ namespace ZENRATEC.VSClient.Tests
 				}
 				if (f == dialog) { if (messages.Count > 0) f.Close(); return messages.Count > 0; }
 				return other != null && other(f);
-			});
-			Harness.Call(view, "lleAddNAS_LinkClicked", null, null);
-			timer.Stop();
+			}, () => Harness.Call(view, "lleAddNAS_LinkClicked", null, null));
 			return messages;
 		}
 
@@ -153,16 +158,14 @@ namespace ZENRATEC.VSClient.Tests
 			{
 				ZENRATECStorages view = ShowAppliance(server);
 				Nas nas = PluginCtrl.GetInstance().NasList.Single();
-				Timer timer = Harness.Answer(f =>
+				Harness.Answer(f =>
 				{
 					if (!(f is AddNas)) return false;
 					Harness.Field<TextBox>(f, "txtPassword").Text = Harness.Password;
 					Harness.Field<CheckBox>(f, "chkNfsSecurity").Checked = false;
 					Later(f, () => Harness.Field<Button>(f, "AddButton").PerformClick());
 					return true;
-				});
-				Harness.Call(view, "tsmiSetCredentials_Click", null, EventArgs.Empty);
-				timer.Stop();
+				}, () => Harness.Call(view, "tsmiSetCredentials_Click", null, EventArgs.Empty));
 
 				Assert.False(nas.NfsSecurityEnabled);
 				Assert.Contains("<NfsSecurityEnabled><![CDATA[no]]>", File.ReadAllText(Harness.SettingsFile));
@@ -179,15 +182,13 @@ namespace ZENRATEC.VSClient.Tests
 				ZENRATECStorages view = ShowAppliance(server);
 				string serial = PluginCtrl.GetInstance().NasList.Single().SerialNumber;
 				var asked = new List<string>();
-				Timer timer = Harness.Answer(f =>
+				Harness.Answer(f =>
 				{
 					if (Harness.MessageText(f) == null) return false;
 					asked.Add(Harness.MessageText(f));
 					f.DialogResult = DialogResult.Yes;
 					return true;
-				});
-				Harness.Call(view, "tsmiRemove_Click", null, EventArgs.Empty);
-				timer.Stop();
+				}, () => Harness.Call(view, "tsmiRemove_Click", null, EventArgs.Empty));
 
 				Assert.Equal(new[] { S("MAIN_APP_MSG_confirm_remove") }, asked);
 				Assert.Empty(Rows(view).Items);
@@ -224,7 +225,7 @@ namespace ZENRATEC.VSClient.Tests
 			{
 				Environment.CurrentDirectory = cwd;
 				Harness.Stop(server);
-				Directory.Delete(dir, true);
+				if (Directory.Exists(dir)) Directory.Delete(dir, true);
 			}
 		}
 
@@ -236,9 +237,7 @@ namespace ZENRATEC.VSClient.Tests
 			{
 				ZENRATECStorages view = ShowAppliance(server);
 				Assert.DoesNotContain("iSCSI", Rows(view).Items[0].SubItems[6].Text);
-				Timer timer = Harness.Answer(f => TickAndOk(f, "chkIscsiEnabled"));
-				Harness.Call(view, "tsmiProtocols_Click", null, EventArgs.Empty);
-				timer.Stop();
+				Harness.Answer(f => TickAndOk(f, "chkIscsiEnabled"), () => Harness.Call(view, "tsmiProtocols_Click", null, EventArgs.Empty));
 
 				Assert.True(Fresh(server).IscsiProtocolEnabled);
 				Assert.Contains("iSCSI", Rows(view).Items[0].SubItems[6].Text);
@@ -249,14 +248,12 @@ namespace ZENRATEC.VSClient.Tests
 		static List<string> RunFileLink(ZENRATECStorages view, string link, string path)
 		{
 			var messages = new List<string>();
-			Timer timer = Harness.Answer(f =>
+			Harness.Answer(f =>
 			{
 				string text = Harness.MessageText(f);
 				if (text != null) { messages.Add(text); f.Close(); return true; }
 				return Harness.AnswerFileDialog(f, path);
-			});
-			Harness.Call(view, link, null, null);
-			timer.Stop();
+			}, () => Harness.Call(view, link, null, null));
 			return messages;
 		}
 
@@ -426,7 +423,7 @@ namespace ZENRATEC.VSClient.Tests
 
 	/// <summary>
 	/// Run by the scan test inside its client namespace: opens AddNas, presses Scan, picks the
-	/// first appliance FormScan lists and prints the address AddNas then shows. Gives up after 15 s.
+	/// first appliance FormScan lists and prints the address AddNas then shows. Gives up after 60 s.
 	/// </summary>
 	static class ScanDriver
 	{
@@ -435,7 +432,7 @@ namespace ZENRATEC.VSClient.Tests
 		{
 			if (args.Length != 1 || args[0] != "scan") return 2;
 			var add = new AddNas(null);
-			Timer timer = Harness.Answer(f =>
+			Harness.Answer(f =>
 			{
 				if (f is AddNas) { f.BeginInvoke((Action)(() => Harness.Call(f, "btnScan_Click", null, EventArgs.Empty))); return true; }
 				DataGridView grid = f is FormScan ? Harness.Field<DataGridView>(f, "dataGridView_SCAN_NAS") : null;
@@ -444,12 +441,7 @@ namespace ZENRATEC.VSClient.Tests
 				Harness.Call(f, "dataGridView_SCAN_NAS_CellMouseClick", grid, new DataGridViewCellMouseEventArgs(0, 0, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
 				add.BeginInvoke((Action)add.Close);
 				return true;
-			});
-			var limit = new Timer { Interval = 15000 };
-			limit.Tick += delegate { Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close()); };
-			limit.Start();
-			add.ShowDialog();
-			timer.Stop();
+			}, () => add.ShowDialog());
 			Console.WriteLine(Harness.Field<ComboBox>(add, "txtNasServerComboBox").Text);
 			return 0;
 		}
