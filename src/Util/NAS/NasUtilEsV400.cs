@@ -81,18 +81,26 @@ namespace ZENRATEC.VSClient.Util.NAS
                     xmlReader_TargetList.ReadToNextSibling("targetName");
                     share.TargetName = xmlReader_TargetList.ReadString();
                     xmlReader_TargetList.ReadToNextSibling("targetIQN");
+                    // The attribute must be read while the reader is on the element, because
+                    // ReadString moves past it.
+                    share.TargetIqn_active = xmlReader_TargetList.GetAttribute("active");
                     share.TargetIqn = xmlReader_TargetList.ReadString();
                     xmlReader_TargetList.ReadToNextSibling("targetIQN_scb");
+                    share.TargetIqn_scb_active = xmlReader_TargetList.GetAttribute("active");
                     share.TargetIqn_scb = xmlReader_TargetList.ReadString();
                     xmlReader_TargetList.ReadToNextSibling("targetAlias");
                     share.TargetAlias = xmlReader_TargetList.ReadString();
                     xmlReader_TargetList.ReadToNextSibling("targetStatus");
                     share.TargetStatus = xmlReader_TargetList.ReadString();
-                    share.TargetOwner = xmlReader_TargetList.ReadToNextSibling("target_owner") ? xmlReader_TargetList.ReadString() : "";
+                    // target_owner, where the appliance sends it, comes next. The reader then stands
+                    // on its end, on targetLUNList or on the end of targetInfo.
+                    xmlReader_TargetList.Read();
+                    xmlReader_TargetList.MoveToContent();
+                    share.TargetOwner = xmlReader_TargetList.Name == "target_owner" ? xmlReader_TargetList.ReadString() : "";
 
                     //get LunList
                     List<string> targetLunList = new List<string>();
-                    if (xmlReader_TargetList.ReadToNextSibling("targetLUNList"))
+                    if (xmlReader_TargetList.IsStartElement("targetLUNList") || xmlReader_TargetList.Name == "target_owner" && xmlReader_TargetList.ReadToNextSibling("targetLUNList"))
                     {
                         // This takes its subtree from the outer reader rather than from the
                         // target-list reader. Both share one underlying position, so it still

@@ -190,7 +190,15 @@ namespace ZENRATEC.VSClient.Util.NAS
             get;
             set;
         }
+        public string TargetIqn_active {
+            get;
+            set;
+        }
         public string TargetIqn_scb {
+            get;
+            set;
+        }
+        public string TargetIqn_scb_active {
             get;
             set;
         }
