@@ -16,8 +16,8 @@ namespace ApplianceStandIn
         {
             get
             {
-                var l = new List<Nic> { new Nic { Id = 0, Name = "Ethernet 1", Slot = 0, Mac = "00:08:9B:00:00:01" } };
-                if (_o.IsEs) l.Add(new Nic { Id = 1, Name = "Ethernet 2", Slot = 1, Mac = "00:08:9B:00:00:02" });
+                var l = new List<Nic> { new Nic { Id = 0, Name = "Ethernet 1", Slot = 0, Mac = "02:00:00:00:00:01" } };
+                if (_o.IsEs) l.Add(new Nic { Id = 1, Name = "Ethernet 2", Slot = 1, Mac = "02:00:00:00:00:02" });
                 return l;
             }
         }
@@ -351,7 +351,7 @@ namespace ApplianceStandIn
                 foreach (var l in _s.Luns)
                 {
                     x.O("LUNInfo").E("LUNIndex", l.Index).E("LUNName", l.Name).E("LUNPath", l.Path).E("LUNCapacity", l.CapacityGB + " GB")
-                     .E("LUNStatus", 2).E("LUNThinAllocate", l.Thin ? 1 : 0).E("LUNNAA", "6e843b6" + l.Index.ToString("x25"))
+                     .E("LUNStatus", 2).E("LUNThinAllocate", l.Thin ? 1 : 0).E("LUNNAA", "6000000" + l.Index.ToString("x25"))
                      .E("poolID", l.PoolId).E("volno", l.VolNo).E("VolumeBase", l.FileIO ? "no" : "yes").O("LUNTargetList");
                     foreach (var t in l.Targets) x.O("row").E("targetIndex", t).C("row");
                     x.C("LUNTargetList").C("LUNInfo");

@@ -14,7 +14,7 @@ namespace ApplianceStandIn
     {
         public int Port = 8080;
         public string Address = "127.0.0.1";
-        public string Model = "TS-1253U";
+        public string Model = "TS-0000U";
         public string InternalModel = null;
         public string Firmware = "4.2.0";
         public string User = "admin";

@@ -27,7 +27,7 @@ namespace ZENRATEC.VSClient.Tests
 		/// Clicks the create item of the object's inventory menu with the appliance registered;
 		/// <paramref name="fill"/> drives the pages. Message boxes are answered and kept in _messages.
 		/// </summary>
-		void Create(string point, string type, string name, Action<TocWizard> fill, string model = "TS-1253U", Action<Util.NAS.Nas> setup = null)
+		void Create(string point, string type, string name, Action<TocWizard> fill, string model = "TS-0000U", Action<Util.NAS.Nas> setup = null)
 		{
 			_server = Harness.StartAppliance(model);
 			_app = Harness.LoadPlugin("create-" + Guid.NewGuid().ToString("N"));
@@ -156,6 +156,9 @@ namespace ZENRATEC.VSClient.Tests
 				});
 				AssertCreated("lun-block", "esx3.lab.local");
 				Assert.Contains("iqn.1998-01.local.hypervisor:esx3-5b3c7a23", _server.TargetInitiators(target));
+				Util.NAS.Nas nas = PluginCtrl.GetInstance().NasList[0];
+				nas.ClearCache();
+				Assert.Single(nas.GetIscsiShare(nas.GetTargetIqn(target, 0)).LunList);
 				VsUtil vs = PluginCtrl.GetInstance().VsUtil;
 				var paths = (Vim25Api.HostMultipathInfo)vs.GetDynamicProperty(vs.GetMor("HostSystem", "esx3.lab.local"), "config.storageDevice.multipathInfo");
 				Assert.Single(paths.lun, l => l.path.Any(p => p.name.Contains(target)) && l.policy is Vim25Api.HostMultipathInfoFixedLogicalUnitPolicy);
@@ -226,7 +229,7 @@ namespace ZENRATEC.VSClient.Tests
 					Assert.True(Harness.WaitFor(() => Harness.Find<ComboBox>(w.CurrentPage, "cbIscsiVolume").Text == "No available pool!"));
 					Assert.False(w.NextEnabled);
 					w.PressCancel();
-				}, "ES1640dc", nas =>
+				}, "ES0000", nas =>
 				{
 					nas.InitUtil();
 					Assert.NotNull(nas.Util.CreateIscsiLun("fill", nas.IscsiPoolList.First(p => p.PoolOwner == "SCA"), "4096", false, "-1", 0, 0, 0));

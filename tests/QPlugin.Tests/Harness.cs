@@ -33,7 +33,7 @@ namespace ZENRATEC.VSClient.Tests
 			ServicePointManager.DefaultConnectionLimit = 50;
 		}
 
-		public static ApplianceServer StartAppliance(string model = "TS-1253U", string fw = "4.2.0", Action<ApplianceOptions> options = null)
+		public static ApplianceServer StartAppliance(string model = "TS-0000U", string fw = "4.2.0", Action<ApplianceOptions> options = null)
 		{
 			var o = new ApplianceOptions
 			{

@@ -73,13 +73,19 @@ namespace ZENRATEC.VSClient.Tests
 		[Fact]
 		public void UnloadWritesTheSettingsFile()
 		{
-			Harness.LoadPlugin("unload");
-			string path = Harness.SettingsFile;
-			File.Delete(path);
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				Harness.LoadPlugin("unload");
+				string serial = Harness.AddAppliance(server).SerialNumber;
+				string path = Harness.SettingsFile;
+				File.Delete(path);
 
-			new QPlugin().Unload();
+				new QPlugin().Unload();
 
-			Assert.Contains("<", File.ReadAllText(path));
+				Assert.Contains(serial, File.ReadAllText(path));
+			}
+			finally { Harness.Stop(server); }
 		}
 	}
 }

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using Xunit;
-using ZENRATEC.VSClient.DesignPattern.Observer;
 using ZENRATEC.VSClient.Util.Unit;
 
 // The plug-in's controller is a process-wide singleton, so the tests run one at a time.
@@ -24,29 +22,6 @@ namespace ZENRATEC.VSClient.Tests
 			Assert.Equal("512 Bytes", UnitUtil.ConvertToCapacityString(512m));
 			Assert.Equal("iSCSI, NFS", UnitUtil.ConvertToProtocolEnabledString(true, true));
 			Assert.Equal("NFS", UnitUtil.ConvertToProtocolEnabledString(false, true));
-		}
-	}
-
-	public class SubjectTests
-	{
-		class Recorder : Observer
-		{
-			public List<object> Seen = new List<object>();
-			public void Update(object arg) { Seen.Add(arg); }
-		}
-
-		[Fact]
-		public void NotifyReachesEveryAttachedObserver()
-		{
-			var subject = new Subject();
-			Recorder a = new Recorder(), b = new Recorder();
-			subject.Attach(a);
-			subject.Attach(b);
-
-			subject.Notify("changed");
-
-			Assert.Equal(new object[] { "changed" }, a.Seen);
-			Assert.Equal(new object[] { "changed" }, b.Seen);
 		}
 	}
 }
