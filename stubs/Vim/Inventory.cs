@@ -456,7 +456,8 @@ namespace Vim25Api
 					return new DatastoreSummary { name = ds.Name, url = Url(ds), capacity = ds.Capacity, freeSpace = ds.Free, accessible = ds.Mounts.Any(m => Accessible(ds, m)), type = ds.Nfs ? "NFS" : "VMFS" };
 				case "Datastore host":
 					return ds.Mounts.Select(m => new DatastoreHostMount { key = m.Host.Mor, mountInfo = new HostMountInfo { mounted = m.Mounted, accessible = Accessible(ds, m) } }).ToArray();
-				case "Datastore vm": return Mors(Vms().Where(v => v.Datastores.Contains(ds)));
+				case "Datastore vm":	// as the server, an empty array property comes back unset
+					return Vms().Any(v => v.Datastores.Contains(ds)) ? Mors(Vms().Where(v => v.Datastores.Contains(ds))) : null;
 				case "Datastore info":
 					if (ds.Nfs)
 						return new NasDatastoreInfo { nas = new HostNasVolume { remoteHost = ds.RemoteHost, remotePath = ds.RemotePath } };

@@ -114,6 +114,45 @@ namespace ZENRATEC.VSClient.Tests
 		}
 
 		[Fact]
+		public void OlderServerNfsUidIsHostAndWholeExportPath()
+		{
+			VsUtil vs = VsUtil.CreateInstance("https://vc.test/sdk?apiType=VirtualCenter&apiVersion=4.1&test=uid", Session);
+			var uids = vs.GetDatastoreList().Select(d => d.UID).ToList();
+			Assert.Contains("127.0.0.1:/NFSShare", uids);
+			Assert.Contains("10.0.0.50:/export/iso", uids);
+		}
+
+		[Fact]
+		public void VirtualMachineLookupsFindNothingWithoutFailing()
+		{
+			VsUtil vs = VsUtil.CreateInstance(Url + "&test=novm", Session);
+			VsHostSystem hs = vs.GetHostSystemList().First();
+			VsDatastore empty = vs.CreateDatastore(hs.CreateNfsDatastore("nfs-empty", "10.0.0.60", "/export/empty"));
+			Assert.Empty(empty.ConnectedVirtualMachineList);
+			Assert.Empty(empty.PoweredOnVirtualMachineList);
+
+			VsDatastore ds = vs.GetDatastoreList().First(d => d.Name == "nfs-appliance");
+			Assert.False(ds.ConnectedVirtualMachineList.Single().RevertToSnapshot("none", true));
+		}
+
+		[Fact]
+		public void IscsiLookupsPassOverAHostWithoutTheDisk()
+		{
+			VsUtil vs = VsUtil.CreateInstance(Url + "&test=nodisk", Session);
+			VsDatastore ds = vs.GetDatastoreList().First(d => d.Name == "iscsi-appliance");
+			VsHostSystem esx3 = vs.GetHostSystemList().Single(h => h.Name == "esx3.lab.local");
+			Assert.Empty(ds.getRemoteIscsiTargetIqnByHost(esx3));
+			Assert.Empty(esx3.GetIscsiInitiatorIQN(ds));
+			esx3.RescanIscsiHba(ds);
+
+			// esx1 loses its target, so only esx2 still sees the disk; neither has a preferred path
+			VsHostSystem esx1 = ds.MountedHostList.First();
+			esx1.RemoveInternetScsiStaticTargets(ds);
+			esx1.RescanIscsiHba(ds);
+			Assert.Null(vs.CreateDatastore(ds.VimMor).getPreferedTarget());
+		}
+
+		[Fact]
 		public void TaskExtensionReplacesAnOlderOne()
 		{
 			const string key = "com.zenratec.taskExtension.key";

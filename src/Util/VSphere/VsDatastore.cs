@@ -328,14 +328,14 @@ namespace ZENRATEC.VSClient.Util.VSphere
             foreach (VsHostSystem hs in hostlist)
             {
                 // GetRemoteIscsiByNaa returns null rather than an empty list when nothing matches,
-                // so a host without that disk throws here.
-                foreach (VsRemoteIscsi iScsi in hs.GetRemoteIscsiByNaa(ScsiDiskNames[0]))
+                // so a host without that disk is passed over.
+                foreach (VsRemoteIscsi iScsi in hs.GetRemoteIscsiByNaa(ScsiDiskNames[0]) ?? new List<VsRemoteIscsi>())
                 {
                     string lunId = hs.GetLunId(iScsi.RemoteHost, iScsi.TargetIQN);
-                    // One unresolved LUN ends the whole search with null, without trying the
-                    // remaining hosts.
+                    // An unresolved LUN is passed over, and the search goes on with the next
+                    // target and the remaining hosts.
                     if (lunId == null)
-                        return null;
+                        continue;
                     vsiTarget = hs.getPreferedTarget(lunId);
                     if (vsiTarget != null)
                         return vsiTarget;
@@ -360,7 +360,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
             foreach (VsRemoteNas rn in this.RemoteNasList)
             {
                 VsRemoteIscsi ri = rn as VsRemoteIscsi;
-                foreach (VsRemoteIscsi iScsi in hs.GetRemoteIscsiByNaa(ScsiDiskNames[0]))
+                foreach (VsRemoteIscsi iScsi in hs.GetRemoteIscsiByNaa(ScsiDiskNames[0]) ?? new List<VsRemoteIscsi>())
                 {
                     // Each IQN is kept only if this host also reaches the datastore's first disk
                     // through that same target; duplicates are skipped.

@@ -141,8 +141,8 @@ namespace ZENRATEC.VSClient.Util.VSphere
 
             if (vsRemoteIscsis.Count == 0)
             {
-                // An empty match becomes null, so callers that loop over the result throw when the
-                // host has no target for that disk.
+                // An empty match becomes null, so callers test for null, or loop over an empty list
+                // in its place, when the host has no target for that disk.
                 return null;
             }
 
@@ -382,7 +382,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
                 // Only rescan those who are used by the ds
                 List<VsRemoteIscsi> vris = this.GetRemoteIscsiByNaa(naa);
 
-                foreach (VsRemoteIscsi vri in vris)
+                foreach (VsRemoteIscsi vri in vris ?? new List<VsRemoteIscsi>())
                 {
                     Vim25Api.HostInternetScsiHba hiHba = this.GetIscsiHba(vri.InitiatorIQN);
                     // Each adapter is rescanned once, even when it serves several targets or disks
@@ -416,7 +416,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
             foreach (string naa in ds.ScsiDiskNames)
             {
                 List<VsRemoteIscsi> rses = GetRemoteIscsiByNaa(naa);
-                foreach (VsRemoteIscsi rs in rses)
+                foreach (VsRemoteIscsi rs in rses ?? new List<VsRemoteIscsi>())
                 {
                     AddInternetScsiStaticTargets(rs.RemoteHost, rs.RemotePort, rs.TargetIQN, rs.InitiatorIQN);
                 }
@@ -456,7 +456,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
                 string activeDevice = null;
                 List<VsRemoteIscsi> rrList = this.GetRemoteIscsiByNaa(naa);
 
-                foreach (VsRemoteIscsi rr in rrList)
+                foreach (VsRemoteIscsi rr in rrList ?? new List<VsRemoteIscsi>())
                 {
                     Vim25Api.HostInternetScsiHba iHba = GetIscsiHba(rr.InitiatorIQN);
                     Vim25Api.HostInternetScsiHbaStaticTarget siTarget = new Vim25Api.HostInternetScsiHbaStaticTarget();
@@ -524,7 +524,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
             {
                 List<VsRemoteIscsi> lis = GetRemoteIscsiByNaa(naa);
 
-                foreach (VsRemoteIscsi li in lis)
+                foreach (VsRemoteIscsi li in lis ?? new List<VsRemoteIscsi>())
                 {
                     initiatorIqns.Add(li.InitiatorIQN);
                 }
@@ -535,8 +535,8 @@ namespace ZENRATEC.VSClient.Util.VSphere
         public string GetIscsiInitiatorIQN(string iscsiDiskname)
         {
             List<VsRemoteIscsi> lis = GetRemoteIscsiByNaa(iscsiDiskname);
-            // Uses the first matching target only.
-            return (lis[0]).InitiatorIQN;
+            // Uses the first matching target only; null when the host has none for that disk.
+            return lis == null ? null : (lis[0]).InitiatorIQN;
         }
 
         public bool rescanHbaUntilPathActive(string targetIp, string targetIqn, string initiatorIqn)

@@ -285,7 +285,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
         #region Help functions
 
         //if not wait this task, maybe cause there is much task or task not finish, following task will operator error but web dialogue still return success.
-        public bool WaitTask(Vim25Api.ManagedObjectReference taskMor)
+        public bool WaitTask(Vim25Api.ManagedObjectReference taskMor, int retries = 3)
         {
             try
             {
@@ -300,9 +300,12 @@ namespace ZENRATEC.VSClient.Util.VSphere
             catch (NullReferenceException nfe)
             {
                 Console.WriteLine(nfe.Message);
-                // A NullReferenceException makes this retry recursively with no limit, so a null
-                // that keeps recurring can end in a stack overflow.
-                return WaitTask(taskMor);
+                // A NullReferenceException is retried a few times; one that keeps recurring ends
+                // the wait as failed.
+                if (retries > 0)
+                {
+                    return WaitTask(taskMor, retries - 1);
+                }
             }
             catch (Exception e)
             {

@@ -337,6 +337,10 @@ namespace ZENRATEC.VSClient.Util.VSphere
         {
             // When several snapshots share the name, the one with the newest createTime is used.
             Vim25Api.ManagedObjectReference snapshotMor = GetLatestSnapshot(snapshotName);
+            if (snapshotMor == null)
+            {
+                return false;
+            }
             return RevertToSnapshot(snapshotMor, suppressPowerOn);
         }
 

@@ -80,7 +80,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V41v
 
         protected string GetNfsUidFromUrl(string url)
         {
-            System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(url, @"^netfs://(?<remoteHost>.+)/(?<remoteShare>.+)/$");
+            System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(url, @"^netfs://(?<remoteHost>[^/]+)/(?<remoteShare>.+)/$");
             if (matchs.Count == 0) return null;
             return matchs[0].Groups["remoteHost"].Value + ":" + matchs[0].Groups["remoteShare"].Value;
         }

@@ -64,7 +64,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
 
                 Vim25Api.ManagedObjectReference[] vmMors = (Vim25Api.ManagedObjectReference[])_vsUtil.GetDynamicProperty(_vimMor, "vm");
 
-                foreach (Vim25Api.ManagedObjectReference vmMor in vmMors)
+                foreach (Vim25Api.ManagedObjectReference vmMor in vmMors ?? new Vim25Api.ManagedObjectReference[0])
                 {
                     VsVirtualMachine vmMo = (VsVirtualMachine)_vsUtil.CreatVirtualMachine(vmMor);
 
@@ -96,7 +96,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
                 
                 Vim25Api.ManagedObjectReference[] vmMors = (Vim25Api.ManagedObjectReference[])_vsUtil.GetDynamicProperty(_vimMor, "vm");
 
-                foreach (Vim25Api.ManagedObjectReference vmMor in vmMors)
+                foreach (Vim25Api.ManagedObjectReference vmMor in vmMors ?? new Vim25Api.ManagedObjectReference[0])
                 {
                     VsVirtualMachine vmMo = (VsVirtualMachine)_vsUtil.CreatVirtualMachine(vmMor);
 
