@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using Xunit;
 using ZENRATEC.VSClient.Util.Unit;
 
@@ -22,6 +24,15 @@ namespace ZENRATEC.VSClient.Tests
 			Assert.Equal("512 Bytes", UnitUtil.ConvertToCapacityString(512m));
 			Assert.Equal("iSCSI, NFS", UnitUtil.ConvertToProtocolEnabledString(true, true));
 			Assert.Equal("NFS", UnitUtil.ConvertToProtocolEnabledString(false, true));
+		}
+
+		[Fact]
+		public void ByteTextReadsADotAsTheDecimalPointInAnyCulture()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try { Assert.Equal("1536.0", UnitUtil.FormatToByte("1.5 KB")); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
 		}
 	}
 }
