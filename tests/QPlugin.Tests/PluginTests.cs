@@ -87,5 +87,31 @@ namespace ZENRATEC.VSClient.Tests
 			}
 			finally { Harness.Stop(server); }
 		}
+
+		[Fact]
+		public void SettingsKeepAnNfsPortAndOutliveAnImportThatFails()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			string file = Path.Combine(Path.GetTempPath(), "broken-" + server.Port + ".xml");
+			try
+			{
+				Harness.LoadPlugin("settings");
+				PluginCtrl ctrl = PluginCtrl.GetInstance();
+				string serial = Harness.AddAppliance(server).SerialNumber;
+				ctrl.AddDsMap(new PluginCtrl.NfsDsMap("nfs-uid", "nfs", "/share", "127.0.0.1", 2050));
+				ctrl.WriteToDatabase();
+				ctrl.ReadFromDatabase();
+				Assert.Equal(2050, ctrl.DsMapList.Single(m => m.DsUID == "nfs-uid").NasPort);
+
+				// A hand-edited copy whose appliance port is not a number.
+				File.WriteAllText(file, File.ReadAllText(Harness.SettingsFile).Replace("[" + server.Port + "]", "[x]"));
+				Harness.Answer(f => { if (Harness.MessageText(f) == null) return Harness.AnswerFileDialog(f, file); f.Close(); return true; },
+					() => Assert.False(ctrl.ImportDatabase()));
+				Assert.Equal(serial, ctrl.NasList.Single().SerialNumber);
+				ctrl.WriteToDatabase();
+				Assert.Contains("nfs-uid", File.ReadAllText(Harness.SettingsFile));
+			}
+			finally { Harness.Stop(server); File.Delete(file); }
+		}
 	}
 }

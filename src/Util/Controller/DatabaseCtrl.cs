@@ -375,6 +375,7 @@ namespace ZENRATEC.VSClient.Util.Controller
             catch (Exception ex)
             {
                 Console.WriteLine("WriteToDatabase e:" + ex.ToString());
+                throw;
             }
         }
 
@@ -461,7 +462,7 @@ namespace ZENRATEC.VSClient.Util.Controller
                         {
                             dsSubtree.ReadToNextSibling("RemotePath");
                             String remotePath = dsSubtree.ReadString();
-                            insertDsMap = new PluginCtrl.NfsDsMap(dsUid, dsName, remotePath, nasServer, 2049);
+                            insertDsMap = new PluginCtrl.NfsDsMap(dsUid, dsName, remotePath, nasServer, nasPort);
                         }
                         else if (dsTypeString == "iSCSI")
                         {

@@ -62,7 +62,9 @@ namespace ZENRATEC.VSClient.Util.Controller {
                 return;
             }
 
-            XmlWriter writer = XmlWriter.Create(DbFilePath, _xmlSettings);
+            // Written in memory first, so that a failure part way leaves the file as it was.
+            MemoryStream stream = new MemoryStream();
+            XmlWriter writer = XmlWriter.Create(stream, _xmlSettings);
             try
             {
                 WriteDatabaseTo(writer);
@@ -70,11 +72,13 @@ namespace ZENRATEC.VSClient.Util.Controller {
             catch (System.Exception e)
             {
                 Console.WriteLine("WriteToDatabase e:" + e.ToString());
+                return;
             }
             finally
             {
                 writer.Close();
             }
+            File.WriteAllBytes(DbFilePath, stream.ToArray());
         }
 
 		public override void ExportDatabase()
@@ -165,6 +169,11 @@ namespace ZENRATEC.VSClient.Util.Controller {
                     }
                     catch
                     {
+                        // Put back the saved settings that the import had begun to replace.
+                        if (File.Exists(DbFilePath))
+                        {
+                            ReadFromDatabase();
+                        }
                         MessageBox.Show(StringTable.GetString("MAIN_APP_MSG_import_fail"));
                     }
                     finally
@@ -419,7 +428,7 @@ namespace ZENRATEC.VSClient.Util.Controller {
                         dsListReader.ReadToNextSibling("RemotePath");
                         String remotePath = dsListReader.ReadString();
 
-                        dsMap = new PluginCtrl.NfsDsMap(datastoreUID, datastoreName, remotePath, nasServer, 2049);
+                        dsMap = new PluginCtrl.NfsDsMap(datastoreUID, datastoreName, remotePath, nasServer, nasPort);
                     }
                     else if (datastoreType == "iSCSI")
                     {

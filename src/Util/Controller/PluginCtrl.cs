@@ -413,8 +413,9 @@ namespace ZENRATEC.VSClient.Util.Controller
 
         private List<DsMap> _dsMapList = null;
         /// <summary>
-        /// Bound lazily to the current VsUtil.UID on first access and kept after that, so a later
-        /// InitVSphere with a different UID still returns the first instance's list.
+        /// Bound lazily to the current VsUtil.UID on first access and kept while DsMapDic holds it
+        /// (a settings read clears DsMapDic and binds it again), so a later InitVSphere with a
+        /// different UID still returns the first instance's list.
         /// </summary>
         public List<DsMap> DsMapList
         {
@@ -422,7 +423,7 @@ namespace ZENRATEC.VSClient.Util.Controller
             {
                 lock (_initLock)
                 {
-                    if (_dsMapList == null)
+                    if (_dsMapList == null || !_dsMapDic.ContainsValue(_dsMapList))
                     {
                         if (DsMapDic.ContainsKey(VsUtil.UID))
                         {
