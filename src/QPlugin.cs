@@ -66,8 +66,7 @@ namespace ZENRATEC.VSClient
 				ci = System.Threading.Thread.CurrentThread.CurrentUICulture;//default:which the user currently use
 				PluginCtrl.GetInstance().DbCtrl.Language = ci.Name;
 			}
-			// StringTable.Init ignores its first two arguments and always loads this same resource
-			// base name from the executing assembly, so changing them here has no effect.
+			// The strings come from this resource base name in this assembly.
 			StringTable.Init("ZENRATEC.VSClient.Resource.Language.Strings", Assembly.GetExecutingAssembly(), ci);
 			
 			//////////

@@ -12,7 +12,7 @@ namespace ZENRATEC.VSClient.Strings {
 		}
 
 		public static void Init(string baseName, Assembly assembly, CultureInfo ci) {
-			_rm = new ResourceManager("ZENRATEC.VSClient.Resource.Language.Strings", Assembly.GetExecutingAssembly());
+			_rm = new ResourceManager(baseName, assembly);
 			_ci = ci;
 		}
 
