@@ -243,6 +243,7 @@ namespace ZENRATEC.VSClient.Util.Controller
             {
                 // block current thread up to 5 min for waiting ZENRATEC NAS response
                 resetEvent.WaitOne(300 * 1000);// 300 seconds
+                resetEvent.Close();
             }
 
             return bContain;
