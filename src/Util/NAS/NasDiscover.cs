@@ -441,7 +441,10 @@ namespace ZENRATEC.VSClient.Util.NAS
 
                 // Clearing before receiving keeps devices from an earlier scan from being filtered
                 // out as duplicates.
-                _sConfigList.Clear();
+                lock (_sConfigList)
+                {
+                    _sConfigList.Clear();
+                }
                 while (Enable)
                 {
                     // The Poll timeout is in microseconds, so this loop keeps cycling while no

@@ -104,7 +104,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     ni.trunkPortStatus = 1;
 
                     sub.ReadToFollowing("macAddress");
-                    xmlReader.ReadString();
+                    sub.ReadString();
 
                     //If SlotID equals 1, it is SCB.
                     ni.ControllerName = DEFAULT_CONTROLLER;

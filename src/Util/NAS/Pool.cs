@@ -356,7 +356,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // ordinally, such as "7" or "20", gives Unknow; anything below, such as
                     // another negative code, gives Error.
                     default:
-                        if (StatusString.CompareTo("0") >= 0)
+                        if (String.CompareOrdinal(StatusString, "0") >= 0)
                             break;
                         return NasUtil.NAS_STATUS.Error;
                 }
