@@ -291,8 +291,8 @@ namespace ApplianceStandIn
                 List<string> list;
                 if (r.Has("host_name"))
                 {
-                    // ES form: repeated host_name keys; "all" (also the doubled "host_name=all") opens the share.
-                    list = r.All("host_name").Select(h => h.Substring(h.LastIndexOf('=') + 1)).SelectMany(Split).ToList();
+                    // ES form: repeated host_name keys; "all" opens the share.
+                    list = r.All("host_name").SelectMany(Split).ToList();
                     if (list.Contains("all")) list.Clear();
                 }
                 else

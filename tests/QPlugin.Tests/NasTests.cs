@@ -63,5 +63,41 @@ namespace ZENRATEC.VSClient.Tests
 			}
 			finally { server.Stop(); }
 		}
+
+		[Theory]
+		[InlineData("1.1.1")]
+		[InlineData("4.0.0")]
+		public void EsFamilies(string fw)
+		{
+			var server = Harness.StartAppliance("ES0000", fw);
+			try
+			{
+				var nas = Connect(server);
+				var util = (NasUtilBasic)nas.Util;
+				Assert.NotNull(util.GetVolsInfo(new object[] { 1 }, false));
+				nas.SessionID = "expired";
+				Assert.NotNull(util.GetServiceBindingInfo());
+				nas.NfsSecurityEnabled = false;
+				Assert.True(nas.Util.CreateNfsShareOnPool("s1", "1", "10", true, 0, 0, 0));
+				Assert.True(nas.Util.SetNfsAcl("s1", new[] { "10.0.0.5" }));
+				Assert.Empty(server.NfsHosts("s1"));
+				server.Stop();
+				Assert.False(nas.Util.EnableNfs(5000));
+				if (fw == "1.1.1")
+					Assert.Null(util.GetVolsInfo(new object[] { 99 }));
+			}
+			finally { server.Stop(); }
+		}
+
+		[Fact]
+		public void LunListOfAnUnknownTargetIsEmpty()
+		{
+			var server = Harness.StartAppliance();
+			try
+			{
+				Assert.Empty(Connect(server).GetIscsiLunList("iqn.2004-04.com.zenratec:none"));
+			}
+			finally { server.Stop(); }
+		}
 	}
 }

@@ -616,8 +616,10 @@ namespace ZENRATEC.VSClient.Util.NAS
         {
             IscsiShare share = GetIscsiShare(targetIqn);
             List<IscsiLun> lunList = new List<IscsiLun>();
-            // share is null when GetIscsiShare finds neither IQN form, and this loop then throws.
+            // share is null when GetIscsiShare finds neither IQN form, and the list is then empty.
             // LUN indexes that have no entry in IscsiLunList are skipped.
+            if (share == null)
+                return lunList;
             foreach (string lunIndex in share.LunList)
             {
                 IscsiLun lun = IscsiLunList.Find(

@@ -20,6 +20,13 @@ namespace ZENRATEC.VSClient.Util.NAS
         private string[] serviceArray = {"Mircosoft Networking", "NFS Service", "FTP Service", "iSCSI Service", "TFTP Service", "NAS Web Management Interface",
                                          "SSH Service", "SNMP", "Rsync Server", "Snapsync Server", "System Server"};
 
+        /// <summary>
+        /// Set on this thread while a share creation is repeated after a re-login, so that it is
+        /// repeated only once.
+        /// </summary>
+        [ThreadStatic]
+        protected static bool _retryAfterLogin;
+
         public NasUtilEsV111(Nas nas)
             : base(nas)
         {
@@ -614,7 +621,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             try
             {
                 response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/net/networkRequest.cgi", "subfunc=nfs_srv&apply=1", "chk_nfsserver=1", timeout);
-                if (response == null) { return true; }
+                if (response == null) { return false; }
                 reader = XmlReader.Create(response.GetResponseStream());
 
                 reader.ReadToFollowing("authPassed");
@@ -722,9 +729,12 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retryAfterLogin && Login(DEFAULT_TIMEOUT))
                     {
-                        return CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);   
+                        _retryAfterLogin = true;
+                        bool created = CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
+                        _retryAfterLogin = false;
+                        return created;
                     }
                     
                     return false;
@@ -757,7 +767,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     // With NFS security off, the share is opened to every host and the host list
                     // is not consulted.
-                    ipsCmd = "host_name=all";
+                    ipsCmd = "all";
                 }
                 else
                 {                    
@@ -1306,6 +1316,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // Keys not in the cache are fetched fresh; their entries win over nothing,
                     // while cached ones are kept.
                     Dictionary<int, StructVolSummary> reQueryDic = this.GetVolsInfo(reQueryKeys.ToArray(), false, timeout);
+                    if (reQueryDic == null) { return null; }
                     foreach (KeyValuePair<int, StructVolSummary> v in reQueryDic)
                     {
                         if (!dic.ContainsKey(v.Key))
@@ -1691,11 +1702,11 @@ namespace ZENRATEC.VSClient.Util.NAS
                                     case "LUNTargetList":
                                         using (XmlReader subReader3 = subReader2.ReadSubtree())
                                         {
-                                            while (subReader2.ReadToFollowing("targetIndex"))
+                                            while (subReader3.ReadToFollowing("targetIndex"))
                                             {
                                                 // When a LUN maps to several targets, only the last
                                                 // targetIndex read is kept.
-                                                tmpLunInfo.mappedTargetIndex = int.Parse(subReader2.ReadString());
+                                                tmpLunInfo.mappedTargetIndex = int.Parse(subReader3.ReadString());
                                             }
                                         }
                                         break;
@@ -2020,7 +2031,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 int targetStatus = ((targetEnable) ? 0 : -1);
                 string postData = string.Format("bTargetDataDigest=1&bTargetHeaderDigest=1&targetAlias={0}&targetIndex={1}&targetName={2}&targetStatus={3}", targetAlias, targetIndex, targetName, targetStatus);
                 string cmdArgs = string.Format("func=edit_target", new object[0]);
-                response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/disk/iscsi_target_setting.cgi", postData, cmdArgs, timeout);
+                response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/disk/iscsi_target_setting.cgi", cmdArgs, postData, timeout);
                 if (response == null) { return false; }
                 reader = XmlReader.Create(response.GetResponseStream());
                 reader.ReadToFollowing("authPassed");

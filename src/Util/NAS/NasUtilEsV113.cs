@@ -158,16 +158,19 @@ namespace ZENRATEC.VSClient.Util.NAS
                 xmlReader = XmlReader.Create(resp.GetResponseStream());
                 xmlReader.ReadToFollowing("authPassed");
                 string authPassed = xmlReader.ReadString();
-                // An authPassed other than "1" means the session expired. After one successful
-                // login the call is repeated. Each retry needs another successful login, so a
-                // failed login ends the loop with false.
+                // An authPassed other than "1" means the session expired. After a successful
+                // login the call is repeated once; a failed login, or a repeat that is refused
+                // again, ends with false.
                 if (authPassed != "1")
                 {
                     resp.Close();
                     resp = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retryAfterLogin && Login(DEFAULT_TIMEOUT))
                     {
-                        return CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
+                        _retryAfterLogin = true;
+                        bool created = CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
+                        _retryAfterLogin = false;
+                        return created;
                     }
                     return false;
                 }

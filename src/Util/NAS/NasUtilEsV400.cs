@@ -25,6 +25,13 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// </summary>
         string[] serviceArray = {"Mircosoft Networking", "NFS Service",  "FTP Service", "iSCSI Service", "TFTP Service", "NAS Web Management Interface", "SSH Service",  "SNMP",  "Rsync Server",  "Snapsync Server",  "System Server" };
 
+        /// <summary>
+        /// Set on this thread while a share creation is repeated after a re-login, so that it is
+        /// repeated only once.
+        /// </summary>
+        [ThreadStatic]
+        static bool _retryAfterLogin;
+
         public NasUtilEsV400(Nas nas) : base (nas) { }
 
         /// <summary>
@@ -460,8 +467,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/net/networkRequest.cgi", "subfunc=nfs_srv&apply=1", "chk_nfsserver=1", timeout);
                 if (response == null)
                 {
-                    // A null response counts as success, unlike the other requests in this class.
-                    return true;
+                    return false;
                 }
 
                 xmlReader = XmlReader.Create(response.GetResponseStream());
@@ -592,10 +598,13 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retryAfterLogin && Login(DEFAULT_TIMEOUT))
                     {
                         // The retry keeps the caller's timeout rather than DEFAULT_TIMEOUT.
-                        return CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
+                        _retryAfterLogin = true;
+                        bool created = CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
+                        _retryAfterLogin = false;
+                        return created;
                     }
                     return false;
                 }
@@ -643,9 +652,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 // NFS Security Enabled ?
                 if (!_nas.NfsSecurityEnabled)
                 {
-                    // This already holds the "host_name=" key, which the format below prefixes
-                    // again.
-                    allHostNames = "host_name=all";
+                    allHostNames = "all";
                 }
                 else
                 {
@@ -1131,9 +1138,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
                     if (Login(DEFAULT_TIMEOUT))
                     {
-                        // The retried result is discarded, so this call still returns null after a
-                        // successful re-login.
-                        this.GetServiceBindingInfo(DEFAULT_TIMEOUT);
+                        return this.GetServiceBindingInfo(DEFAULT_TIMEOUT);
                     }
                     return null;
                 }
@@ -1237,10 +1242,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     "bTargetDataDigest=1&bTargetHeaderDigest=1&targetAlias={0}&" +
                     "targetIndex={1}&targetName={2}&" + "targetStatus={3}", targetAlias, targetIndex, targetName, enabled);
                 string Get_EnableTarget = "func=edit_target";
-                // The arguments here are body then query, the reverse of the order in
-                // CreateIscsiTarget. func=edit_target travels in the slot the other calls use for
-                // the query string.
-                response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/disk/iscsi_target_setting.cgi", POST_EnableTarget, Get_EnableTarget, timeout);
+                response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/disk/iscsi_target_setting.cgi", Get_EnableTarget, POST_EnableTarget, timeout);
                 if (response == null)
                 {
                     return false;

@@ -165,15 +165,18 @@ namespace ZENRATEC.VSClient.Util.NAS
                 xmlReader = XmlReader.Create(resp.GetResponseStream());
                 xmlReader.ReadToFollowing("authPassed");
                 string authPassed = xmlReader.ReadString();
-                // On lost authentication, log in and retry once per successful login. The retry
-                // keeps the caller's timeout.
+                // On lost authentication, log in and retry once. The retry keeps the caller's
+                // timeout.
                 if (authPassed != "1")
                 {
                     resp.Close();
                     resp = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retryAfterLogin && Login(DEFAULT_TIMEOUT))
                     {
-                        return CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
+                        _retryAfterLogin = true;
+                        bool created = CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
+                        _retryAfterLogin = false;
+                        return created;
                     }
                     return false;
                 }
