@@ -210,7 +210,7 @@ namespace Vim25Api
 							ds = NewVmfs(hosts[0], name, (string)el.Attribute("disk"), DefaultMajor);
 							break;
 						case "vm":
-							var vm = (VmNode)Add(new VmNode { Type = "VirtualMachine", Name = name, Host = hosts[0], Power = (VirtualMachinePowerState)Enum.Parse(typeof(VirtualMachinePowerState), (string)el.Attribute("power") ?? "poweredOff"), Tools = (bool?)el.Attribute("tools") ?? true }, dc, "vm-", false);
+							var vm = (VmNode)Add(new VmNode { Type = "VirtualMachine", Name = name, Host = hosts.FirstOrDefault(), Power = (VirtualMachinePowerState)Enum.Parse(typeof(VirtualMachinePowerState), (string)el.Attribute("power") ?? "poweredOff"), Tools = (bool?)el.Attribute("tools") ?? true }, dc, "vm-", false);
 							vm.Datastores = ((string)el.Attribute("datastore")).Split(' ').Select(d => Stores().First(s => s.Name == d)).ToList();
 							break;
 					}
@@ -462,7 +462,7 @@ namespace Vim25Api
 						return new NasDatastoreInfo { nas = new HostNasVolume { remoteHost = ds.RemoteHost, remotePath = ds.RemotePath } };
 					return new VmfsDatastoreInfo { vmfs = new HostVmfsVolume { majorVersion = ds.Major, extent = new[] { new HostScsiDiskPartition { diskName = ds.Disk } } } };
 				case "VirtualMachine runtime":
-					return new VirtualMachineRuntimeInfo { host = vm.Host.Mor, powerState = vm.Power, connectionState = vm.Connected ? VirtualMachineConnectionState.connected : VirtualMachineConnectionState.disconnected };
+					return new VirtualMachineRuntimeInfo { host = vm.Host == null ? null : vm.Host.Mor, powerState = vm.Power, connectionState = vm.Connected ? VirtualMachineConnectionState.connected : VirtualMachineConnectionState.disconnected };
 				case "VirtualMachine datastore": return Mors(vm.Datastores);
 				case "VirtualMachine snapshot": return vm.Snapshots.Count == 0 ? null : new VirtualMachineSnapshotInfo { rootSnapshotList = vm.Snapshots.ToArray() };
 				case "TaskManager recentTask": return Mors(all.OfType<TaskNode>());

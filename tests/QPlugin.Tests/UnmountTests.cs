@@ -184,6 +184,67 @@ namespace ZENRATEC.VSClient.Tests
 			finally { Harness.Stop(server); }
 		}
 
+		/// <summary>A host outside the cluster keeps the target, so only the cluster's hosts leave its ACL.</summary>
+		[Fact]
+		public void DestroyFromAClusterRemovesEachOfItsHostsFromTheTargetAcl()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				VIApp app = Harness.LoadPlugin("destroy-acl");
+				Nas nas = Harness.AddAppliance(server);
+				MakeIscsiDatastore(nas, "ds2003", "iscsi-acl", "esx1.lab.local", "esx2.lab.local", "esx3.lab.local");
+				PluginCtrl.GetInstance().DiscoverDatastores();
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Cluster", Harness.Mor(app, "ClusterComputeResource", "domain-c4", "Cluster1"), "Destroy Datastore");
+
+				Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
+				{
+					Assert.True(Harness.WaitFor(() => w.NextEnabled));
+					ComboBox cb = Harness.Find<ComboBox>(w, "cbDatastore");
+					cb.SelectedItem = cb.Items.Cast<object>().Single(o => o.ToString().StartsWith("iscsi-acl "));
+					for (int i = 0; i < 3; i++)
+						Assert.True(Harness.Next(w));
+				});
+				Assert.True(Harness.WaitFor(() => !PluginCtrl.GetInstance().DsMapList.Any(m => m.DsName == "iscsi-acl")));
+
+				Assert.Equal(new[] { Host("esx3.lab.local").FirstSwIscsiHba.iScsiName }, server.TargetInitiators("ds2003").Where(i => i.Contains("hypervisor")));
+			}
+			finally { Harness.Stop(server); }
+		}
+
+		[Fact]
+		public void AVmOnNoHostIsReportedAndKeepsNextDisabled()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				VIApp app = Harness.LoadPlugin("unmount-vm-nohost", inventory: Harness.Inventory("unmount-vm-nohost",
+					new XElement("vm", new XAttribute("name", "app03"), new XAttribute("datastore", "nfs-appliance"))));
+				Harness.AddAppliance(server);
+				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
+
+				bool nextEnabled = true;
+				var texts = Harness.AnswerMessages(() => Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
+				{
+					// Polled from the wizard's loop, as in the next test.
+					var poll = new System.Windows.Forms.Timer { Interval = 50 };
+					poll.Tick += delegate
+					{
+						if (Harness.Find<PictureBox>(w, "mWait").Visible)
+							return;
+						poll.Stop();
+						nextEnabled = w.NextEnabled;
+						w.PressCancel();
+					};
+					poll.Start();
+				}));
+
+				Assert.False(nextEnabled);
+				Assert.Single(texts);
+			}
+			finally { Harness.Stop(server); }
+		}
+
 		[Fact]
 		public void AVmWithDisksOnOtherDatastoresIsNamedAndKeepsNextDisabled()
 		{
@@ -266,15 +327,20 @@ namespace ZENRATEC.VSClient.Tests
 			finally { Harness.Stop(server); }
 		}
 
-		[Fact]
-		public void DestroyIsNotRunForADatastoreTheApplianceCannotDestroy()
+		/// <summary>Also when the appliance stops answering after the menu showed.</summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void DestroyIsNotRunForADatastoreTheApplianceCannotDestroy(bool stopped)
 		{
 			ApplianceServer server = Harness.StartAppliance();
 			try
 			{
-				VIApp app = Harness.LoadPlugin("destroy-refused");
+				VIApp app = Harness.LoadPlugin("destroy-refused-" + stopped);
 				Harness.AddAppliance(server);
 				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Destroy Datastore");
+				if (stopped)
+					server.Stop();
 
 				var texts = Harness.AnswerMessages(item.PerformClick);
 
@@ -285,24 +351,35 @@ namespace ZENRATEC.VSClient.Tests
 			finally { Harness.Stop(server); }
 		}
 
-		[Fact]
-		public void AVmThatCannotBeUnregisteredStopsTheUnmountBeforeTheDatastore()
+		/// <summary>The VM is on the second host, so a run that went on would unmount the first.</summary>
+		[Theory]
+		[InlineData("InventoryMenus.Datastore", "Unmount Datastore")]
+		[InlineData("InventoryMenus.Cluster", "Unmount Datastore")]
+		[InlineData("InventoryMenus.Cluster", "Destroy Datastore")]
+		public void AVmThatCannotBeUnregisteredStopsTheUnmountBeforeTheDatastore(string point, string text)
 		{
 			ApplianceServer server = Harness.StartAppliance();
 			try
 			{
-				VIApp app = Harness.LoadPlugin("unmount-vm-stays", inventory: Harness.Inventory("unmount-vm-stays",
-					new XElement("vm", new XAttribute("name", "app02"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance"),
+				string name = "vm-stays-" + point.Substring(15) + text[0];
+				VIApp app = Harness.LoadPlugin(name, inventory: Harness.Inventory(name,
+					new XElement("nfs", new XAttribute("name", "nfs-vm"), new XAttribute("remoteHost", "127.0.0.1"), new XAttribute("remotePath", "/share/ds2005"), new XAttribute("hosts", "esx1.lab.local esx2.lab.local")),
+					new XElement("vm", new XAttribute("name", "app02"), new XAttribute("host", "esx2.lab.local"), new XAttribute("datastore", "nfs-vm"),
 						new XAttribute("power", "poweredOn"), new XAttribute("tools", "false"))));
-				Harness.AddAppliance(server);
-				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
+				Nas nas = Harness.AddAppliance(server);
+				Assert.True(nas.Util.CreateNfsShareOnPool("ds2005", "1", "10", false, 0, 0, 0, 30000));
+				ToolStripMenuItem item = Harness.MenuItem(app, point, point.EndsWith("Cluster") ? Harness.Mor(app, "ClusterComputeResource", "domain-c4", "Cluster1")
+					: Harness.Mor(app, "Datastore", PluginCtrl.GetInstance().VsUtil.GetMor("Datastore", "nfs-vm").Value, "nfs-vm"), text);
 
 				var texts = Harness.AnswerMessages(() =>
 				{
 					Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
 					{
-						Assert.True(Harness.Next(w));
-						Assert.True(Harness.Next(w));
+						ComboBox cb = w.Controls.Find("cbDatastore", true).OfType<ComboBox>().SingleOrDefault();
+						if (cb != null && Harness.WaitFor(() => w.NextEnabled))
+							cb.SelectedItem = cb.Items.Cast<object>().Single(o => o.ToString().StartsWith("nfs-vm "));
+						for (int i = cb == null ? 2 : 3; i > 0; i--)
+							Assert.True(Harness.Next(w));
 					});
 					Assert.True(Harness.WaitFor(() => !new UnmountDsWizard().IsRunning()));
 				});
@@ -310,7 +387,7 @@ namespace ZENRATEC.VSClient.Tests
 				Assert.Equal("Failed to unregister virtual machine app02.", texts.Single());
 				Assert.NotNull(PluginCtrl.GetInstance().VsUtil.GetMor("VirtualMachine", "app02"));
 				PluginCtrl.GetInstance().ClearDsCache();
-				Assert.Equal(2, PluginCtrl.GetInstance().GetDatastore("nfs-appliance").MountedHostList.Count);
+				Assert.Equal(2, PluginCtrl.GetInstance().GetDatastore("nfs-vm").MountedHostList.Count);
 			}
 			finally { Harness.Stop(server); }
 		}

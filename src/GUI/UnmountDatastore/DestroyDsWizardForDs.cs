@@ -62,8 +62,9 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                     bool isOnline = nas.IsOnline;
 
                 }
-                // The 30000 timeout is also passed to every other appliance call in this file.
-                bDestroyable = nas.Util.IsDatastoreDestroyable(((VsRemoteNfs)remote).RemotePath, false, 30000);
+                // The 30000 timeout is also passed to every other appliance call in this file. An
+                // appliance that is not known or not reachable leaves the datastore not destroyable.
+                bDestroyable = nas != null && nas.Util.IsDatastoreDestroyable(((VsRemoteNfs)remote).RemotePath, false, 30000);
 
                 if (!bDestroyable)
                 {
@@ -103,11 +104,12 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                 this._destroyNfsDs(selectedDs);
             }
 
-            // The two destroy paths return as soon as their worker starts. This refresh and unlock
-            // happen before the work completes, and each worker's completion handler does both
-            // again.
+            // The two destroy paths return as soon as their worker starts. This refresh happens
+            // before the work completes; each worker's completion handler refreshes again and
+            // unlocks, so the wizard is unlocked here only when no worker was started.
             PluginCtrl.GetInstance().NotifyQDs(null);
-            this.UnlockWizard();
+            if (_bgWorker == null)
+                this.UnlockWizard();
         }
 
         private void _destroyIscsiDs(VsDatastore selectedDs)

@@ -81,10 +81,12 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
             } else if (selectedDs.Type.Equals(VsUtil.DsType.NFS)) {
                 _destroyNfsDs(selectedDs);
             }
-            // This notify and unlock run right after the background work is started, not after it
-            // finishes. RunWorkerCompleted repeats both once the work ends.
+            // This notify runs right after the background work is started, not after it finishes.
+            // RunWorkerCompleted repeats it and unlocks once the work ends, so the wizard is
+            // unlocked here only when no work was started.
             PluginCtrl.GetInstance().NotifyQDs(null);
-            UnlockWizard();
+            if (_bgWorker == null)
+                UnlockWizard();
         }
 
         private void _destroyIscsiDs(VsDatastore selectedDs) {
@@ -146,9 +148,8 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                     foreach (VsVirtualMachine vm in vmlist) {
                         foreach (VsHostSystem hs in connectedHosts) {
                             // Only VMs that are connected and run on a host in the working scope
-                            // are unregistered. If an unregister fails, Cancel is set, but the
-                            // loop and the destruction continue. The flag can be reset to false
-                            // further down.
+                            // are unregistered. If an unregister fails, Cancel is set and the
+                            // destruction stops before anything is unmounted.
                             if (hs.VimMor.Value == vm.HostSystem.VimMor.Value && vm.IsConnected) {
                                 if (!vm.Unregister(isForcePowerOff)) {
                                     string ErrorMsg = string.Format("{0}{1}{2}",
@@ -156,6 +157,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                                         StringTable.GetString("UNMOUNT_WIZARD_MSG_unreg_vm_error2"));
                                     MessageBox.Show(ErrorMsg);
                                     args.Cancel = true;
+                                    return;
                                 }
                             }
                         }
@@ -260,10 +262,10 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                         //ok, we can remove the remote iSCSI target setting on this host.
                         taskRemoveFromNas.SetProgressAndDescription(50, "Remove iScsi Static Targets and Luns");
                         _removeIscsiDatastoreFromHosts(selectedDs, conHsList);
-                        foreach (Nas _rNas in naslist) {
-                            // IndexOf returns the first match. If two hosts resolve to the same
-                            // Nas object, both iterations pick the first host's remote entry.
-                            VsRemoteIscsi _rIscsi = remoteList[naslist.IndexOf(_rNas)];
+                        for (int i = 0; i < naslist.Count; i++) {
+                            // Read by index, as two hosts may resolve to the same Nas object.
+                            Nas _rNas = naslist[i];
+                            VsRemoteIscsi _rIscsi = remoteList[i];
                             if (_rNas != null && _rNas.IsInitiatorIqnInTargetAcl(_rIscsi.TargetIQN, _rIscsi.InitiatorIQN)) {
                                 taskRemoveFromNas.SetProgressAndDescription(80, "Remove iScsi Acl Setting");
                                 _rNas.Util.DeleteIscsiAcl(_rIscsi.TargetIQN, _rIscsi.InitiatorIQN, 30000);//remove acl
@@ -330,10 +332,11 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                             } catch { } //local record is lost on ZENRATEC NAS
                         }
                     } catch {
-                        // SetCompleted is reached here only on an exception. A normal finish is
-                        // completed in RunWorkerCompleted.
-                        taskRemoveFromNas.SetCompleted(operationSuccess, "Completed", "Some operatrions failed.");
+                        // An exception counts as a failed deletion. The result is passed on
+                        // below, and the task is completed in RunWorkerCompleted.
+                        operationSuccess = false;
                     }
+                    args.Cancel = !operationSuccess;
                 }
                 catch (Exception) {
                     // Any failure that is not caught inside cancels the result. The datastore
@@ -418,6 +421,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                                         StringTable.GetString("UNMOUNT_WIZARD_MSG_unreg_vm_error2"));
                                     MessageBox.Show(ErrorMsg);
                                     args.Cancel = true;
+                                    return;
                                 }
                             }
                         }

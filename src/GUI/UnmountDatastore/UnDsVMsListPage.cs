@@ -84,8 +84,8 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
             _bgWorker.WorkerReportsProgress = true;
             _bgWorker.DoWork += new DoWorkEventHandler((source, args) =>
             {
-                // This touches a UI control from the worker thread.
-                lbVmList.Items.Clear();
+                // The list box is cleared on the UI thread that owns it.
+                lbVmList.Invoke(new MethodInvoker(lbVmList.Items.Clear));
 
                 List<VsHostSystem> hostSystemList = null;
                 // The host scope follows the working object. A datastore or unknown object covers
@@ -140,10 +140,15 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                     lbVmList.Text = StringTable.GetString("datastore.disconnect.msg2");
                 }
 
-                // Unregistering a machine that still has disks on other datastores would affect
-                // those datastores too, so Next stays disabled and the machines are listed in a
-                // warning.
-                if (_vmWithMoreDssList.Count > 0)
+                // A failed listing leaves the list incomplete, so Next stays disabled and the error
+                // is shown. Unregistering a machine that still has disks on other datastores would
+                // affect those datastores too, so Next stays disabled and the machines are listed
+                // in a warning.
+                if (args.Error != null)
+                {
+                    MessageBox.Show(args.Error.Message);
+                }
+                else if (_vmWithMoreDssList.Count > 0)
                 {
                     _wizard.NextEnabled = false;
 

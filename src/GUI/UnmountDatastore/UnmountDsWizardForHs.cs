@@ -143,15 +143,14 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                                 System.Windows.Forms.MessageBox.Show(message);
                                 isSuccessful = false;
 
-                                // Setting Cancel does not stop the loop, so the remaining VMs are
-                                // still tried and each failure shows its own message box.
+                                // The first failure stops the whole operation before any datastore
+                                // is unmounted or removed.
                                 args.Cancel = true;
+                                return;
                             }
                         }
                     }
 
-                    // Unmounting still goes ahead after a failed unregister, because the cancel
-                    // flag is only read once the worker finishes.
                     task.SetProgressAndDescription(60, "Unmount datastore");
 
                     if (selectedDs.Type == VsUtil.DsType.NFS)
