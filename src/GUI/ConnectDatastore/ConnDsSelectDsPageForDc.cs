@@ -186,9 +186,10 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                 }
                 else
                 {
-                    // The empty case shows a message line instead of a blank list and disables the
-                    // list so the message cannot be selected.
-                    this.lbHostList.Items.Add(StringTable.GetString("datastore.connect.msg2"));
+                    // The empty case shows a message line, or the error that stopped the query,
+                    // instead of a blank list and disables the list so the message cannot be
+                    // selected.
+                    this.lbHostList.Items.Add(args.Error != null ? args.Error.Message : StringTable.GetString("datastore.connect.msg2"));
                     this.lbHostList.Enabled = false;
 
                 }

@@ -40,7 +40,9 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
 
         public override void OnActivate()
         {
-            this.gpBoxIniaiators.Controls.Clear();
+            // Disposing a control also removes it from the group box.
+            while (this.gpBoxIniaiators.Controls.Count > 0)
+                this.gpBoxIniaiators.Controls[0].Dispose();
             // The flag is reset before rebuilding the combo boxes. Otherwise an earlier empty HBA
             // list would keep Next disabled.
             this._isHbaListEmpty = false;
