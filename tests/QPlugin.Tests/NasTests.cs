@@ -63,5 +63,74 @@ namespace ZENRATEC.VSClient.Tests
 			}
 			finally { server.Stop(); }
 		}
+
+		[Fact]
+		public void RemovingAVolumeLeavesAShareWhoseNameOnlyBeginsAlike()
+		{
+			var server = Harness.StartAppliance();
+			try
+			{
+				var nas = Connect(server);
+				Assert.True(nas.Util.CreateNfsShareOnPool("ds10", "1", "10", false, 0, 0, 0, 30000));
+				Assert.True(nas.Util.CreateNfsShareOnPool("ds1", "1", "10", false, 0, 0, 0, 30000));
+				Assert.True(nas.Util.RemoveVolume("/share/ds1"));
+				Assert.Null(server.NfsHosts("ds1"));
+				Assert.NotNull(server.NfsHosts("ds10"));
+				// All volumes, after only one was read into the cache.
+				nas.VolsInfo = null;
+				((NasUtilBasic)nas.Util).GetVolsInfo(new object[] { 1 }, false);
+				Assert.Equal(2, ((NasUtilBasic)nas.Util).GetVolsInfo(new object[] { 0 }).Count);
+			}
+			finally { server.Stop(); }
+		}
+
+		[Fact]
+		public void AnInitiatorAddedInPlaceOfTheDefaultOneCanBeDeleted()
+		{
+			var server = Harness.StartAppliance();
+			try
+			{
+				var nas = Connect(server);
+				Assert.NotNull(nas.Util.CreateIscsiTarget("t1", "SCA", 30000));
+				string iqn = nas.Util.GetTargetIqn("t1", 0), init = "iqn.1998-01.com.example:h1";
+				Assert.True(nas.Util.AddIscsiAcl(iqn, init, 30000));
+				Assert.True(nas.Util.DeleteIscsiAcl(iqn, init, 30000));
+				Assert.DoesNotContain(init, server.TargetInitiators("t1"));
+			}
+			finally { server.Stop(); }
+		}
+
+		[Theory]
+		[InlineData("3.8.1")]
+		[InlineData("4.0.0")]
+		public void PoolsAreReadOverOneConnection(string fw)
+		{
+			var server = Harness.StartAppliance("TS-0000U", fw);
+			try
+			{
+				var nas = Connect(server);
+				Assert.True(nas.Util.Login(30000));
+				System.Net.ServicePointManager.FindServicePoint(new System.Uri("http://127.0.0.1:" + server.Port)).ConnectionLimit = 1;
+				Assert.True(nas.Util.GetPoolInfo(5000));
+			}
+			finally { server.Stop(); }
+		}
+
+		[Fact]
+		public void AnAclOnATargetWithThreeLunsIsSetOverTwoConnections()
+		{
+			var server = Harness.StartAppliance("TS-0000U", "3.8.1");
+			try
+			{
+				var nas = Connect(server);
+				string index = nas.Util.CreateIscsiTarget("t2", "SCA", 30000), iqn = nas.Util.GetTargetIqn("t2", 0), init = "iqn.1998-01.com.example:h2";
+				foreach (string lun in new[] { "l1", "l2", "l3" })
+					Assert.NotNull(nas.Util.CreateIscsiLun(lun, nas.NfsPoolList[0], "1", true, index, 0, 0, 0, 30000));
+				System.Net.ServicePointManager.FindServicePoint(new System.Uri("http://127.0.0.1:" + server.Port)).ConnectionLimit = 2;
+				Assert.True(nas.Util.AddIscsiAcl(iqn, init, 5000));
+				Assert.True(nas.Util.DeleteIscsiAcl(iqn, init, 5000));
+			}
+			finally { server.Stop(); }
+		}
 	}
 }

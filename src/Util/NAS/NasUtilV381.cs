@@ -43,6 +43,29 @@ namespace ZENRATEC.VSClient.Util.NAS
 
         public NasUtilV381(Nas nas):base(nas){ }
 
+        /// <summary>
+        /// True on this thread while a request is made again after a re-login (see Retry).
+        /// </summary>
+        [ThreadStatic]
+        protected static bool _retrying;
+
+        /// <summary>
+        /// Makes a request once more after a re-login. A request refused again inside it does not
+        /// log in and retry again, so a device that keeps refusing ends with the request's failure.
+        /// </summary>
+        protected T Retry<T>(Func<T> request)
+        {
+            _retrying = true;
+            try
+            {
+                return request();
+            }
+            finally
+            {
+                _retrying = false;
+            }
+        }
+
         public override bool Login(int timeout = DEFAULT_TIMEOUT)
         {
             _errorCode = 0;
@@ -53,7 +76,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             {
                 response = NasUtil.GetResponseByGetWithoutSessionID(_nas,
                     "/cgi-bin/authLogin.cgi",
-                    "user=" + _nas.Username + "&pwd=" + _nas.Password + "&serviceKey=1",
+                    "user=" + Uri.EscapeDataString(_nas.Username) + "&pwd=" + Uri.EscapeDataString(_nas.Password) + "&serviceKey=1",
                     timeout);
 
                 if (response == null)
@@ -143,9 +166,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
                     // Relogin and retry. The retry always uses the default timeout instead of the
                     // caller's timeout.
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetSystemInfo(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetSystemInfo(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -225,9 +248,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetNetInfo(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetNetInfo(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -300,9 +323,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetFreeCapacityAlertInfo(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetFreeCapacityAlertInfo(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -403,9 +426,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetFwStatus(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetFwStatus(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -479,9 +502,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetNetworkInfo(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetNetworkInfo(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -546,7 +569,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
                     // the value of this tag is always empty [from NAS]
                     subSubReader.ReadToFollowing("macAddress");
-                    reader.ReadString();
+                    subSubReader.ReadString();
 
                     interfaceIp.ControllerName = "";
                     ips.Add(interfaceIp);
@@ -838,9 +861,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetServiceBindingInfo(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetServiceBindingInfo(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return null;
                 }
@@ -1040,9 +1063,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     if (loginStatus != "1")
                     {
                         response.Close();
-                        if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                        if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                         {
-                            return getNicStatus(NasUtil.DEFAULT_TIMEOUT);
+                            return Retry(() => getNicStatus(NasUtil.DEFAULT_TIMEOUT));
                         }
                         return null;
                     }
@@ -1114,9 +1137,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetPoolInfo(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetPoolInfo(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -1166,6 +1189,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 }
 
                 // Read the path information from iscsi_portal_setting.cgi
+                response.Close();
                 response = NasUtil.GetResponseByPost(_nas,
                     "/cgi-bin/disk/iscsi_portal_setting.cgi",
                     "func=get_all",
@@ -1265,9 +1289,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetIscsiInfo(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetIscsiInfo(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -1434,9 +1458,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return EnableNfs(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => EnableNfs(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -1495,9 +1519,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetIsnsAndIscsiString(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => GetIsnsAndIscsiString(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return "";
                 }
@@ -1575,9 +1599,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return EnableIscsi(NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => EnableIscsi(NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -1622,7 +1646,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
                 if (response == null)
                 {
-                    return "";
+                    return null;
                 }
 
                 // Get the stream containing Login information
@@ -1637,17 +1661,17 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetNfsAllowIp(shareName, timeout);
+                        return Retry(() => GetNfsAllowIp(shareName, timeout));
                     }
-                    return "";
+                    return null;
                 }
 
                 // Service port
                 reader.ReadToFollowing("allowIp");
-                // The result is the share's current NFS allow list, comma-separated. Both callers
-                // treat "" and "*" as having no specific hosts.
+                // The result is the share's current NFS allow list, comma-separated, or null when
+                // it cannot be read. Both callers treat "" and "*" as having no specific hosts.
                 String alloey = reader.ReadString();
 
                 reader.ReadToFollowing("access");
@@ -1657,7 +1681,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
             catch
             {
-                return "";
+                return null;
             }
             finally
             {
@@ -1686,9 +1710,13 @@ namespace ZENRATEC.VSClient.Util.NAS
 
             try
             {
-                // If the current list cannot be read, it comes back as "", which this method
-                // handles like an unrestricted share.
+                // If the current list cannot be read, it comes back as null and nothing is
+                // changed.
                 String allow_ip = GetNfsAllowIp(shareName, NasUtil.DEFAULT_TIMEOUT);
+                if (allow_ip == null)
+                {
+                    return false;
+                }
                 // The list is split on both commas and spaces, so "a, b" and "a,b" both give two
                 // entries.
                 String[] curhostips = allow_ip.Split(new Char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -1743,9 +1771,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return SetNfsAcl(shareName, hostIps, timeout);
+                        return Retry(() => SetNfsAcl(shareName, hostIps, timeout));
                     }
                     return false;
                 }
@@ -1862,9 +1890,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return DeleteNfsAcl(sharePath, allowIP, timeout);
+                        return Retry(() => DeleteNfsAcl(sharePath, allowIP, timeout));
                     }
                     return false;
 
@@ -1923,6 +1951,10 @@ namespace ZENRATEC.VSClient.Util.NAS
                         String postParams = String.Format("func=edit_initiator" +
                             "&initiatorIQN={0}&initiatorAlias={1}&initiatorIndex={2}",
                              initIqn, ToIqnAlias(initIqn), iAcl.AclIndex);
+                        if (response != null)
+                        {
+                            response.Close();
+                        }
                         response = NasUtil.GetResponseByPost(_nas,
                             "/cgi-bin/disk/iscsi_initiator_setting.cgi",
                             "",
@@ -1946,9 +1978,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                         {
                             response.Close();
                             response = null;
-                            if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                            if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                             {
-                                return AddIscsiAcl(targetIqn, initIqn, timeout);
+                                return Retry(() => AddIscsiAcl(targetIqn, initIqn, timeout));
                             }
                             return false;
                         }
@@ -1988,9 +2020,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                        if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                         {
-                            return AddIscsiAcl(targetIqn, initIqn, timeout);
+                            return Retry(() => AddIscsiAcl(targetIqn, initIqn, timeout));
                         }
                         return false;
                     }
@@ -2013,6 +2045,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                                     "&LUNIndex={0}&initiatorIndex={1}&accessMode=-1",
                                      lun, iAclIndex);
 
+                            response.Close();
                             response = NasUtil.GetResponseByPost(_nas,
                                 "/cgi-bin/disk/iscsi_lun_setting.cgi",
                                 "",
@@ -2036,9 +2069,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                             {
                                 response.Close();
                                 response = null;
-                                if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                                if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                                 {
-                                    return AddIscsiAcl(targetIqn, initIqn, timeout);
+                                    return Retry(() => AddIscsiAcl(targetIqn, initIqn, timeout));
                                 }
                                 return false;
                             }
@@ -2053,6 +2086,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     String postParams2 = String.Format("func=edit_init" +
                             "&LUNIndex={0}&initiatorIndex={1}&accessMode=1",
                              lun, iAcl.AclIndex);
+                    response.Close();
                     response = NasUtil.GetResponseByPost(_nas,
                         "/cgi-bin/disk/iscsi_lun_setting.cgi",
                         "",
@@ -2076,9 +2110,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                        if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                         {
-                            return AddIscsiAcl(targetIqn, initIqn, timeout);
+                            return Retry(() => AddIscsiAcl(targetIqn, initIqn, timeout));
                         }
                         return false;
                     }
@@ -2129,6 +2163,10 @@ namespace ZENRATEC.VSClient.Util.NAS
                             "&LUNIndex={0}&initiatorIndex={1}&accessMode=-1",
                              lun, iAclIndex);
 
+                    if (response != null)
+                    {
+                        response.Close();
+                    }
                     response = NasUtil.GetResponseByPost(_nas,
                         "/cgi-bin/disk/iscsi_lun_setting.cgi",
                         "",
@@ -2152,9 +2190,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                        if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                         {
-                            return DeleteIscsiAcl(targetIqn, initIqn, timeout);
+                            return Retry(() => DeleteIscsiAcl(targetIqn, initIqn, timeout));
                         }
                         return false;
                     }
@@ -2225,9 +2263,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return CreateIscsiTarget(targetName, controllerName, timeout);
+                        return Retry(() => CreateIscsiTarget(targetName, controllerName, timeout));
                     }
                     return null;
                 }
@@ -2329,9 +2367,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return CreateIscsiLun(lunName, pool, capacity, thin, targetIndex, ssdCache, compress, dedup, timeout);
+                        return Retry(() => CreateIscsiLun(lunName, pool, capacity, thin, targetIndex, ssdCache, compress, dedup, timeout));
                     }
                     return null;
                 }
@@ -2395,9 +2433,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return DeleteIscsiTarget(targetIndex, NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => DeleteIscsiTarget(targetIndex, NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -2463,9 +2501,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return DeleteIscsiLun(lunIndex, NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => DeleteIscsiLun(lunIndex, NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -2706,9 +2744,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return EditIscsiTargetStatus(targetAlias, targetName, targetIndex, targetEnable, timeout);
+                        return Retry(() => EditIscsiTargetStatus(targetAlias, targetName, targetIndex, targetEnable, timeout));
                     }
                     return false;
                 }
@@ -2780,9 +2818,9 @@ namespace ZENRATEC.VSClient.Util.NAS
 
                 volumneIndex = temp.selectVolume;
 
-                // The first share whose name contains the datastore name is used. This is a
-                // substring test, so "ds1" also matches "ds10".
-                if (shareName.Contains(datastoreName))
+                // The share whose name is the datastore name is used, so "ds1" does not match
+                // "ds10".
+                if (shareName.Equals(datastoreName))
                 {
                     findShare = true;
                     break;
@@ -2841,9 +2879,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return RemoveVolume(remotePath, NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => RemoveVolume(remotePath, NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -2916,9 +2954,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return RemoveFolder(shareName, NasUtil.DEFAULT_TIMEOUT);
+                        return Retry(() => RemoveFolder(shareName, NasUtil.DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -2961,7 +2999,9 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// <returns></returns>
         public override Dictionary<int, StructVolSummary> GetVolsInfo(object[] volNo, bool cacheUsed = true, int timeout = DEFAULT_TIMEOUT)
         {
-            if (cacheUsed && _nas.VolsInfo != null)
+            // All volumes come from the cache only once the placeholder entry 0 shows that they
+            // were all read.
+            if (cacheUsed && _nas.VolsInfo != null && (_nas.VolsInfo.ContainsKey(0) || !(volNo.Contains("0") || volNo.Contains(0))))
             {
                 try
                 {
@@ -3061,9 +3101,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetVolsInfo(volNo, cacheUsed, timeout);
+                        return Retry(() => GetVolsInfo(volNo, cacheUsed, timeout));
                     }
                     return null;
                 }
@@ -3222,7 +3262,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
                 volumneNo = temp.selectVolume;
 
-                if (shareName.Contains(datastoreName))
+                if (shareName.Equals(datastoreName))
                 {
                     findShare = true;
                     break;
@@ -3268,6 +3308,11 @@ namespace ZENRATEC.VSClient.Util.NAS
 
             // get back the volume info
             List<StructLunInfo> lunInfoList = GetLunList(true, NasUtil.DEFAULT_TIMEOUT);
+
+            if (lunInfoList == null)
+            {
+                return false;
+            }
 
             List<String> pathUsed = new List<String>();
 
@@ -3368,9 +3413,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetSharesInfo(cacheUsed, timeout);
+                        return Retry(() => GetSharesInfo(cacheUsed, timeout));
                     }
                     return null;
                 }
@@ -3487,9 +3532,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(NasUtil.DEFAULT_TIMEOUT) == true)
+                    if (!_retrying && Login(NasUtil.DEFAULT_TIMEOUT) == true)
                     {
-                        return GetLunList(cacheUsed, timeout);
+                        return Retry(() => GetLunList(cacheUsed, timeout));
                     }
                     return null;
                 }
@@ -3544,9 +3589,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                                         case "LUNTargetList":
                                             using (XmlReader targetInfoReader = eleInfoReader.ReadSubtree())
                                             {
-                                                while (eleInfoReader.ReadToFollowing("targetIndex"))
+                                                while (targetInfoReader.ReadToFollowing("targetIndex"))
                                                 {
-                                                    lunInfo.mappedTargetIndex = int.Parse(eleInfoReader.ReadString());
+                                                    lunInfo.mappedTargetIndex = int.Parse(targetInfoReader.ReadString());
                                                 }
                                             }
                                             continue;

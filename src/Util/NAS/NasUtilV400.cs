@@ -48,8 +48,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
-                        return GetIscsiInfo(DEFAULT_TIMEOUT);
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
+                        return Retry(() => GetIscsiInfo(DEFAULT_TIMEOUT));
 
                     return false;
                 }
@@ -196,8 +196,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        if (Login(DEFAULT_TIMEOUT))
-                            return GetPoolInfo(DEFAULT_TIMEOUT);
+                        if (!_retrying && Login(DEFAULT_TIMEOUT))
+                            return Retry(() => GetPoolInfo(DEFAULT_TIMEOUT));
                         return false;
                     }
                     reader.ReadToFollowing("Pool_Info");
@@ -243,6 +243,8 @@ namespace ZENRATEC.VSClient.Util.NAS
 
                 try // get nfs pools
                 {
+                    if (response != null)
+                        response.Close();
                     response = GetResponseByPost(_nas, "/cgi-bin/disk/disk_manage.cgi", "func=get_volume", timeout);
                     if (response == null)
                         return false;
@@ -330,8 +332,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
-                        return GetNasLimitation(DEFAULT_TIMEOUT);
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
+                        return Retry(() => GetNasLimitation(DEFAULT_TIMEOUT));
 
                     return false;
                 }
@@ -401,7 +403,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        return Login(DEFAULT_TIMEOUT) ? AddIscsiAcl(targetIqn, initIqn, timeout) : false;
+                        return !_retrying && Login(DEFAULT_TIMEOUT) ? Retry(() => AddIscsiAcl(targetIqn, initIqn, timeout)) : false;
                     }
                     reader.ReadToFollowing("result");
                     var resultN = reader.ReadString();
@@ -434,7 +436,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        return Login(DEFAULT_TIMEOUT) ? AddIscsiAcl(targetIqn, initIqn, timeout) : false;
+                        return !_retrying && Login(DEFAULT_TIMEOUT) ? Retry(() => AddIscsiAcl(targetIqn, initIqn, timeout)) : false;
                     }
                     reader.ReadToFollowing("result");
                     var resultN = reader.ReadString();
@@ -446,6 +448,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                         return false;
                     }
                     response.Close();
+                    acl.InitIQNList.Remove(defInitIqn);
                 }
 
                 var addInitInfo = string.Format("func=add_init&targetIQN={0}&initiatorIQN={1}&initiatorAlias={1}&bCHAPEnable=0&CHAPUserName=&CHAPPasswd=&bMutualCHAPEnable=0&mutualCHAPUserName=&mutualCHAPPasswd=", targetIqn, initIqn);
@@ -508,8 +511,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
-                        return DeleteIscsiAcl(targetIqn, initIqn, timeout);
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
+                        return Retry(() => DeleteIscsiAcl(targetIqn, initIqn, timeout));
                 }
                 reader.ReadToFollowing("result");
                 var resultN = reader.ReadString();
@@ -573,8 +576,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
-                        return DeleteIscsiLun(lunIndex, DEFAULT_TIMEOUT);
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
+                        return Retry(() => DeleteIscsiLun(lunIndex, DEFAULT_TIMEOUT));
 
                     return false;
                 }
@@ -808,16 +811,17 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        if (Login(timeout))
-                            return WaitVolumeCreating();
+                        if (!_retrying && Login(timeout))
+                            return Retry(() => WaitVolumeCreating());
 
                         return false;
                     }
                     reader.ReadToFollowing("vol_creating_process");
                     var volCreatingProcess = reader.ReadString();
-                    // Status 1 means a creation is still running. The loop polls every 10 seconds,
-                    // at most maxRetryCount times, which is about 50 minutes at 300 retries.
-                    if (int.Parse(volCreatingProcess) == 1)
+                    // Status 1, like any status other than 0, means a creation is still running.
+                    // The loop polls every 10 seconds, at most maxRetryCount times, which is about
+                    // 50 minutes at 300 retries.
+                    if (int.Parse(volCreatingProcess) != 0)
                     {
                         Thread.Sleep(10 * 1000);
                         i++;
@@ -830,10 +834,12 @@ namespace ZENRATEC.VSClient.Util.NAS
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions count toward the retry total, but the loop continues without
-                    // checking the limit or sleeping.
+                    // Exceptions count toward the retry total, with the same pause and limit.
                     Console.WriteLine(ex);
+                    Thread.Sleep(10 * 1000);
                     i++;
+                    if (i >= this.maxRetryCount)
+                        return false;
                     continue;
                 }
                 finally
@@ -869,8 +875,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        if (Login(timeout))
-                            return WaitVolumeReady(volumeId);
+                        if (!_retrying && Login(timeout))
+                            return Retry(() => WaitVolumeReady(volumeId));
                         return false;
                     }
 
@@ -893,7 +899,10 @@ namespace ZENRATEC.VSClient.Util.NAS
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
+                    Thread.Sleep(10 * 1000);
                     i++;
+                    if (i >= this.maxRetryCount)
+                        return false;
                     continue;
                 }
                 finally
@@ -948,8 +957,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        if (Login(DEFAULT_TIMEOUT))
-                            return WaitLunCreating(lunIndex, timeout);
+                        if (!_retrying && Login(DEFAULT_TIMEOUT))
+                            return Retry(() => WaitLunCreating(lunIndex, timeout));
                         return false;
                     }
 
@@ -1009,8 +1018,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         response.Close();
                         response = null;
-                        if (Login(DEFAULT_TIMEOUT))
-                            return ComfirmToDelete(lunIndex);
+                        if (!_retrying && Login(DEFAULT_TIMEOUT))
+                            return Retry(() => ComfirmToDelete(lunIndex));
 
                         return false;
                     }
@@ -1115,8 +1124,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
-                        return GetServiceBindingInfo(DEFAULT_TIMEOUT);
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
+                        return Retry(() => GetServiceBindingInfo(DEFAULT_TIMEOUT));
 
                     return null;
                 }

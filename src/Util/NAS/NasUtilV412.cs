@@ -36,10 +36,10 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     resp.Close();
                     resp = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
                         // The retry uses the default timeout instead of the caller's.
-                        return GetNasLimitation(DEFAULT_TIMEOUT);
+                        return Retry(() => GetNasLimitation(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -51,9 +51,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 _nas.MaxVolumeSize = NasUtil.ConvertCapacityString(sMaxVolumeSize) / Unit.UnitUtil.GB;
 
                 xmlReader.ReadToFollowing("FILE_BASED_SUPPORT");
-                // File-based support is set true whether or not the element is present, and its
-                // value is not read.
-                _nas.FileBasedSupport = true;
+                _nas.FileBasedSupport = NasUtil.ConvertBoolString(xmlReader.ReadString());
 
                 // The element must follow FILE_BASED_SUPPORT, because ReadToFollowing cannot go
                 // back.

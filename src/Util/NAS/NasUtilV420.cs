@@ -59,14 +59,14 @@ namespace ZENRATEC.VSClient.Util.NAS
                 string authPassed = xmlReader.ReadString();
                 // A session that has expired shows up as authPassed other than "1". The response
                 // is closed before re-login so the finally block does not close it twice. The
-                // retry itself can loop if Login succeeds while auth keeps failing.
+                // request is made once more after a successful login.
                 if (!authPassed.Equals("1"))
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return DeleteIscsiLun(lunIndex, DEFAULT_TIMEOUT); ;
+                        return Retry(() => DeleteIscsiLun(lunIndex, DEFAULT_TIMEOUT)); ;
                     }
                     return false;
                 }
@@ -121,9 +121,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return EnableNfs(DEFAULT_TIMEOUT);
+                        return Retry(() => EnableNfs(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -167,9 +167,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return CreateIscsiTarget(targetName, controllerName, timeout);
+                        return Retry(() => CreateIscsiTarget(targetName, controllerName, timeout));
                     }
                     return null;
                 }
@@ -226,9 +226,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return getNfsAcl(shareName, timeout);
+                        return Retry(() => getNfsAcl(shareName, timeout));
                     }
                     return null;
                 }
@@ -290,9 +290,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return GetNetworkInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => GetNetworkInfo(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -334,8 +334,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     subReader.ReadToFollowing("status");
                     networkInterface.Status = "1" == subReader.ReadString();
                     subReader.ReadToFollowing("macAddress");
-                    // This reads from the outer reader, not subReader, so the MAC is never stored.
-                    xmlReader.ReadString();
+                    networkInterface.MacAddress = subReader.ReadString();
                     networkInterface.ControllerName = "";
                     networkInterfaces.Add(networkInterface);
                     subReader.Close();
@@ -553,9 +552,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return SetNfsAcl(shareName, hostIps, timeout);
+                        return Retry(() => SetNfsAcl(shareName, hostIps, timeout));
                     }
                     return false;
                 }
@@ -664,9 +663,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return DeleteNfsAcl(sharePath, allowIP, timeout);
+                        return Retry(() => DeleteNfsAcl(sharePath, allowIP, timeout));
                     }
                     return false;
                 }
