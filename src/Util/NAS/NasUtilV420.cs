@@ -100,7 +100,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
         /// <summary>
-        /// A null response counts as success here, unlike DeleteIscsiLun. Only the auth flag is
+        /// A null response counts as failure, as in DeleteIscsiLun. Only the auth flag is
         /// checked, and no result code is read.
         /// </summary>
         public override bool EnableNfs(int timeout = 30000)
@@ -112,7 +112,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 response = GetResponseByPost(_nas, "/cgi-bin/net/networkRequest.cgi", "subfunc=nfs_srv&apply=1","chk_nfsserver=1", timeout);
                 if (response == null)
                 {
-                    return true;
+                    return false;
                 }
                 xmlReader = System.Xml.XmlReader.Create(response.GetResponseStream());
                 xmlReader.ReadToFollowing("authPassed");
@@ -484,7 +484,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         }
         /// <summary>
         /// Adds hostIps to the share's NFS list. When NFS security is off, the share is opened to
-        /// "*" instead. A null response is treated as success.
+        /// "*" instead. A null response is treated as failure.
         /// </summary>
         public override bool SetNfsAcl(string shareName, string[] hostIps, int timeout = 30000)
         {
@@ -543,7 +543,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 response = GetResponseByPost(_nas, "/cgi-bin/priv/privWizard.cgi", "wiz_func=share_nfs_control&action=set_share_nfs_control", parameters, timeout);
                 if (response == null)
                 {
-                    return true;
+                    return false;
                 }
                 xmlReader = System.Xml.XmlReader.Create(response.GetResponseStream());
                 xmlReader.ReadToFollowing("authPassed");
