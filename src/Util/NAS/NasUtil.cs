@@ -106,7 +106,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
             XmlDocument doc = _getXmlDocument(GetResponseByGetWithoutSessionID(nas,
                 "/cgi-bin/authLogin.cgi",
-                "user=" + nas.Username + "&pwd=" + nas.Password + "&serviceKey=1",
+                "user=" + Uri.EscapeDataString(nas.Username) + "&pwd=" + Uri.EscapeDataString(nas.Password) + "&serviceKey=1",
                 DEFAULT_TIMEOUT));
             if (doc == null)
             {
