@@ -224,32 +224,37 @@ namespace ZENRATEC.VSClient.GUI
                             return;
                         }
                         reloading++;
-
-                        // Details are fetched only for datastores with at least one NAS address
-                        // the controller knows. The break stops a datastore from being fetched
-                        // twice.
-                        foreach (var ds in vsDatastoreList)
+                        try
                         {
-                            foreach (string nasIp in ds.RemoteNasHost)
+                            // Details are fetched only for datastores with at least one NAS address
+                            // the controller knows. The break stops a datastore from being fetched
+                            // twice.
+                            foreach (var ds in vsDatastoreList)
                             {
-                                if (ctrl.ContainsNasIP(nasIp))
+                                foreach (string nasIp in ds.RemoteNasHost)
                                 {
-                                    ds.GetSummary();
-                                    ds.GetExtents();
-                                    ds.GetHostMountList();
-                                    ds.GetVirtualMachineList();
-                                    break;
+                                    if (ctrl.ContainsNasIP(nasIp))
+                                    {
+                                        ds.GetSummary();
+                                        ds.GetExtents();
+                                        ds.GetHostMountList();
+                                        ds.GetVirtualMachineList();
+                                        break;
+                                    }
                                 }
                             }
                         }
-                        reloading--;
+                        finally
+                        {
+                            reloading--;
+                        }
                     }
 
                 }
                 catch (Exception)
                 {
-                    HideWaiting();
-                    _bgWorkReload = null;
+                    // RunWorkerCompleted hides the waiting sign and clears the worker on the UI
+                    // thread.
                 }
             };
 

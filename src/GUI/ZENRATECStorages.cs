@@ -371,10 +371,7 @@ namespace ZENRATEC.VSClient.GUI {
             }
           }
           catch (Exception) {
-            if (_bgws.ContainsKey(nas.SerialNumber)) {
-              _bgws.Remove(nas.SerialNumber);
-            }
-
+            // RunWorkerCompleted removes the worker from _bgws on the UI thread.
             args.Cancel = true;
           }
         };

@@ -1006,12 +1006,13 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             }
             else
             {
-                // A Minimum other than 2 means the control was in TB mode, so its value is
-                // converted back to GB and capped at the current Maximum; choosing GB again while
-                // already in GB leaves the value unchanged.
+                // A Minimum other than 2 means the control was in TB mode, so its value and
+                // Maximum are converted back to GB and the value capped at that Maximum; choosing
+                // GB again while already in GB leaves the value unchanged.
                 if (this.nudSize.Minimum != 2)
                 {
                     decimal minimumSizeGB = (this.nudSize.Value * UnitUtil.K);
+                    this.nudSize.Maximum = this.nudSize.Maximum * UnitUtil.K;
                     this.nudSize.Value = minimumSizeGB >= this.nudSize.Maximum ? this.nudSize.Maximum : minimumSizeGB;
                 }
                 this.nudSize.DecimalPlaces = 0;

@@ -224,8 +224,8 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             _bgWorker = new BackgroundWorker();
             _bgWorker.DoWork += (source, args) =>
             {
-                // DoWork runs on a worker thread. The MessageBox and the radio-button Enabled
-                // writes below run there too, not on the UI thread.
+                // DoWork runs on a worker thread. The MessageBox below runs there too, not on the UI
+                // thread; the radio buttons are disabled in RunWorkerCompleted.
                 if (_wizard.SelectedNasObject.Nas.IscsiPoolList.Count()  <= 0 &&
                     _wizard.SelectedNasObject.Nas.NfsPoolList.Count() <= 0)
                 {
@@ -244,10 +244,6 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                     // Calculate Max VolSize
                         
                     _maxVolumeSize = _wizard.SelectedNasObject.Nas.MaxVolumeSize;
-
-                    // Set volume radio buttons disabled
-                    rbNewVolume.Enabled = false;
-                    rbExistVolume.Enabled = false;
                 }            
             };
             _bgWorker.RunWorkerCompleted += (source, args) =>
@@ -258,6 +254,10 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                     _wizard.NextEnabled = false;
                     return;
                 }
+
+                // Set volume radio buttons disabled
+                rbNewVolume.Enabled = false;
+                rbExistVolume.Enabled = false;
 
                 string vimMaxExpandedCap = UnitUtil.ConvertToCapacityString(_maxVolumeSize * UnitUtil.GB);
                 lbMaxCapacity.Text = string.Format("(Maximum: {0})", vimMaxExpandedCap);
@@ -369,8 +369,8 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
         private void GetAvailablePool()
         {
             cbPool.Items.Clear();
-            // The list is cleared first, so an early return leaves it empty. The caller then sees
-            // an empty list, but _hasAvailablePool keeps its previous value.
+            // The list is cleared first, so an early return leaves it empty and no pool available.
+            _hasAvailablePool = false;
             if (_wizard.SelectedNasObject.Nas.IscsiPoolList.Count() == 0)
             {
                 return;
@@ -705,15 +705,17 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 maxNewVolSize = poolMaximumSize;
             }
 
-            // When any selected host's version starts with "4.1", the limit is forced to 2047 GB.
-            // This applies even if the pool limit is smaller, because it assigns rather than takes
-            // the minimum.
+            // When any selected host's version starts with "4.1", the limit is capped at 2047 GB;
+            // a smaller pool limit stays.
             foreach (CreateDsWizard.HsObject hostH in _wizard.SelectedHosts)
             {
                 if (hostH.Hs.Version.StartsWith("4.1"))
                 {
                     // Fix maxNewVolSize cannot be greater than 2047
-                    maxNewVolSize = 2047;
+                    if (maxNewVolSize > 2047)
+                    {
+                        maxNewVolSize = 2047;
+                    }
                     break;
                 }
             }

@@ -237,7 +237,8 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             {
                 this.cbNas.Enabled = true;
                 this.lbHosts.Enabled = true;
-                _wizard.NextEnabled = true;
+                // Next follows the kept entry, as the selection handler decides it.
+                cbNas_SelectedIndexChanged(this.cbNas, EventArgs.Empty);
                 return;
             }
             else //nasNum != 0
@@ -374,7 +375,8 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                         {
                             this.cbNas.Enabled = true;
                             this.lbHosts.Enabled = true;
-                            _wizard.NextEnabled = true;
+                            // Next follows the selected entry, as the selection handler decides it.
+                            cbNas_SelectedIndexChanged(this.cbNas, EventArgs.Empty);
                         }
 
                         if (_selectedCbNasIndex == -1)

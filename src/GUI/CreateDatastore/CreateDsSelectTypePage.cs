@@ -61,6 +61,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
         public override void OnActivate()
         {
+            foreach (Control c in new System.Collections.ArrayList(this.gpBoxIniaiators.Controls)) c.Dispose();
             this.gpBoxIniaiators.Controls.Clear();
             _isHbaListEmpty = false;
 
@@ -89,6 +90,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
         {
             int nextY = 0;
             int xPos = 10;
+            foreach (Control c in new System.Collections.ArrayList(this.gpBoxIniaiators.Controls)) c.Dispose();
             this.gpBoxIniaiators.Controls.Clear();
 
             foreach (CreateDsWizard.HsObject hs in _wizard.SelectedHosts)
@@ -330,6 +332,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
         private void _hideHbaList()
         {
+            foreach (Control c in new System.Collections.ArrayList(this.gpBoxIniaiators.Controls)) c.Dispose();
             this.gpBoxIniaiators.Controls.Clear();
             this.gpBoxIniaiators.Enabled = false;
             this.gpBoxIniaiators.Visible = false;

@@ -312,6 +312,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                             // Without its entry a host cannot see the LUN after the rescan.
                             if (!SelectedNasObject.Nas.Util.AddIscsiAcl(tdn, hsObj.SelectedHbaIqn, 30000))
                             {
+                                DeleteIscsi();
                                 args.Cancel = true;
                                 return;
                             }

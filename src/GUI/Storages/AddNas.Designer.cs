@@ -111,14 +111,14 @@ namespace ZENRATEC.VSClient.GUI.Storages
                 {
                     if (nas.InitUtil() == false)
                     {
-                        MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_ADD_NAS_MSG_FAILED_TO_INIT_MSG"), ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_STATUS_warning"));
+                        this.Invoke((MethodInvoker)(() => MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_ADD_NAS_MSG_FAILED_TO_INIT_MSG"), ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_STATUS_warning"))));
                         args.Cancel = true;
                         return;
                     }
 
                     if (nas.Util.Login(30000) == false)
                     {
-                        MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("NAS authentication failed, verify the login and password is correct."));
+                        this.Invoke((MethodInvoker)(() => MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("NAS authentication failed, verify the login and password is correct."))));
                         args.Cancel = true;
                         return;
                     }
@@ -127,7 +127,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
                     bool bAdd = ZENRATEC.VSClient.Util.Controller.PluginCtrl.GetInstance().AddNas(nas);
                     if (bAdd == false)
                     {
-                        MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_ADD_NAS_MSG_duplicate_nas"));
+                        this.Invoke((MethodInvoker)(() => MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_ADD_NAS_MSG_duplicate_nas"))));
                         args.Cancel = true;
                         return;
                     }
@@ -145,6 +145,11 @@ namespace ZENRATEC.VSClient.GUI.Storages
                     try
                     {
                         if (args.Cancelled) return;
+                        if (args.Error != null)
+                        {
+                            MessageBox.Show(this, args.Error.Message);
+                            return;
+                        }
                             
                         _addNasEventHandler.Invoke(nas);
                         this.DialogResult = DialogResult.OK;
@@ -179,14 +184,14 @@ namespace ZENRATEC.VSClient.GUI.Storages
                 {
                     if (nas.InitUtil() == false)
                     {
-                        MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_ADD_NAS_MSG_FAILED_TO_INIT_MSG"), ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_STATUS_warning"));
+                        this.Invoke((MethodInvoker)(() => MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_ADD_NAS_MSG_FAILED_TO_INIT_MSG"), ZENRATEC.VSClient.Strings.StringTable.GetString("MAIN_APP_STATUS_warning"))));
                         args.Cancel = true;
                         return;
                     }
 
                     if (nas.Util.Login(30000) == false)
                     {
-                        MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("NAS authentication failed, verify the login and password is correct."));
+                        this.Invoke((MethodInvoker)(() => MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("NAS authentication failed, verify the login and password is correct."))));
                         args.Cancel = true;
                         return;
                     }
@@ -207,6 +212,11 @@ namespace ZENRATEC.VSClient.GUI.Storages
                     try
                     {
                         if (args.Cancelled) return;
+                        if (args.Error != null)
+                        {
+                            MessageBox.Show(this, args.Error.Message);
+                            return;
+                        }
                             
                         DialogResult = DialogResult.OK;
                     }

@@ -38,13 +38,20 @@ namespace ZENRATEC.VSClient.GUI.Storages
         private AddNas _addNas;
         /// <summary>
         /// Scan threads call this. ReportProgress moves the result onto the UI thread, and results
-        /// that arrive once the worker has finished are dropped.
+        /// that arrive once the worker has finished (also between the check and the report) are
+        /// dropped.
         /// </summary>
         private void updateViewList(NasDiscover.SearchConfig sconfig)
         {
             if (_bgk.IsBusy)
             {
-                _bgk.ReportProgress(0, sconfig);
+                try
+                {
+                    _bgk.ReportProgress(0, sconfig);
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
         }
         public FormScan(AddNas saManager)
@@ -304,8 +311,8 @@ namespace ZENRATEC.VSClient.GUI.Storages
         }
 
         /// <summary>
-        /// Enter uses the row above the current one and moves the current cell back to it. Unlike a
-        /// click, it sets ServerIp without closing.
+        /// Enter uses the row above the current one (the first row when it is current) and moves
+        /// the current cell back to it. Unlike a click, it sets ServerIp without closing.
         /// </summary>
         private void dataGridView_SCAN_NAS_KeyPress(object sender, KeyPressEventArgs e)
         {
@@ -319,7 +326,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
                             return;
                         }
 
-                        int cell = dataGridView_SCAN_NAS.CurrentRow.Index;
+                        int cell = Math.Max(dataGridView_SCAN_NAS.CurrentRow.Index, 1);
                         DataGridViewRow selectedRow = dataGridView_SCAN_NAS.Rows[cell - 1];
 
                         String firmWare = selectedRow.Cells["colFirmware"].Value.ToString();

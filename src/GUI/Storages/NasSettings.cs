@@ -95,8 +95,13 @@ namespace ZENRATEC.VSClient.GUI.Storages
                 try
                 {
                     // Runs on the UI thread. The callback fires and the form closes even if
-                    // enabling failed, and the finally block restores the controls even if the
-                    // callback throws.
+                    // enabling was refused, but not when it threw; the finally block restores the
+                    // controls even if the callback throws.
+                    if (args.Error != null)
+                    {
+                        MessageBox.Show(this, args.Error.Message);
+                        return;
+                    }
                     _setNasEventHandler(_nas);
                     Close();
                 }
