@@ -27,10 +27,10 @@ namespace ZENRATEC.VSClient.Tests
 		/// Clicks the create item of the object's inventory menu with the appliance registered;
 		/// <paramref name="fill"/> drives the pages. Message boxes are answered and kept in _messages.
 		/// </summary>
-		void Create(string point, string type, string name, Action<TocWizard> fill, string model = "TS-0000U", Action<Util.NAS.Nas> setup = null)
+		void Create(string point, string type, string name, Action<TocWizard> fill, string model = "TS-0000U", Action<Util.NAS.Nas> setup = null, string inventory = null)
 		{
 			_server = Harness.StartAppliance(model);
-			_app = Harness.LoadPlugin("create-" + Guid.NewGuid().ToString("N"));
+			_app = Harness.LoadPlugin("create-" + Guid.NewGuid().ToString("N"), inventory: inventory);
 			Util.NAS.Nas nas = Harness.AddAppliance(_server);
 			if (setup != null)
 				setup(nas);
@@ -256,6 +256,85 @@ namespace ZENRATEC.VSClient.Tests
 				Assert.False(_wizard.IsRunning());
 			}
 			finally { Harness.Stop(_server); }
+		}
+
+		/// <summary>A thick LUN in the stand-in's pool (4096 GB, a 1024 GB volume in it).</summary>
+		static void FillPool(Util.NAS.Nas nas, string gb)
+		{
+			nas.InitUtil();
+			Assert.NotNull(nas.Util.CreateIscsiLun("fill", nas.IscsiPoolList.First(), gb, false, "-1", 0, 0, 0));
+			nas.ClearCache();
+		}
+
+		[Fact]
+		public void SizeLimitsOnAHostOfVersion41()
+		{
+			var sizes = new List<decimal>();
+			string inventory = Harness.Inventory("create-41", new System.Xml.Linq.XElement("host", new System.Xml.Linq.XAttribute("name", "esx41.lab.local"), new System.Xml.Linq.XAttribute("ip", "10.0.0.41"), new System.Xml.Linq.XAttribute("version", "4.1.0")));
+			try
+			{
+				Create("HostSystem", "HostSystem", "esx41.lab.local", w =>
+				{
+					SelectType(w, false);
+					NumericUpDown size = Harness.Find<NumericUpDown>(w.CurrentPage, "nudSize");
+					ComboBox unit = Harness.Find<ComboBox>(w.CurrentPage, "cbDsSizeUnit");
+					size.Value = 100;
+					unit.SelectedIndex = 1;
+					unit.SelectedIndex = 0;
+					sizes.Add(size.Value);
+					Assert.True(w.PressBack() && w.PressBack());
+					SelectType(w, true);
+					Harness.Find<RadioButton>(w.CurrentPage, "rbNewVolume").Checked = true;
+					Harness.Find<CheckBox>(w.CurrentPage, "cbThinProvisioning").Checked = false;
+					sizes.Add(Harness.Find<NumericUpDown>(w.CurrentPage, "nudSize").Maximum);
+					w.PressCancel();
+				}, setup: nas => FillPool(nas, "2048"), inventory: inventory);
+				// 100 GB is 0.097 TB, which is 99.328 GB again; the pool has 1024 GB free.
+				Assert.Equal(new[] { 99.328m, 1024m }, sizes);
+			}
+			finally { Harness.Stop(_server); File.Delete(inventory); }
+		}
+
+		[Fact]
+		public void AnOfflineApplianceKeepsNextOff()
+		{
+			try
+			{
+				Create("HostSystem", "HostSystem", "esx3.lab.local", w =>
+				{
+					ComboBox nases = Harness.Find<ComboBox>(w, "cbNas");
+					Assert.True(Harness.WaitFor(() => nases.Items.Count == 1));
+					Assert.EndsWith("(offline)", nases.Text);
+					Assert.False(w.NextEnabled);
+					w.PressCancel();
+				}, setup: nas => nas.Port = ApplianceOptions.FreePort());
+			}
+			finally { Harness.Stop(_server); }
+		}
+
+		[Fact]
+		public void AnApplianceWithAFullPoolAfterOneWithRoomOffersNoNewVolume()
+		{
+			ApplianceServer full = Harness.StartAppliance(options: o => o.Hostname = "full");
+			try
+			{
+				Create("HostSystem", "HostSystem", "esx3.lab.local", w =>
+				{
+					ComboBox nases = Harness.Find<ComboBox>(w, "cbNas");
+					Assert.True(Harness.WaitFor(() => nases.Items.Count == 2));
+					nases.SelectedItem = nases.Items.Cast<object>().First(i => i.ToString().StartsWith("standin"));
+					SelectType(w, true);
+					Assert.True(w.PressBack() && w.PressBack());
+					nases.SelectedItem = nases.Items.Cast<object>().First(i => i.ToString().StartsWith("full"));
+					SelectType(w, true);
+					RadioButton newVolume = Harness.Find<RadioButton>(w.CurrentPage, "rbNewVolume");
+					Assert.False(newVolume.Enabled);
+					newVolume.Checked = true;
+					Assert.False(newVolume.Checked);
+					w.PressCancel();
+				}, setup: nas => FillPool(Harness.AddAppliance(full), "3072"));
+			}
+			finally { Harness.Stop(_server); full.Stop(); }
 		}
 
 		[Fact]

@@ -354,6 +354,19 @@ namespace ZENRATEC.VSClient.Tests
 			Assert.Contains("gone-lun", File.ReadAllText(Harness.SettingsFile));
 		}
 
+		[Fact]
+		public void EnterOnTheOnlyScanResultPicksIt()
+		{
+			var scan = new FormScan(null);
+			DataGridView grid = Harness.Field<DataGridView>(scan, "dataGridView_SCAN_NAS");
+			// On a form of its own: showing FormScan would start a scan.
+			new Form { Controls = { grid } }.Show();
+			grid.Rows.Add("standin", "TS-0000U", "192.0.2.7", "4.2.0", "02:00:00:00:00:01");
+			grid.CurrentCell = grid.Rows[0].Cells[0];
+			Harness.Call(scan, "dataGridView_SCAN_NAS_KeyPress", grid, new KeyPressEventArgs('\r'));
+			Assert.Equal("192.0.2.7", scan.ServerIp);
+		}
+
 		/// <summary>
 		/// The scan inside two network namespaces made here: the appliance stand-in with its
 		/// discovery responder in one, this assembly driving AddNas's Scan in the other (see
