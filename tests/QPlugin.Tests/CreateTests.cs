@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using ApplianceStandIn;
 using VMware.VIClient.Plugins2;
 using VpxClientCommon.WizardFramework;
@@ -270,7 +271,7 @@ namespace ZENRATEC.VSClient.Tests
 		public void SizeLimitsOnAHostOfVersion41()
 		{
 			var sizes = new List<decimal>();
-			string inventory = Harness.Inventory("create-41", new System.Xml.Linq.XElement("host", new System.Xml.Linq.XAttribute("name", "esx41.lab.local"), new System.Xml.Linq.XAttribute("ip", "10.0.0.41"), new System.Xml.Linq.XAttribute("version", "4.1.0")));
+			string inventory = Harness.Inventory("create-41", new XElement("host", new XAttribute("name", "esx41.lab.local"), new XAttribute("ip", "10.0.0.41"), new XAttribute("version", "4.1.0")));
 			try
 			{
 				Create("HostSystem", "HostSystem", "esx41.lab.local", w =>

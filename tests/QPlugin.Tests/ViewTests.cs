@@ -151,6 +151,24 @@ namespace ZENRATEC.VSClient.Tests
 		}
 
 		[Fact]
+		public void AddReportsASettingsFileItCannotWrite()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				Harness.LoadPlugin("views-add-unwritable");
+				ZENRATECStorages view = ShowStorages();
+				// A folder in the settings file's place cannot be written as a file.
+				File.Delete(Harness.SettingsFile);
+				Directory.CreateDirectory(Harness.SettingsFile);
+
+				Assert.Single(RunAdd(view, "127.0.0.1:" + server.Port, Harness.Password));
+				Assert.Empty(Rows(view).Items);
+			}
+			finally { Directory.Delete(Harness.SettingsFile); Harness.Stop(server); }
+		}
+
+		[Fact]
 		public void SetCredentialsChecksTheNewPasswordAndSavesTheChoices()
 		{
 			ApplianceServer server = Harness.StartAppliance();
