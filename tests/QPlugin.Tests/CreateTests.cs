@@ -276,22 +276,27 @@ namespace ZENRATEC.VSClient.Tests
 			{
 				Create("HostSystem", "HostSystem", "esx41.lab.local", w =>
 				{
+					Action toTbAndBack = () =>
+					{
+						NumericUpDown size = Harness.Find<NumericUpDown>(w.CurrentPage, "nudSize");
+						ComboBox unit = Harness.Find<ComboBox>(w.CurrentPage, "cbDsSizeUnit");
+						size.Value = 100;
+						unit.SelectedIndex = 1;
+						unit.SelectedIndex = 0;
+						sizes.Add(size.Value);
+					};
 					SelectType(w, false);
-					NumericUpDown size = Harness.Find<NumericUpDown>(w.CurrentPage, "nudSize");
-					ComboBox unit = Harness.Find<ComboBox>(w.CurrentPage, "cbDsSizeUnit");
-					size.Value = 100;
-					unit.SelectedIndex = 1;
-					unit.SelectedIndex = 0;
-					sizes.Add(size.Value);
+					toTbAndBack();
 					Assert.True(w.PressBack() && w.PressBack());
 					SelectType(w, true);
 					Harness.Find<RadioButton>(w.CurrentPage, "rbNewVolume").Checked = true;
 					Harness.Find<CheckBox>(w.CurrentPage, "cbThinProvisioning").Checked = false;
 					sizes.Add(Harness.Find<NumericUpDown>(w.CurrentPage, "nudSize").Maximum);
+					toTbAndBack();
 					w.PressCancel();
 				}, setup: nas => FillPool(nas, "2048"), inventory: inventory);
 				// 100 GB is 0.097 TB, which is 99.328 GB again; the pool has 1024 GB free.
-				Assert.Equal(new[] { 99.328m, 1024m }, sizes);
+				Assert.Equal(new[] { 99.328m, 1024m, 99.328m }, sizes);
 			}
 			finally { Harness.Stop(_server); File.Delete(inventory); }
 		}

@@ -914,8 +914,14 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             }
             else
             {
-                // Switching back to GB does not convert the value. A TB figure such as 0.097 stays
-                // in place, and with DecimalPlaces 0 it displays rounded.
+                // A Minimum other than 1 means the control was in TB mode, so its value and Maximum
+                // are converted back to GB and the value capped at that Maximum.
+                if (nudSize.Minimum != 1)
+                {
+                    decimal sizeGB = nudSize.Value * UnitUtil.K;
+                    nudSize.Maximum = nudSize.Maximum * UnitUtil.K;
+                    nudSize.Value = sizeGB >= nudSize.Maximum ? nudSize.Maximum : sizeGB;
+                }
                 nudSize.DecimalPlaces = 0;
                 nudSize.Increment = 1;
                 nudSize.Minimum = 1;
