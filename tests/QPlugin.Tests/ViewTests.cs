@@ -151,6 +151,24 @@ namespace ZENRATEC.VSClient.Tests
 		}
 
 		[Fact]
+		public void AddReportsASettingsFileItCannotWrite()
+		{
+			ApplianceServer server = Harness.StartAppliance();
+			try
+			{
+				Harness.LoadPlugin("views-add-unwritable");
+				ZENRATECStorages view = ShowStorages();
+				// A folder in the settings file's place cannot be written as a file.
+				File.Delete(Harness.SettingsFile);
+				Directory.CreateDirectory(Harness.SettingsFile);
+
+				Assert.Single(RunAdd(view, "127.0.0.1:" + server.Port, Harness.Password));
+				Assert.Empty(Rows(view).Items);
+			}
+			finally { Directory.Delete(Harness.SettingsFile); Harness.Stop(server); }
+		}
+
+		[Fact]
 		public void SetCredentialsChecksTheNewPasswordAndSavesTheChoices()
 		{
 			ApplianceServer server = Harness.StartAppliance();
@@ -352,6 +370,19 @@ namespace ZENRATEC.VSClient.Tests
 			Assert.DoesNotContain(ctrl.DsMapList, m => m.DsUID == "gone-nfs");
 			Assert.DoesNotContain("gone-nfs", File.ReadAllText(Harness.SettingsFile));
 			Assert.Contains("gone-lun", File.ReadAllText(Harness.SettingsFile));
+		}
+
+		[Fact]
+		public void EnterOnTheOnlyScanResultPicksIt()
+		{
+			var scan = new FormScan(null);
+			DataGridView grid = Harness.Field<DataGridView>(scan, "dataGridView_SCAN_NAS");
+			// On a form of its own: showing FormScan would start a scan.
+			new Form { Controls = { grid } }.Show();
+			grid.Rows.Add("standin", "TS-0000U", "192.0.2.7", "4.2.0", "02:00:00:00:00:01");
+			grid.CurrentCell = grid.Rows[0].Cells[0];
+			Harness.Call(scan, "dataGridView_SCAN_NAS_KeyPress", grid, new KeyPressEventArgs('\r'));
+			Assert.Equal("192.0.2.7", scan.ServerIp);
 		}
 
 		/// <summary>
