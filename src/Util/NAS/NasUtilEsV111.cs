@@ -20,13 +20,6 @@ namespace ZENRATEC.VSClient.Util.NAS
         private string[] serviceArray = {"Mircosoft Networking", "NFS Service", "FTP Service", "iSCSI Service", "TFTP Service", "NAS Web Management Interface",
                                          "SSH Service", "SNMP", "Rsync Server", "Snapsync Server", "System Server"};
 
-        /// <summary>
-        /// Set on this thread while a share creation is repeated after a re-login, so that it is
-        /// repeated only once.
-        /// </summary>
-        [ThreadStatic]
-        protected static bool _retryAfterLogin;
-
         public NasUtilEsV111(Nas nas)
             : base(nas)
         {
@@ -57,9 +50,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response.Close();
                     response = null;
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetIscsiInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => GetIscsiInfo(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -210,9 +203,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetNetworkInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => GetNetworkInfo(DEFAULT_TIMEOUT));
                     }
 
                     return false;
@@ -584,9 +577,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return CreateIscsiTarget(targetName, controllerName, timeout);
+                        return Retry(() => CreateIscsiTarget(targetName, controllerName, timeout));
                     }
                     return null;
                 }
@@ -632,9 +625,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return EnableNfs(DEFAULT_TIMEOUT);
+                        return Retry(() => EnableNfs(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -729,12 +722,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (!_retryAfterLogin && Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        _retryAfterLogin = true;
-                        bool created = CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
-                        _retryAfterLogin = false;
-                        return created;
+                        return Retry(() => CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout));
                     }
                     
                     return false;
@@ -967,9 +957,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     response.Close();
                     response = null;
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return DeleteNfsAcl(sharePath, allowIP, timeout);
+                        return Retry(() => DeleteNfsAcl(sharePath, allowIP, timeout));
                     }
                     return false;
                 }
@@ -1075,9 +1065,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetPoolInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => GetPoolInfo(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -1240,9 +1230,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return RemoveVolume(remotePath, DEFAULT_TIMEOUT);
+                        return Retry(() => RemoveVolume(remotePath, DEFAULT_TIMEOUT));
                     }
 
                     return false;
@@ -1384,9 +1374,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetVolsInfo(volNo, cacheUsed, timeout);
+                        return Retry(() => GetVolsInfo(volNo, cacheUsed, timeout));
                     }
 
                     return null;
@@ -1572,9 +1562,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetSharesInfo(cacheUsed, timeout);
+                        return Retry(() => GetSharesInfo(cacheUsed, timeout));
                     }
 
                     return null;
@@ -1648,9 +1638,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetLunList(cacheUsed, timeout);
+                        return Retry(() => GetLunList(cacheUsed, timeout));
                     }
 
                     return null;
@@ -1758,9 +1748,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetCacheVolInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => GetCacheVolInfo(DEFAULT_TIMEOUT));
                     }
 
                     return null;
@@ -1845,9 +1835,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response.Close();
                     response = null;
                     //re-login
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return DeleteIscsiTarget(targetIndex, DEFAULT_TIMEOUT);
+                        return Retry(() => DeleteIscsiTarget(targetIndex, DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -1913,9 +1903,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response.Close();
                     response = null;
 
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                       return this.GetServiceBindingInfo(DEFAULT_TIMEOUT);
+                       return Retry(() => this.GetServiceBindingInfo(DEFAULT_TIMEOUT));
                     }
 
                     return null;
@@ -2042,9 +2032,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return EditIscsiTargetStatus(targetAlias, targetName, targetIndex, targetEnable, timeout);
+                        return Retry(() => EditIscsiTargetStatus(targetAlias, targetName, targetIndex, targetEnable, timeout));
                     }
 
                     return false;
@@ -2090,9 +2080,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetNasLimitation(DEFAULT_TIMEOUT);
+                        return Retry(() => GetNasLimitation(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -2216,9 +2206,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
 
                     //re-login
-                    if (this.Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && this.Login(DEFAULT_TIMEOUT))
                     {
-                        return GetHostList(cacheUsed, timeout);
+                        return Retry(() => GetHostList(cacheUsed, timeout));
                     }
 
                     return null;

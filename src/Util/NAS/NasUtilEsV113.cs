@@ -165,12 +165,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     resp.Close();
                     resp = null;
-                    if (!_retryAfterLogin && Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        _retryAfterLogin = true;
-                        bool created = CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
-                        _retryAfterLogin = false;
-                        return created;
+                        return Retry(() => CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout));
                     }
                     return false;
                 }

@@ -25,13 +25,6 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// </summary>
         string[] serviceArray = {"Mircosoft Networking", "NFS Service",  "FTP Service", "iSCSI Service", "TFTP Service", "NAS Web Management Interface", "SSH Service",  "SNMP",  "Rsync Server",  "Snapsync Server",  "System Server" };
 
-        /// <summary>
-        /// Set on this thread while a share creation is repeated after a re-login, so that it is
-        /// repeated only once.
-        /// </summary>
-        [ThreadStatic]
-        static bool _retryAfterLogin;
-
         public NasUtilEsV400(Nas nas) : base (nas) { }
 
         /// <summary>
@@ -60,11 +53,11 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        // The retry only goes deeper if each login succeeds and authPassed is
-                        // still not "1", because there is no retry counter.
-                        return this.GetIscsiInfo(DEFAULT_TIMEOUT);
+                        // The request is made once more after a successful login; a repeat
+                        // refused again ends with false.
+                        return Retry(() => this.GetIscsiInfo(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -218,9 +211,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return this.GetNetworkInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => this.GetNetworkInfo(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -423,9 +416,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return CreateIscsiTarget(targetName, controllerName, timeout);
+                        return Retry(() => CreateIscsiTarget(targetName, controllerName, timeout));
                     }
                     return null;
                 }
@@ -479,9 +472,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return EnableNfs(DEFAULT_TIMEOUT);
+                        return Retry(() => EnableNfs(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -598,13 +591,10 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (!_retryAfterLogin && Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
                         // The retry keeps the caller's timeout rather than DEFAULT_TIMEOUT.
-                        _retryAfterLogin = true;
-                        bool created = CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout);
-                        _retryAfterLogin = false;
-                        return created;
+                        return Retry(() => CreateNfsShareOnPool(shareName, poolName, capacity, thin, ssdCache, compress, dedup, timeout));
                     }
                     return false;
                 }
@@ -860,9 +850,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return this.GetPoolInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => this.GetPoolInfo(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -991,9 +981,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return this.GetCacheVolInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => this.GetCacheVolInfo(DEFAULT_TIMEOUT));
                     }
                     return null;
                 }
@@ -1069,9 +1059,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return this.DeleteIscsiTarget(targetIndex, DEFAULT_TIMEOUT);
+                        return Retry(() => this.DeleteIscsiTarget(targetIndex, DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
@@ -1136,9 +1126,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return this.GetServiceBindingInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => this.GetServiceBindingInfo(DEFAULT_TIMEOUT));
                     }
                     return null;
                 }
@@ -1257,9 +1247,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return EditIscsiTargetStatus(targetAlias, targetName, targetIndex, targetEnable, timeout);
+                        return Retry(() => EditIscsiTargetStatus(targetAlias, targetName, targetIndex, targetEnable, timeout));
                     }
                     return false;
                 }
@@ -1403,9 +1393,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // login failed
                     response.Close();
                     response = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return this.GetHostList(cacheUsed, timeout);
+                        return Retry(() => this.GetHostList(cacheUsed, timeout));
                     }
                     else
                     {

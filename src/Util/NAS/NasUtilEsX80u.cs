@@ -40,10 +40,10 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     resp.Close();
                     resp = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
                         // The retry uses the default timeout, not the caller's timeout.
-                        return GetNetworkInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => GetNetworkInfo(DEFAULT_TIMEOUT));
                     }
                     return false;
                 }

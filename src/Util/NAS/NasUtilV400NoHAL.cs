@@ -46,9 +46,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                 {
                     resp.Close();
                     resp = null;
-                    if (Login(DEFAULT_TIMEOUT))
+                    if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return this.GetServiceBindingInfo(DEFAULT_TIMEOUT);
+                        return Retry(() => this.GetServiceBindingInfo(DEFAULT_TIMEOUT));
                     }
                     return null;
                 }
