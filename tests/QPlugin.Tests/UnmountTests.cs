@@ -205,7 +205,8 @@ namespace ZENRATEC.VSClient.Tests
 					for (int i = 0; i < 3; i++)
 						Assert.True(Harness.Next(w));
 				});
-				Assert.True(Harness.WaitFor(() => !PluginCtrl.GetInstance().DsMapList.Any(m => m.DsName == "iscsi-acl")));
+				// The datastore stays on esx3, outside the cluster, so a later discovery may map it again.
+				Assert.True(Harness.WaitFor(() => !new UnmountDsWizard().IsRunning()));
 
 				Assert.Equal(new[] { Host("esx3.lab.local").FirstSwIscsiHba.iScsiName }, server.TargetInitiators("ds2003").Where(i => i.Contains("hypervisor")));
 			}
