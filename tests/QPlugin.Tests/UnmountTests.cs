@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.Windows.Forms;
@@ -213,34 +214,45 @@ namespace ZENRATEC.VSClient.Tests
 			finally { Harness.Stop(server); }
 		}
 
+		/// <summary>
+		/// Opens Unmount on nfs-appliance with vm added to the inventory, waits on the VM list page
+		/// until its throbber stops and cancels; gives whether Next was enabled there, and the
+		/// texts of the message boxes shown.
+		/// </summary>
+		static bool VmPageNextEnabled(ApplianceServer server, string name, XElement vm, out List<string> texts)
+		{
+			VIApp app = Harness.LoadPlugin(name, inventory: Harness.Inventory(name, vm));
+			Harness.AddAppliance(server);
+			ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
+
+			bool nextEnabled = true;
+			texts = Harness.AnswerMessages(() => Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
+			{
+				// Polled from the wizard's own loop: the page's handler shows the box before it
+				// stops the throbber, and may do so before this runs.
+				var poll = new System.Windows.Forms.Timer { Interval = 50 };
+				poll.Tick += delegate
+				{
+					if (Harness.Find<PictureBox>(w, "mWait").Visible)
+						return;
+					poll.Stop();
+					nextEnabled = w.NextEnabled;
+					w.PressCancel();
+				};
+				poll.Start();
+			}));
+			return nextEnabled;
+		}
+
 		[Fact]
 		public void AVmOnNoHostIsReportedAndKeepsNextDisabled()
 		{
 			ApplianceServer server = Harness.StartAppliance();
 			try
 			{
-				VIApp app = Harness.LoadPlugin("unmount-vm-nohost", inventory: Harness.Inventory("unmount-vm-nohost",
-					new XElement("vm", new XAttribute("name", "app03"), new XAttribute("datastore", "nfs-appliance"))));
-				Harness.AddAppliance(server);
-				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
-
-				bool nextEnabled = true;
-				var texts = Harness.AnswerMessages(() => Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
-				{
-					// Polled from the wizard's loop, as in the next test.
-					var poll = new System.Windows.Forms.Timer { Interval = 50 };
-					poll.Tick += delegate
-					{
-						if (Harness.Find<PictureBox>(w, "mWait").Visible)
-							return;
-						poll.Stop();
-						nextEnabled = w.NextEnabled;
-						w.PressCancel();
-					};
-					poll.Start();
-				}));
-
-				Assert.False(nextEnabled);
+				List<string> texts;
+				Assert.False(VmPageNextEnabled(server, "unmount-vm-nohost",
+					new XElement("vm", new XAttribute("name", "app03"), new XAttribute("datastore", "nfs-appliance")), out texts));
 				Assert.Single(texts);
 			}
 			finally { Harness.Stop(server); }
@@ -252,29 +264,9 @@ namespace ZENRATEC.VSClient.Tests
 			ApplianceServer server = Harness.StartAppliance();
 			try
 			{
-				VIApp app = Harness.LoadPlugin("unmount-vm-rule", inventory: Harness.Inventory("unmount-vm-rule",
-					new XElement("vm", new XAttribute("name", "app01"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance iscsi-appliance"))));
-				Harness.AddAppliance(server);
-				ToolStripMenuItem item = Harness.MenuItem(app, "InventoryMenus.Datastore", Harness.Mor(app, "Datastore", "datastore-20", "nfs-appliance"), "Unmount Datastore");
-
-				bool nextEnabled = true;
-				var texts = Harness.AnswerMessages(() => Harness.RunWizard(() => { item.PerformClick(); return true; }, w =>
-				{
-					// Polled from the wizard's own loop: the page's handler shows the box before it
-					// stops the throbber, and may do so before this runs.
-					var poll = new System.Windows.Forms.Timer { Interval = 50 };
-					poll.Tick += delegate
-					{
-						if (Harness.Find<PictureBox>(w, "mWait").Visible)
-							return;
-						poll.Stop();
-						nextEnabled = w.NextEnabled;
-						w.PressCancel();
-					};
-					poll.Start();
-				}));
-
-				Assert.False(nextEnabled);
+				List<string> texts;
+				Assert.False(VmPageNextEnabled(server, "unmount-vm-rule",
+					new XElement("vm", new XAttribute("name", "app01"), new XAttribute("host", "esx1.lab.local"), new XAttribute("datastore", "nfs-appliance iscsi-appliance")), out texts));
 				Assert.Equal("These virtual machines also use other datastores:" + Environment.NewLine + Environment.NewLine + " - app01" + Environment.NewLine, texts.Single());
 				Assert.NotNull(PluginCtrl.GetInstance().VsUtil.GetMor("VirtualMachine", "app01"));
 			}
