@@ -61,8 +61,8 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
         public override void OnActivate()
         {
-            foreach (Control c in new System.Collections.ArrayList(this.gpBoxIniaiators.Controls)) c.Dispose();
-            this.gpBoxIniaiators.Controls.Clear();
+            while (this.gpBoxIniaiators.Controls.Count > 0)
+                this.gpBoxIniaiators.Controls[0].Dispose();
             _isHbaListEmpty = false;
 
             // Only a reference comparison. The field is updated but not used for anything else
@@ -90,8 +90,8 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
         {
             int nextY = 0;
             int xPos = 10;
-            foreach (Control c in new System.Collections.ArrayList(this.gpBoxIniaiators.Controls)) c.Dispose();
-            this.gpBoxIniaiators.Controls.Clear();
+            while (this.gpBoxIniaiators.Controls.Count > 0)
+                this.gpBoxIniaiators.Controls[0].Dispose();
 
             foreach (CreateDsWizard.HsObject hs in _wizard.SelectedHosts)
             {
@@ -332,8 +332,8 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
         private void _hideHbaList()
         {
-            foreach (Control c in new System.Collections.ArrayList(this.gpBoxIniaiators.Controls)) c.Dispose();
-            this.gpBoxIniaiators.Controls.Clear();
+            while (this.gpBoxIniaiators.Controls.Count > 0)
+                this.gpBoxIniaiators.Controls[0].Dispose();
             this.gpBoxIniaiators.Enabled = false;
             this.gpBoxIniaiators.Visible = false;
         }
