@@ -132,6 +132,7 @@ namespace ZENRATEC.VSClient.Tests
 					SelectType(w, true);
 					var page = (CreateDsNfsPage)w.CurrentPage;
 					Harness.Find<RadioButton>(page, "rbNewVolume").Checked = true;
+					Assert.Equal(100m, Harness.Find<NumericUpDown>(page, "nudSize").Value);	// the page's starting size, in GB
 					Harness.Find<TextBox>(page, "tbNfsDsName").Text = "nfs-pool";
 					share = page.ShareName;
 					Finish(w);

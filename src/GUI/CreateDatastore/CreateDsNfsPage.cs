@@ -914,9 +914,9 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             }
             else
             {
-                // A Minimum other than 1 means the control was in TB mode, so its value and Maximum
-                // are converted back to GB and the value capped at that Maximum.
-                if (nudSize.Minimum != 1)
+                // Decimal places mean the control was in TB mode, so its value and Maximum are
+                // converted back to GB and the value capped at that Maximum.
+                if (nudSize.DecimalPlaces != 0)
                 {
                     decimal sizeGB = nudSize.Value * UnitUtil.K;
                     nudSize.Maximum = nudSize.Maximum * UnitUtil.K;
