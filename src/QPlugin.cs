@@ -115,14 +115,14 @@ namespace ZENRATEC.VSClient
 		private void OnNasViewContextChanged(Extension sender)
 		{
 			// Context changes that arrive before activation has set a MainView are ignored.
-			MainView obj = sender.Content as MainView;
+			MainView mainView = sender.Content as MainView;
 
-			if (obj == null)
+			if (mainView == null)
 			{
 				return;
 			}
-			obj.SetWorkingObject(VscUtil.GetFirstMor(sender));
-			obj.reload();
+			mainView.SetWorkingObject(VscUtil.GetFirstMor(sender));
+			mainView.reload();
 		}
 		#endregion
 		
