@@ -226,15 +226,15 @@ namespace ZENRATEC.VSClient
 				// so mount state and host mode are read fresh each time the user opens it.
 				tsmi.DropDownOpening += (evtSender, evt) =>
 				{
-					ToolStripMenuItem evtHsMenu = (ToolStripMenuItem)evtSender;
-					ManagedObjectReference dsMor = (ManagedObjectReference)evtHsMenu.Tag;
+					ToolStripMenuItem evtDsMenu = (ToolStripMenuItem)evtSender;
+					ManagedObjectReference dsMor = (ManagedObjectReference)evtDsMenu.Tag;
 
 					// Both caches are cleared first so IsConnectedDs sees the current mount state
 					// instead of a stale entry.
 					PluginCtrl.GetInstance().ClearDsCache();
 					PluginCtrl.GetInstance().ClearNasCache();
 
-					evtHsMenu.DropDownItems.Clear();
+					evtDsMenu.DropDownItems.Clear();
 					bool bDsMounted = false;
 
 					if (IsConnectedDs(dsMor))
@@ -243,18 +243,18 @@ namespace ZENRATEC.VSClient
 						ToolStripMenuItem udsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.unmount"));
 						udsMenuItem.Click += (extensionSender, e) =>
 						{
-							VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtHsMenu.Tag;
+							VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
 							UnmountDsWizard udsWizard = new UnmountDsWizardForDs();
 							udsWizard.Run(null);
 						};
-						evtHsMenu.DropDownItems.Add(udsMenuItem);
+						evtDsMenu.DropDownItems.Add(udsMenuItem);
 						bDsMounted = true;
 					}
 
 					ToolStripMenuItem ddsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.destroy"));
 					ddsMenuItem.Click += (extensionSender, e) =>
 					{
-						VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtHsMenu.Tag;
+						VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
 						UnmountDsWizard ddsWizard = new DestroyDsWizardForDs();
 						// The destroy wizard runs only when its constructor found the datastore
 						// destroyable; otherwise the click does nothing here.
@@ -263,7 +263,7 @@ namespace ZENRATEC.VSClient
 							ddsWizard.Run(null);
 						}
 					};
-					evtHsMenu.DropDownItems.Add(ddsMenuItem);
+					evtDsMenu.DropDownItems.Add(ddsMenuItem);
 
 					//====== The above code run whatever host
 
@@ -276,11 +276,11 @@ namespace ZENRATEC.VSClient
 							ToolStripMenuItem ccdsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.reconnect"));
 							ccdsMenuItem.Click += (extensionSender, e) =>
 							{
-								VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtHsMenu.Tag;
+								VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
 								ConnectDsWizard connectDsWizard = new ConnectDsWizardForDsInHs();
 								connectDsWizard.Run(null);
 							};
-							evtHsMenu.DropDownItems.Add(ccdsMenuItem);
+							evtDsMenu.DropDownItems.Add(ccdsMenuItem);
 						}
 					}
 					else
@@ -288,11 +288,11 @@ namespace ZENRATEC.VSClient
 						ToolStripMenuItem nmenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.reconnect.new"));
 						nmenuItem.Click += (extensionSender, e) =>
 						{
-							VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtHsMenu.Tag;
+							VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
 							ConnectDsWizard connectDsWizard = new ConnectDsWizardForDs();
 							connectDsWizard.Run(null);
 						};
-						evtHsMenu.DropDownItems.Add(nmenuItem);
+						evtDsMenu.DropDownItems.Add(nmenuItem);
 					}
 				};	//---- tsmi.DropDownOpening += (evtSender, evt) =>
 
