@@ -255,10 +255,10 @@ namespace ZENRATEC.VSClient
 					ddsMenuItem.Click += (extensionSender, e) =>
 					{
 						VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
-						UnmountDsWizard ddsWizard = new DestroyDsWizardForDs();
+						DestroyDsWizardForDs ddsWizard = new DestroyDsWizardForDs();
 						// The destroy wizard runs only when its constructor found the datastore
 						// destroyable; otherwise the click does nothing here.
-						if (((DestroyDsWizardForDs)ddsWizard).bDsDestroyable)
+						if (ddsWizard.bDsDestroyable)
 						{
 							ddsWizard.Run(null);
 						}
