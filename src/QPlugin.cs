@@ -212,7 +212,7 @@ namespace ZENRATEC.VSClient
 		/// <summary>
 		/// When right click to datastore of entry
 		/// </summary>
-		/// <param name="e"></param>
+		/// <param name="sender"></param>
 		private void OnImDsActivated(Extension sender)
 		{			
 			if (!(sender.Content is ToolStripMenuItem))
