@@ -27,9 +27,9 @@ namespace ZENRATEC.VSClient.Strings {
 					return text;
 				}
 
-				return string.Format("{0}", key);
+				return key;
 			} catch {
-				return string.Format("{0}", key);
+				return key;
 			}
 		}
 	}
