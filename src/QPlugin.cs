@@ -160,7 +160,7 @@ namespace ZENRATEC.VSClient
 			tsmi.DropDownItems.Clear();
 			{
 				ToolStripMenuItem cdsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.create"));
-				cdsMenuItem.Click += (extensionSender, e) =>
+				cdsMenuItem.Click += (itemSender, e) =>
 				{
 					// Each wizard reads its target from WorkingObjectMor, so it must be set before
 					// the wizard is constructed.
@@ -174,7 +174,7 @@ namespace ZENRATEC.VSClient
 
 			{
 				ToolStripMenuItem udsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.unmount"));
-				udsMenuItem.Click += (extensionSender, e) =>
+				udsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					UnmountDsWizard udsWizard = new UnmountDsWizardForHs();
@@ -186,7 +186,7 @@ namespace ZENRATEC.VSClient
 
 			{
 				ToolStripMenuItem ddsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.destroy"));
-				ddsMenuItem.Click += (extensionSender, e) =>
+				ddsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					UnmountDsWizard ddsWizard = new DestroyDsWizardForHs();
@@ -197,7 +197,7 @@ namespace ZENRATEC.VSClient
 
 			{
 				ToolStripMenuItem cddsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.reconnect"));
-				cddsMenuItem.Click += (extensionSender, e) =>
+				cddsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					ConnectDsWizard ccdsWizard = new ConnectDsWizardForHs();
@@ -241,7 +241,7 @@ namespace ZENRATEC.VSClient
 					{
 						
 						ToolStripMenuItem udsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.unmount"));
-						udsMenuItem.Click += (extensionSender, e) =>
+						udsMenuItem.Click += (itemSender, e) =>
 						{
 							VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
 							UnmountDsWizard udsWizard = new UnmountDsWizardForDs();
@@ -252,7 +252,7 @@ namespace ZENRATEC.VSClient
 					}
 
 					ToolStripMenuItem ddsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.destroy"));
-					ddsMenuItem.Click += (extensionSender, e) =>
+					ddsMenuItem.Click += (itemSender, e) =>
 					{
 						VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
 						DestroyDsWizardForDs ddsWizard = new DestroyDsWizardForDs();
@@ -274,7 +274,7 @@ namespace ZENRATEC.VSClient
 						if (!bDsMounted)//有些Volume等於有些data store，不再重複顯示Mount
 						{
 							ToolStripMenuItem ccdsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.reconnect"));
-							ccdsMenuItem.Click += (extensionSender, e) =>
+							ccdsMenuItem.Click += (itemSender, e) =>
 							{
 								VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
 								ConnectDsWizard connectDsWizard = new ConnectDsWizardForDsInHs();
@@ -286,7 +286,7 @@ namespace ZENRATEC.VSClient
 					else
 					{
 						ToolStripMenuItem nmenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.reconnect.new"));
-						nmenuItem.Click += (extensionSender, e) =>
+						nmenuItem.Click += (itemSender, e) =>
 						{
 							VscUtil.GetInstance().WorkingObjectMor = (ManagedObjectReference)evtDsMenu.Tag;
 							ConnectDsWizard connectDsWizard = new ConnectDsWizardForDs();
@@ -350,7 +350,7 @@ namespace ZENRATEC.VSClient
 			tsmi.DropDownItems.Clear();
 			{
 				ToolStripMenuItem ncdsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.create"));
-				ncdsMenuItem.Click += (extensionSender, e) =>
+				ncdsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					CreateDsWizard cdsWizard = new CreateDsWizardForDc();
@@ -362,7 +362,7 @@ namespace ZENRATEC.VSClient
 
 			{
 				ToolStripMenuItem nudsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.unmount"));
-				nudsMenuItem.Click += (extensionSender, e) =>
+				nudsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					// Clusters reuse the host-system unmount and destroy wizards, while create and
@@ -376,7 +376,7 @@ namespace ZENRATEC.VSClient
 
 			{
 				ToolStripMenuItem nddsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.destroy"));
-				nddsMenuItem.Click += (extensionSender, e) =>
+				nddsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					UnmountDsWizard ddsWizard = new DestroyDsWizardForHs();
@@ -386,7 +386,7 @@ namespace ZENRATEC.VSClient
 			}
 			{
 				ToolStripMenuItem cddsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.reconnect.new"));
-				cddsMenuItem.Click += (extensionSender, e) =>
+				cddsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					ConnectDsWizard connectDsWizard = new ConnectDsWizardForDc();
@@ -417,7 +417,7 @@ namespace ZENRATEC.VSClient
 			tsmi.DropDownItems.Clear();
 			{
 				ToolStripMenuItem ncdsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.create"));
-				ncdsMenuItem.Click += (extensionSender, e) =>
+				ncdsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					CreateDsWizard cdsWizard = new CreateDsWizardForDc();
@@ -429,7 +429,7 @@ namespace ZENRATEC.VSClient
 
 			{
 				ToolStripMenuItem nudsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.unmount"));
-				nudsMenuItem.Click += (extensionSender, e) =>
+				nudsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					UnmountDsWizard udsWizard = new UnmountDsWizardForHs();
@@ -441,7 +441,7 @@ namespace ZENRATEC.VSClient
 
 			{
 				ToolStripMenuItem nddsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.destroy"));
-				nddsMenuItem.Click += (extensionSender, e) =>
+				nddsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					UnmountDsWizard ddsWizard = new DestroyDsWizardForHs();
@@ -451,7 +451,7 @@ namespace ZENRATEC.VSClient
 			}
 			{
 				ToolStripMenuItem cddsMenuItem = new ToolStripMenuItem(StringTable.GetString("QPlugin.menu.reconnect.new"));
-				cddsMenuItem.Click += (extensionSender, e) =>
+				cddsMenuItem.Click += (itemSender, e) =>
 				{
 					VscUtil.GetInstance().WorkingObjectMor = tsmi.Tag as VMware.VIClient.Plugins2.ManagedObjectReference;
 					ConnectDsWizard connectDsWizard = new ConnectDsWizardForDc();
