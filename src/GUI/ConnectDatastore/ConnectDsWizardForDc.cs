@@ -223,7 +223,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             {
                 return false;
             }
-            if (!nas.Util.SetNfsAcl(remoteShareName, hs.IpList.ToArray(), 30000))
+            if (!nas.Util.SetNfsAcl(remoteShareName, hs.IpList.ToArray(), NasUtil.DEFAULT_TIMEOUT))
                 return false;
             var mount = hs.CreateNfsDatastore(dsName, remoteHost, remotePath);
             // Fail returns null
@@ -296,7 +296,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     //rebuild acl status
                     if (nasOri != null && nasOri.IsInitiatorIqnInTargetAcl(remoteIscsi.TargetIQN, defalutIqn))
                     {
-                        bool delOK = nasOri.Util.DeleteIscsiAcl(remoteIscsi.TargetIQN, defalutIqn, 30000);
+                        bool delOK = nasOri.Util.DeleteIscsiAcl(remoteIscsi.TargetIQN, defalutIqn, NasUtil.DEFAULT_TIMEOUT);
                         if (!delOK)
                             return false;
                     }
@@ -309,7 +309,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                 Nas nas = PluginCtrl.GetInstance().GetNasByIP(ds.RemoteNasList[0].RemoteHost);
                 if (!nas.IsInitiatorIqnInTargetAcl(preferedTargetIQN, this._pageSelectHba.getSelectedHbaIqn(ds.Name)))
                 {
-                    bool addOk = nas.Util.AddIscsiAcl(preferedTargetIQN, this._pageSelectHba.getSelectedHbaIqn(ds.Name), 30000);
+                    bool addOk = nas.Util.AddIscsiAcl(preferedTargetIQN, this._pageSelectHba.getSelectedHbaIqn(ds.Name), NasUtil.DEFAULT_TIMEOUT);
                     if (!addOk)
                         return false;
                 }
@@ -489,7 +489,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             // entry.
             if (!nas.IsInitiatorIqnInTargetAcl(preferedTargetIQN, hba.iScsiName))
             {
-                if (!nas.Util.AddIscsiAcl(preferedTargetIQN, hba.iScsiName, 30000))
+                if (!nas.Util.AddIscsiAcl(preferedTargetIQN, hba.iScsiName, NasUtil.DEFAULT_TIMEOUT))
                     return false;
             }
             return true;

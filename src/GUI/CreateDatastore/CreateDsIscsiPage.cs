@@ -345,7 +345,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             }
 
             // SSD supported is checked here.
-            ZENRATEC.VSClient.Util.NAS.StructCacheVolInfo ssdVolinfo = _wizard.SelectedNasObject.Nas.Util.GetCacheVolInfo(30000);
+            ZENRATEC.VSClient.Util.NAS.StructCacheVolInfo ssdVolinfo = _wizard.SelectedNasObject.Nas.Util.GetCacheVolInfo(ZENRATEC.VSClient.Util.NAS.NasUtil.DEFAULT_TIMEOUT);
             // A null result is treated the same as SSD caching being disabled.
             if (null == ssdVolinfo || false == ssdVolinfo.ssdcache_enable )
             {

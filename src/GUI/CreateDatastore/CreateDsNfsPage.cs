@@ -342,7 +342,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 }
             }
             // Step 4 SSD Cache            
-            var structCacheVolInfo = _wizard.SelectedNasObject.Nas.Util.GetCacheVolInfo(30000);
+            var structCacheVolInfo = _wizard.SelectedNasObject.Nas.Util.GetCacheVolInfo(NasUtil.DEFAULT_TIMEOUT);
 
             if (structCacheVolInfo == null)
             {

@@ -310,7 +310,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                             task.SetProgressAndDescription(progress, "Set iSCSI target ACL");
                             // Each host's initiator IQN is added to the target ACL separately.
                             // Without its entry a host cannot see the LUN after the rescan.
-                            if (!SelectedNasObject.Nas.Util.AddIscsiAcl(tdn, hsObj.SelectedHbaIqn, 30000))
+                            if (!SelectedNasObject.Nas.Util.AddIscsiAcl(tdn, hsObj.SelectedHbaIqn, NasUtil.DEFAULT_TIMEOUT))
                             {
                                 DeleteIscsi();
                                 args.Cancel = true;
@@ -453,7 +453,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                         // the bar can stay well short of 100 until it completes.
                         task.SetProgressAndDescription(oneFragment, "Set NFS ACL");
 
-                        if (!SelectedNasObject.Nas.Util.SetNfsAcl(_pageNfs.ShareName, ips, 30000))
+                        if (!SelectedNasObject.Nas.Util.SetNfsAcl(_pageNfs.ShareName, ips, NasUtil.DEFAULT_TIMEOUT))
                         {
                             args.Cancel = true;
                             return;
@@ -563,7 +563,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             // block based or not.
             string volOwner = (_pageIscsi.IsBlockBased)?_pageIscsi.SelectedIscsiPool.PoolOwner:_pageIscsi.SelectedNfsPool.PoolOwner;
 
-            targetIndex = SelectedNasObject.Nas.Util.CreateIscsiTarget(targetName, volOwner, 30000);
+            targetIndex = SelectedNasObject.Nas.Util.CreateIscsiTarget(targetName, volOwner, NasUtil.DEFAULT_TIMEOUT);
 			if (targetIndex != null) {
                 if (_pageIscsi.IsBlockBased)
                 {
@@ -573,7 +573,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                     _pageIscsi.IsSsdCache,
                     _pageIscsi.IsCompress,
                     _pageIscsi.IsDedup,
-                    30000);
+                    NasUtil.DEFAULT_TIMEOUT);
                 }
                 else
                 {
@@ -583,7 +583,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                     _pageIscsi.IsSsdCache,
                     _pageIscsi.IsCompress,
                     _pageIscsi.IsDedup,
-                    30000);
+                    NasUtil.DEFAULT_TIMEOUT);
                 }
 				if (lunIndex != null) {
 					return true;
@@ -599,8 +599,8 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 		/// </summary>
 		protected bool DeleteIscsi()
 		{
-            if (SelectedNasObject.Nas.Util.DeleteIscsiTarget(targetIndex, 30000)
-                && SelectedNasObject.Nas.Util.DeleteIscsiLun(lunIndex, 30000))
+            if (SelectedNasObject.Nas.Util.DeleteIscsiTarget(targetIndex, NasUtil.DEFAULT_TIMEOUT)
+                && SelectedNasObject.Nas.Util.DeleteIscsiLun(lunIndex, NasUtil.DEFAULT_TIMEOUT))
             {
                 return true;
             }
@@ -638,7 +638,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                     _pageNfs.SsdCache,
                     _pageNfs.Compress,
                     _pageNfs.Dedup,
-                    30000))
+                    NasUtil.DEFAULT_TIMEOUT))
                 {
                     return true;
                 }
@@ -646,7 +646,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
             else
             {
-                if (SelectedNasObject.Nas.Util.CreateNfsShareOnVolume(_pageNfs.ShareName, volId, 30000))
+                if (SelectedNasObject.Nas.Util.CreateNfsShareOnVolume(_pageNfs.ShareName, volId, NasUtil.DEFAULT_TIMEOUT))
                 {
                     return true;
                 }

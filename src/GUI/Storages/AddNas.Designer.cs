@@ -116,7 +116,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
                         return;
                     }
 
-                    if (nas.Util.Login(30000) == false)
+                    if (nas.Util.Login(ZENRATEC.VSClient.Util.NAS.NasUtil.DEFAULT_TIMEOUT) == false)
                     {
                         this.Invoke((MethodInvoker)(() => MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("NAS authentication failed, verify the login and password is correct."))));
                         args.Cancel = true;
@@ -189,7 +189,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
                         return;
                     }
 
-                    if (nas.Util.Login(30000) == false)
+                    if (nas.Util.Login(ZENRATEC.VSClient.Util.NAS.NasUtil.DEFAULT_TIMEOUT) == false)
                     {
                         this.Invoke((MethodInvoker)(() => MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("NAS authentication failed, verify the login and password is correct."))));
                         args.Cancel = true;
@@ -292,7 +292,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
                 return null;
             }
             
-            if (nas.Util.Login(30000) == false)
+            if (nas.Util.Login(ZENRATEC.VSClient.Util.NAS.NasUtil.DEFAULT_TIMEOUT) == false)
             {
                 MessageBox.Show(this, ZENRATEC.VSClient.Strings.StringTable.GetString("NAS authentication failed, verify the login and password is correct."));
                 return null;

@@ -76,7 +76,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
                 // protocol. The flag changes only when the call returns true.
                 if (chkNfsEnabled.Checked != _nas.NfsProtocolEnabled)
                 {
-                    if (_nas.Util.EnableNfs(30000))
+                    if (_nas.Util.EnableNfs(NasUtil.DEFAULT_TIMEOUT))
                     {
                         _nas.NfsProtocolEnabled = chkNfsEnabled.Checked;
                     }
@@ -84,7 +84,7 @@ namespace ZENRATEC.VSClient.GUI.Storages
 
                 if (chkIscsiEnabled.Checked != _nas.IscsiProtocolEnabled)
                 {
-                    if (_nas.Util.EnableIscsi(30000))
+                    if (_nas.Util.EnableIscsi(NasUtil.DEFAULT_TIMEOUT))
                     {
                         _nas.IscsiProtocolEnabled = chkIscsiEnabled.Checked;
                     }

@@ -64,7 +64,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                 }
                 // The 30000 timeout is also passed to every other appliance call in this file. An
                 // appliance that is not known or not reachable leaves the datastore not destroyable.
-                bDestroyable = nas != null && nas.Util.IsDatastoreDestroyable(((VsRemoteNfs)remote).RemotePath, false, 30000);
+                bDestroyable = nas != null && nas.Util.IsDatastoreDestroyable(((VsRemoteNfs)remote).RemotePath, false, NasUtil.DEFAULT_TIMEOUT);
 
                 if (!bDestroyable)
                 {
@@ -260,12 +260,12 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                                 // looked up by the target IQN.
                                 List<IscsiLun> iscsiLunList = nas.GetIscsiLunList(remoteIscsi.TargetIQN);
 
-                                if (!nas.Util.DeleteIscsiTarget(iscShare.TargetIndex, 30000))
+                                if (!nas.Util.DeleteIscsiTarget(iscShare.TargetIndex, NasUtil.DEFAULT_TIMEOUT))
                                     bAllSuccess = false;
 
                                 foreach (IscsiLun iscsiLun in iscsiLunList)
                                 {
-                                    if (!nas.Util.DeleteIscsiLun(iscsiLun.LunIndex, 30000))
+                                    if (!nas.Util.DeleteIscsiLun(iscsiLun.LunIndex, NasUtil.DEFAULT_TIMEOUT))
                                         bAllSuccess = false;
                                 }
 
@@ -399,7 +399,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
 
                     if (bNeedRemoveVolume)
                     {
-                        bool isSuccess = nas.Util.RemoveVolume(remotePath, 30000);
+                        bool isSuccess = nas.Util.RemoveVolume(remotePath, NasUtil.DEFAULT_TIMEOUT);
                         if (!isSuccess)
                         {
                             args.Cancel = true;
@@ -506,7 +506,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                 Nas nas = null;
                 remote_iscsi = selectedDs.RemoteNasList.First() as VsRemoteIscsi;
                 nas = PluginCtrl.GetInstance().GetNasByIP(remote_iscsi.RemoteHost);
-                nas.Util.GetIscsiInfo(30000);
+                nas.Util.GetIscsiInfo(NasUtil.DEFAULT_TIMEOUT);
 
                 foreach (IscsiShare iscsiShare in nas.IscsiShareList)
                 {
@@ -517,7 +517,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                         // Throws if TargetIndex is not an integer string. The catch below then
                         // turns that into a false result.
                         int targetIndex = Int32.Parse(iscsiShare.TargetIndex);
-                        nas.Util.EditIscsiTargetStatus(targetAlias, targetName, targetIndex, false, 30000);
+                        nas.Util.EditIscsiTargetStatus(targetAlias, targetName, targetIndex, false, NasUtil.DEFAULT_TIMEOUT);
                         break;
                     }
                 }

@@ -224,7 +224,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                         if (!isNasTargetFound && _rNas != null) {
                             if (_rNas.IsInitiatorIqnInTargetAcl(_rIscsi.TargetIQN, _rIscsi.InitiatorIQN)) {
                                 taskRemoveFromNas.SetProgressAndDescription(70, "Remove iScsi Acl Setting");
-                                _rNas.Util.DeleteIscsiAcl(_rIscsi.TargetIQN, _rIscsi.InitiatorIQN, 30000);//remove acl
+                                _rNas.Util.DeleteIscsiAcl(_rIscsi.TargetIQN, _rIscsi.InitiatorIQN, NasUtil.DEFAULT_TIMEOUT);//remove acl
                             }
                         }
                     } else {
@@ -268,7 +268,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                             VsRemoteIscsi _rIscsi = remoteList[i];
                             if (_rNas != null && _rNas.IsInitiatorIqnInTargetAcl(_rIscsi.TargetIQN, _rIscsi.InitiatorIQN)) {
                                 taskRemoveFromNas.SetProgressAndDescription(80, "Remove iScsi Acl Setting");
-                                _rNas.Util.DeleteIscsiAcl(_rIscsi.TargetIQN, _rIscsi.InitiatorIQN, 30000);//remove acl
+                                _rNas.Util.DeleteIscsiAcl(_rIscsi.TargetIQN, _rIscsi.InitiatorIQN, NasUtil.DEFAULT_TIMEOUT);//remove acl
                             }
                         }
                     }
@@ -312,7 +312,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                             List<IscsiLun> currIsLunList = _nas.GetIscsiLunList(_remoteIscsi.TargetIQN);
                             taskRemoveFromNas.SetProgressAndDescription(80, "Delete iSCSI target on ZENRATEC NAS");
                             //delete iSCSI target
-                            if (!_nas.Util.DeleteIscsiTarget(_share.TargetIndex, 30000)) {
+                            if (!_nas.Util.DeleteIscsiTarget(_share.TargetIndex, NasUtil.DEFAULT_TIMEOUT)) {
                                 operationSuccess = false;
                             }
                             taskRemoveFromNas.SetProgressAndDescription(90, "Delete iSCSI LUN on ZENRATEC NAS");
@@ -320,7 +320,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                             foreach (IscsiLun lun in currIsLunList) {
                                 // LUN deletion is tried even if the target deletion failed. Each
                                 // failure only clears operationSuccess.
-                                if (!_nas.Util.DeleteIscsiLun(lun.LunIndex, 30000)) {
+                                if (!_nas.Util.DeleteIscsiLun(lun.LunIndex, NasUtil.DEFAULT_TIMEOUT)) {
                                     operationSuccess = false;
                                 }
                             }
@@ -463,7 +463,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                     if (bNeedRemoveVolume) {
                         // A failed volume removal cancels the run, which keeps the datastore
                         // mapping.
-                        bool bResult = nas.Util.RemoveVolume(nfsVolPath, 30000);
+                        bool bResult = nas.Util.RemoveVolume(nfsVolPath, NasUtil.DEFAULT_TIMEOUT);
                         if (!bResult) {
                             args.Cancel = true;
                             return;
@@ -472,7 +472,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                     else {
                         taskRemoveFromNas.SetProgressAndDescription(100, "No need to delete volume on NAS.");
                         nas.Util.DeleteNfsAcl(
-                            nfsVolPath, removingNasIpList.ToArray(), 30000);
+                            nfsVolPath, removingNasIpList.ToArray(), NasUtil.DEFAULT_TIMEOUT);
                         args.Cancel = false;
                         return;
                     }
@@ -550,14 +550,14 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                 //use first found remoteIscsi
                 _remoteIscsi = selectedDs.RemoteNasList.First() as VsRemoteIscsi;
                 nas = PluginCtrl.GetInstance().GetNasByIP(_remoteIscsi.RemoteHost);
-                nas.Util.GetIscsiInfo(30000);//refresh iscsiShareList
+                nas.Util.GetIscsiInfo(NasUtil.DEFAULT_TIMEOUT);//refresh iscsiShareList
                 foreach (IscsiShare share in nas.IscsiShareList) {
                     if (_remoteIscsi.TargetIQN.Equals(share.TargetIqn)
                         || _remoteIscsi.TargetIQN.Equals(share.TargetIqn_scb)) {
                         string targetAlias = share.TargetAlias;//set local
                         string targetName = share.TargetName;//set local
                         int targetIndex = int.Parse(share.TargetIndex);
-                        nas.Util.EditIscsiTargetStatus(targetAlias, targetName, targetIndex, false, 30000);
+                        nas.Util.EditIscsiTargetStatus(targetAlias, targetName, targetIndex, false, NasUtil.DEFAULT_TIMEOUT);
                         break;
                     }
                 }

@@ -114,7 +114,7 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore
                             if (nas != null)
                             {
                                 if (nas.IsOnline)
-                                    isNasOnline = nas.Util.IsDatastoreDestroyable(((VsRemoteNfs)remoteNas).RemotePath, false, 30000);
+                                    isNasOnline = nas.Util.IsDatastoreDestroyable(((VsRemoteNfs)remoteNas).RemotePath, false, NasUtil.DEFAULT_TIMEOUT);
                             }
                         }
 
