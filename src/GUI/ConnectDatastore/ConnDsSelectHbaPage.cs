@@ -47,7 +47,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             // list would keep Next disabled.
             this._isHbaListEmpty = false;
             this._showHbaList();
-            this._wizardNextButtonnEnableCheck();
+            this._wizardNextButtonEnableCheck();
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     continue;
 
                 String selectingIscsiDsName = null;
-                string defalutInitiatorIQN = "";
+                string defaultInitiatorIQN = "";
                 if (obj is VsDatastore)
                 {
                     VsDatastore ds = obj as VsDatastore;
@@ -105,7 +105,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     // initiator IQN, so owner draw stays off for them.
                     if (ds.IsIscsi == false) continue;
                     selectingIscsiDsName = ds.Name;
-                    defalutInitiatorIQN = getDefalutInitIQN(ds, this._wizard.SelectedHs);
+                    defaultInitiatorIQN = getDefaultInitIQN(ds, this._wizard.SelectedHs);
                 }
                 else
                 {
@@ -123,14 +123,14 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                 // the box by this name, so two selections with the same name would be confused.
                 hbaCombolist.Tag = selectingIscsiDsName;
 
-                if (defalutInitiatorIQN != "")
+                if (defaultInitiatorIQN != "")
                 {
                     hbaCombolist.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
 
                     hbaCombolist.DrawItem += new System.Windows.Forms.DrawItemEventHandler(
                         delegate(object sender, System.Windows.Forms.DrawItemEventArgs e)
                         {
-                            this.comboBox_DrawItem(sender, e, defalutInitiatorIQN);
+                            this.comboBox_DrawItem(sender, e, defaultInitiatorIQN);
                         }
                     );
                 }
@@ -143,7 +143,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     if (!iscsiHba.status.Equals("unbound"))
                     {
                         hbaCombolist.Items.Add(iscsiHba.iScsiName);
-                        if (iscsiHba.iScsiName.Equals(defalutInitiatorIQN))
+                        if (iscsiHba.iScsiName.Equals(defaultInitiatorIQN))
                         {
                             hbaCombolist.SelectedIndex = hbaCombolist.Items.Count - 1;
                         }
@@ -186,7 +186,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
         /// disk, or "" when there is none. The host argument is not used; the wizard's selected
         /// host is used instead.
         /// </summary>
-        public String getDefalutInitIQN(VsDatastore ds, VsHostSystem vsHostSystem)
+        public String getDefaultInitIQN(VsDatastore ds, VsHostSystem vsHostSystem)
         {
             string result = "";
            
@@ -226,7 +226,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             myCombo.DropDownWidth = maxWidth + 10;
         }
 
-        private void _wizardNextButtonnEnableCheck()
+        private void _wizardNextButtonEnableCheck()
         {
             if (_isHbaListEmpty)
                 this._wizard.NextEnabled = false;
@@ -266,7 +266,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
         /// <summary>
         /// Returns "" when no box matches the name, or when a Tag or the selection is null.
         /// </summary>
-        public string getSelectedHbaIqn(string connectingdDsName)
+        public string getSelectedHbaIqn(string connectingDsName)
         {
             ComboBox temp;
             try
@@ -276,7 +276,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     if (control is ComboBox)
                     {
                         temp = control as ComboBox;
-                        if (temp.Tag.ToString().Equals(connectingdDsName))
+                        if (temp.Tag.ToString().Equals(connectingDsName))
                         {
                             return temp.SelectedItem.ToString();
                         }

@@ -249,11 +249,11 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             //case1
             if (ds.IsUnmountedOnHost(hs))
             {
-                string defalutIqn = _pageSelectHba.getDefalutInitIQN(ds, hs);
+                string defaultIqn = _pageSelectHba.getDefaultInitIQN(ds, hs);
                 // HBA-change branch: runs when the selected HBA differs from the default one and a
                 // default exists. Access is granted to the new IQN, the old static target is
                 // removed, the volume is mounted, then the old IQN's ACL entry is removed.
-                if (!(_pageSelectHba.getSelectedHbaIqn(ds.Name).Equals(defalutIqn)) && !(defalutIqn.Equals("")))
+                if (!(_pageSelectHba.getSelectedHbaIqn(ds.Name).Equals(defaultIqn)) && !(defaultIqn.Equals("")))
                 {
                     // Uses only the first SCSI disk name and the first match to find the original
                     // NAS.
@@ -288,15 +288,15 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                         }
                     }
                     //restore status
-                    _removeStaticTarget(hs, ds, defalutIqn);
+                    _removeStaticTarget(hs, ds, defaultIqn);
                     //mount ds
                     bool retryMountOK = this._retryMountDsToHs(hs, ds, this._pageSelectHba.getSelectedHbaIqn(ds.Name), true);
                     if (!retryMountOK)
                         return false;
                     //rebuild acl status
-                    if (nasOri != null && nasOri.IsInitiatorIqnInTargetAcl(remoteIscsi.TargetIQN, defalutIqn))
+                    if (nasOri != null && nasOri.IsInitiatorIqnInTargetAcl(remoteIscsi.TargetIQN, defaultIqn))
                     {
-                        bool delOK = nasOri.Util.DeleteIscsiAcl(remoteIscsi.TargetIQN, defalutIqn, NasUtil.DEFAULT_TIMEOUT);
+                        bool delOK = nasOri.Util.DeleteIscsiAcl(remoteIscsi.TargetIQN, defaultIqn, NasUtil.DEFAULT_TIMEOUT);
                         if (!delOK)
                             return false;
                     }

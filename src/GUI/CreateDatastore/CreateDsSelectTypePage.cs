@@ -83,7 +83,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             else
                 _hideHbaList();
 
-            _wizardNextButtonnEnableCheck();
+            _wizardNextButtonEnableCheck();
         }
 
         private void _showHbaList()
@@ -171,7 +171,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 this.rbNfs.Checked = true;
         }
 
-        private void _wizardNextButtonnEnableCheck()
+        private void _wizardNextButtonEnableCheck()
         {
             //定位radio button到有效的位置 
             if (this.rbNfs.Enabled || this.rbIscsi.Enabled)
@@ -317,7 +317,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 _showHbaList();
             else
                 _hideHbaList();
-            _wizardNextButtonnEnableCheck();
+            _wizardNextButtonEnableCheck();
         }
 
         private void rbNfs_CheckedChanged(object sender, EventArgs e)
@@ -327,7 +327,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 _showHbaList();
             else
                 _hideHbaList();
-            _wizardNextButtonnEnableCheck();
+            _wizardNextButtonEnableCheck();
         }
 
         private void _hideHbaList()
