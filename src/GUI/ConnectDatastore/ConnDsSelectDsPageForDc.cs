@@ -49,8 +49,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
         {
             get
             {
-                System.Collections.ArrayList resultVal = new System.Collections.ArrayList(lbDsList.SelectedItems);
-                return resultVal;
+                return new System.Collections.ArrayList(lbDsList.SelectedItems);
             }
         }
 

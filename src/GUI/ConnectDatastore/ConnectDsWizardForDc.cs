@@ -257,12 +257,12 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                 {
                     // Uses only the first SCSI disk name and the first match to find the original
                     // NAS.
-                    List<VsRemoteIscsi> l = hs.GetRemoteIscsiByNaa(ds.ScsiDiskNames[0]);
+                    List<VsRemoteIscsi> remoteIscsiList = hs.GetRemoteIscsiByNaa(ds.ScsiDiskNames[0]);
                     Nas nasOri = null;
                     VsRemoteIscsi remoteIscsi = null;
-                    if (l != null)
+                    if (remoteIscsiList != null)
                     {
-                        remoteIscsi = l[0];
+                        remoteIscsi = remoteIscsiList[0];
                         nasOri = PluginCtrl.GetInstance().GetNasByIP(remoteIscsi.RemoteHost);
                     }
                     bool addIscsiAclSuccess = _addIscsiACL(hs, ds, this._pageSelectHba.getSelectedHbaIqn(ds.Name));
@@ -509,11 +509,11 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             List<IscsiLun> iscsiLunlist = nas.IscsiLunList;
             // Every LUN on the target must be in a usable status and enabled on all entries;
             // otherwise no target is added.
-            foreach (string t in iscsiShare.LunList)
+            foreach (string lunIndex in iscsiShare.LunList)
             {
                 foreach (IscsiLun lun in iscsiLunlist)
                 {
-                    if (lun.LunIndex.Equals(t))
+                    if (lun.LunIndex.Equals(lunIndex))
                     {
                         switch (lun.LunStatus)
                         {
