@@ -383,21 +383,21 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
             // A pool is listed only when it has no owner or is owned by the controller slot of the
             // selected interface: slot 0 is "SCA", any other slot is "SCB".
-            string interFace = "none";
+            string controllerName = "none";
             if (_wizard.SelectedNasObject.NetInterface.InterfaceSoltID == 0)
             {
-                interFace = "SCA";
+                controllerName = "SCA";
             }
             else
             {
-                interFace = "SCB";
+                controllerName = "SCB";
             }
 
             foreach (IscsiPool pool in _wizard.SelectedNasObject.Nas.IscsiPoolList)
             {
                     if (validateIscsiPool(pool))
                     {
-                        if (pool.PoolOwner.Equals("none") || pool.PoolOwner.Equals(interFace))
+                        if (pool.PoolOwner.Equals("none") || pool.PoolOwner.Equals(controllerName))
                         {
                             PoolObject o = new PoolObject();
                             o.iscsiPool = pool;
@@ -500,9 +500,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
         private bool validateNfsPoolList()
         {
-            bool ok = enoughTotalFreeSpaceInPool();
-
-            return ok;
+            return enoughTotalFreeSpaceInPool();
         }
 
         /// <summary>
@@ -565,67 +563,66 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
         public override void AddSummaryItems(ListView list)
         {
-            ListViewItem item1 = new ListViewItem(StringTable.GetString("CreateDsIscsiPage.dsname"));
-            item1.SubItems.Add(DsName);
-            list.Items.Add(item1);
+            ListViewItem dsNameItem = new ListViewItem(StringTable.GetString("CreateDsIscsiPage.dsname"));
+            dsNameItem.SubItems.Add(DsName);
+            list.Items.Add(dsNameItem);
 
             if (rbNewVolume.Checked)
             {
-                ListViewItem item2 = new ListViewItem("Pool :");
-                item2.SubItems.Add(cbPool.SelectedItem.ToString());
-                list.Items.Add(item2);
+                ListViewItem poolItem = new ListViewItem("Pool :");
+                poolItem.SubItems.Add(cbPool.SelectedItem.ToString());
+                list.Items.Add(poolItem);
 
-                ListViewItem item3 = new ListViewItem(StringTable.GetString("CreateDsIscsiPage.size"));
+                ListViewItem sizeItem = new ListViewItem(StringTable.GetString("CreateDsIscsiPage.size"));
                 // The size is shown with up to 3 decimals, matching the TB precision. The unit
                 // text comes from the combo item.
-                string temp = UnitUtil.ConvertToRoundDownString(nudSize.Value,3);
-                string displaySize = String.Format("{0} {1}", temp, cbDsSizeUnit.Items[cbDsSizeUnit.SelectedIndex]);
-                item3.SubItems.Add(displaySize);
-                list.Items.Add(item3);
+                string displaySize = String.Format("{0} {1}", UnitUtil.ConvertToRoundDownString(nudSize.Value,3), cbDsSizeUnit.Items[cbDsSizeUnit.SelectedIndex]);
+                sizeItem.SubItems.Add(displaySize);
+                list.Items.Add(sizeItem);
 
-                ListViewItem item4 = new ListViewItem(StringTable.GetString("datastore.iscsi.creation.summary.thin"));
-                string value4 = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_OFF");
+                ListViewItem thinItem = new ListViewItem(StringTable.GetString("datastore.iscsi.creation.summary.thin"));
+                string thinValue = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_OFF");
                 if (cbThinProvisioning.Checked)
                 {
-                    value4 = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_ON");
+                    thinValue = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_ON");
                 }
-                item4.SubItems.Add(value4);
-                list.Items.Add(item4);
+                thinItem.SubItems.Add(thinValue);
+                list.Items.Add(thinItem);
 
-                ListViewItem item5 = new ListViewItem(StringTable.GetString("datastore.iscsi.creation.summary.dedup"));
-                string value5 = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_OFF");
+                ListViewItem dedupItem = new ListViewItem(StringTable.GetString("datastore.iscsi.creation.summary.dedup"));
+                string dedupValue = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_OFF");
                 if (cbDeduplication.Checked)
                 {
-                    value5 = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_ON");
+                    dedupValue = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_ON");
                 }
-                item5.SubItems.Add(value5);
-                list.Items.Add(item5);
+                dedupItem.SubItems.Add(dedupValue);
+                list.Items.Add(dedupItem);
 
-                ListViewItem item6 = new ListViewItem(StringTable.GetString("datastore.iscsi.creation.summary.compress"));
-                string value6 = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_OFF");
+                ListViewItem compressItem = new ListViewItem(StringTable.GetString("datastore.iscsi.creation.summary.compress"));
+                string compressValue = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_OFF");
                 if (cbCompression.Checked)
                 {
-                    value6 = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_ON");
+                    compressValue = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_ON");
                 }
-                item6.SubItems.Add(value6);
-                list.Items.Add(item6);
+                compressItem.SubItems.Add(compressValue);
+                list.Items.Add(compressItem);
 
-                ListViewItem item7 = new ListViewItem(StringTable.GetString("datastore.iscsi.creation.summary.ssdCache"));
-                string value7 = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_OFF");
+                ListViewItem ssdCacheItem = new ListViewItem(StringTable.GetString("datastore.iscsi.creation.summary.ssdCache"));
+                string ssdCacheValue = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_OFF");
                 if (cbSsdCache.Checked)
                 {
-                    value7 = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_ON");
+                    ssdCacheValue = StringTable.GetString("CREATE_WIZARD_SUM_STORAGE_FUNCTION_ON");
                 }
-                item7.SubItems.Add(value7);
-                list.Items.Add(item7);
+                ssdCacheItem.SubItems.Add(ssdCacheValue);
+                list.Items.Add(ssdCacheItem);
                 
 
             }
             else
             {
-                ListViewItem item2 = new ListViewItem(StringTable.GetString("CreateDsIscsiPage.volume"));
-                item2.SubItems.Add(cbNfsVolume.SelectedItem.ToString());
-                list.Items.Add(item2);
+                ListViewItem volumeItem = new ListViewItem(StringTable.GetString("CreateDsIscsiPage.volume"));
+                volumeItem.SubItems.Add(cbNfsVolume.SelectedItem.ToString());
+                list.Items.Add(volumeItem);
             }
         }           
 
