@@ -253,7 +253,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 // cbDsSizeUnit_SelectedIndexChanged; the TB-mode counterpart is 0.002.
                 nudSize.Minimum = 2;
                 // This first maximum comes from the device-wide MaxVolumeSize; ShowPoolLabel or
-                // ShowVolumelLabel below narrows it to the selected pool or volume through
+                // ShowVolumeLabel below narrows it to the selected pool or volume through
                 // SetMaxInputSize.
                 nudSize.Maximum = _maxVolumeSize;
 
@@ -269,7 +269,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 // Block-based is preferred whenever a pool exists; with neither pools nor volumes
                 // the pool view is still shown so the combo box carries a placeholder entry.
                 if ( _hasAvailablePool) { this.ShowPoolLabel(); }
-                else if (_hasAvailableVolume) { this.ShowVolumelLabel(); }
+                else if (_hasAvailableVolume) { this.ShowVolumeLabel(); }
                 else { this.ShowPoolLabel(); }
 
                 // Selecting index 0 fires cbDsSizeUnit_SelectedIndexChanged, which resets the size
@@ -428,8 +428,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             ListViewItem dsName = new ListViewItem(StringTable.GetString("CreateDsIscsiPage.dsname"));
             dsName.SubItems.Add(DsName);
             list.Items.Add(dsName);
-            string vol;
-            vol = null;
+            string vol = null;
             String lunType = null;
             if (rbFile.Checked == true)
             {
@@ -444,13 +443,13 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 lunType = ZENRATEC.VSClient.Strings.StringTable.GetString("datastore.iscsi.creation.blockbased.enable");
             }
 
-            ListViewItem Volm = new ListViewItem(vol);
-            Volm.SubItems.Add(this.cbIscsiVolume.SelectedItem.ToString());
-            list.Items.Add(Volm);
+            ListViewItem volumeItem = new ListViewItem(vol);
+            volumeItem.SubItems.Add(this.cbIscsiVolume.SelectedItem.ToString());
+            list.Items.Add(volumeItem);
 
-            ListViewItem Blkbased = new ListViewItem(ZENRATEC.VSClient.Strings.StringTable.GetString("datastore.iscsi.creation.summary.luntype"));
-            Blkbased.SubItems.Add(lunType);
-            list.Items.Add(Blkbased);
+            ListViewItem lunTypeItem = new ListViewItem(ZENRATEC.VSClient.Strings.StringTable.GetString("datastore.iscsi.creation.summary.luntype"));
+            lunTypeItem.SubItems.Add(lunType);
+            list.Items.Add(lunTypeItem);
 
             ListViewItem size = new ListViewItem(ZENRATEC.VSClient.Strings.StringTable.GetString("CreateDsIscsiPage.size"));
             // The size is shown in the current unit, rounded down to three decimals, for example
@@ -522,7 +521,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
             // A slot ID of 0 maps to "SCA" and any other value to "SCB"; pools owned by the other
             // group are hidden.
-            String interfaceEdgeStr = (_wizard.SelectedNasObject.NetInterface.InterfaceSoltID == 0) ? "SCA"
+            String controllerName = (_wizard.SelectedNasObject.NetInterface.InterfaceSoltID == 0) ? "SCA"
                 : "SCB";
 
             foreach (ZENRATEC.VSClient.Util.NAS.IscsiPool ipool in _wizard.SelectedNasObject.Nas.IscsiPoolList)
@@ -531,7 +530,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 {                    
 
                     // *Check pool owner: add if the owner is "none" or if it is included in the right interface group.
-                    if (ipool.PoolOwner.Equals("none") || ipool.PoolOwner.Equals(interfaceEdgeStr))
+                    if (ipool.PoolOwner.Equals("none") || ipool.PoolOwner.Equals(controllerName))
                     {
                         PoolObject iscsiPoolObj = new PoolObject();
                         iscsiPoolObj.iscsiPool = ipool;
@@ -623,14 +622,14 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             cbIscsiVolume.SelectedIndex = 0;
         }
 
-        public void ShowVolumelLabel()
+        public void ShowVolumeLabel()
         {
             GetAvailableVolume();
             if (!_hasAvailableVolume)
             {
                 _displayNoAvaVolInComboBox();
             }
-            DisplayVolumelLabel();
+            DisplayVolumeLabel();
             SetMaxInputSize();
         }
 
@@ -658,7 +657,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             else { _hasAvailableVolume = false; }
         }
 
-        private void DisplayVolumelLabel()
+        private void DisplayVolumeLabel()
         {
             lbPool.Enabled = false;
             lbPool.Visible = false;
@@ -729,8 +728,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
         private bool validateIscsiPoolList()
         {
-            bool totalCapflag = this.enoughTotalFreeSpaceInPool();
-            return totalCapflag;
+            return this.enoughTotalFreeSpaceInPool();
         }
 
         private bool validateNfsPool(ZENRATEC.VSClient.Util.NAS.NfsPool npool)
@@ -942,7 +940,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
         {
             if (this.rbFile.Checked == true)
             {
-                ShowVolumelLabel();
+                ShowVolumeLabel();
             }
         }
 
