@@ -45,8 +45,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                 if (cbNas.Items.Count == 0)
                     return null;
 
-                CreateDsWizard.NasObject obj = cbNas.SelectedItem as CreateDsWizard.NasObject;
-                return obj;
+                return cbNas.SelectedItem as CreateDsWizard.NasObject;
             }
         }
 

@@ -67,7 +67,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
             // Only a reference comparison. The field is updated but not used for anything else
             // here.
-            if ((object)_preSelectedNas != (object)_wizard.SelectedNasObject.Nas)
+            if (_preSelectedNas != _wizard.SelectedNasObject.Nas)
             {
                 this._preSelectedNas = _wizard.SelectedNasObject.Nas;
             }
@@ -145,9 +145,9 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             int curWidth = 0;
             Label myLabel = new Label();
 
-            foreach (object oj in myCombo.Items)
+            foreach (object item in myCombo.Items)
             {
-                myLabel.Text = oj.ToString();
+                myLabel.Text = item.ToString();
                 curWidth = myLabel.PreferredWidth;
                 if (curWidth > maxWidth)
                     maxWidth = curWidth;

@@ -408,7 +408,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                                 // A single rescan of the chosen HBA picks up the standby targets.
                                 // A short active path count only shows a warning and does not
                                 // cancel the wizard.
-                                hsObj.Hs.RescanHba(((Vim25Api.HostHostBusAdapter)(hsObj.Hs.GetIscsiHba(hsObj.SelectedHbaIqn))).device);
+                                hsObj.Hs.RescanHba(hsObj.Hs.GetIscsiHba(hsObj.SelectedHbaIqn).device);
 
                                 if (hsObj.Hs.GetLunActivePathCount(lunId) < portalCount)
                                 {
@@ -446,8 +446,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                             // it.
                             allIps.AddRange(hsObj.Hs.IpList);
                         }
-                        string[] ips = new string[allIps.Count];
-                        ips = allIps.ToArray();
+                        string[] ips = allIps.ToArray();
 
                         // The whole NFS path reports just one host's share of progress here, so
                         // the bar can stay well short of 100 until it completes.
