@@ -280,25 +280,25 @@ namespace ZENRATEC.VSClient.GUI
                         }
                         catch (Exception) { }
                         var currentWorkingMor = _parent.WorkingObjectMor;
-                        var currentMor = _parent.WorkingObjectType;
+                        var currentType = _parent.WorkingObjectType;
 
-                        ManagedObjectReference tvmor = null;
-                        VsObject tvseObj = null;
+                        ManagedObjectReference currentVimMor = null;
+                        VsObject currentVsObj = null;
                         if (currentWorkingMor != null)
                         {
-                            tvmor = ctrl.ToVimMor(currentWorkingMor);
+                            currentVimMor = ctrl.ToVimMor(currentWorkingMor);
                         }
 
-                        if (tvmor != null)
+                        if (currentVimMor != null)
                         {
-                            tvseObj = ctrl.VsUtil.CreateVsObject(tvmor);
+                            currentVsObj = ctrl.VsUtil.CreateVsObject(currentVimMor);
                         }
 
 
                         // If the selected object changed while the worker ran, these results
                         // belong to the old selection and nothing is drawn. A null on either side
                         // is not treated as a change.
-                        if (tvseObj != null && vseObj != null && !tvseObj.VimMor.Value.Equals(vseObj.VimMor.Value))
+                        if (currentVsObj != null && vseObj != null && !currentVsObj.VimMor.Value.Equals(vseObj.VimMor.Value))
                         {
                             return;
                         }
@@ -314,14 +314,14 @@ namespace ZENRATEC.VSClient.GUI
                         var vsDatastoreList = ctrl.GetAllDatastores();
                         foreach (var ds in vsDatastoreList)
                         {
-                            var tipArry = new List<string>();
+                            var ipList = new List<string>();
                             foreach (var nasIp in ds.RemoteNasHost)
                             {
-                                tipArry.Add(nasIp);
+                                ipList.Add(nasIp);
                             }
                             // All NAS addresses of the datastore are shown in one cell. Two
                             // addresses A and B give "A, B".
-                            string ip = String.Join(", ", tipArry.ToArray());
+                            string ip = String.Join(", ", ipList.ToArray());
 
                             // Every branch below ends the loop, so each datastore yields at most
                             // one row. The loop ends at the first address with no known NAS, which

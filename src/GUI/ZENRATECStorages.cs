@@ -367,7 +367,7 @@ namespace ZENRATEC.VSClient.GUI {
               }
               nas.GetCommonInfo();
               // Status is read inside the lock on the worker thread; the value itself is not kept.
-              Object varTemp = nas.Status;
+              Object status = nas.Status;
             }
           }
           catch (Exception) {
@@ -397,7 +397,7 @@ namespace ZENRATEC.VSClient.GUI {
             // always overwriting the Server text.
             string subItemText = item.SubItems[(int)NAS_GRID_FIELDS.Server].Text;
             if (subItemText == StringTable.GetString("MAIN_APP_STATUS_updating")) {
-              string eData = (string)((TextObject)item.SubItems[(int)NAS_GRID_FIELDS.Server].Tag).TagRow;
+              string serialNumber = (string)((TextObject)item.SubItems[(int)NAS_GRID_FIELDS.Server].Tag).TagRow;
 
               ItemInfo info = (ItemInfo)item.Tag;
               info.Style = ItemStyle.Invalid;
@@ -472,10 +472,10 @@ namespace ZENRATEC.VSClient.GUI {
         return null;
       }
 
-      string eData = (string)((TextObject)lvQStorages.SelectedItems[0].SubItems[(int)NAS_GRID_FIELDS.Server].Tag).TagRow;
+      string serialNumber = (string)((TextObject)lvQStorages.SelectedItems[0].SubItems[(int)NAS_GRID_FIELDS.Server].Tag).TagRow;
 
       PluginCtrl ctrl = PluginCtrl.GetInstance();
-      return ctrl.GetNas(eData);
+      return ctrl.GetNas(serialNumber);
     }
 
     private void modifyQStoragesItem(System.Windows.Forms.ListViewItem item, Nas nas) {
@@ -539,7 +539,7 @@ namespace ZENRATEC.VSClient.GUI {
           break;
       }
 
-      TextObject firObj = (TextObject)item.SubItems[(int)NAS_GRID_FIELDS.Firmware].Tag;
+      TextObject firmwareObj = (TextObject)item.SubItems[(int)NAS_GRID_FIELDS.Firmware].Tag;
       // Any state other than NewAvailable or UpToDate shows the NoInfo icon.
       switch (nas.FwState) {
         case NasUtil.NAS_FW_STATE.NewAvailable:
@@ -550,7 +550,7 @@ namespace ZENRATEC.VSClient.GUI {
           break;
         default:
           this.modifySubItemTextAndImage(item.SubItems[(int)NAS_GRID_FIELDS.Firmware], nas.FwVersion, (int)FIRMWARE_ICON.NoInfo);
-          firObj.ImageIndex = (int)FIRMWARE_ICON.NoInfo;
+          firmwareObj.ImageIndex = (int)FIRMWARE_ICON.NoInfo;
           break;
       }
 

@@ -74,46 +74,46 @@ namespace ZENRATEC.VSClient.GUI.Storages
         /// </summary>
         private void LoadNasDataFromLAN()
         {
-            List<String> eth = new List<string>();
-            List<String> dec = new List<string>();
+            List<String> acceptIPList = new List<string>();
+            List<String> denyIPList = new List<string>();
 
             TimeSpan searchTime = new TimeSpan(DateTime.Now.Ticks);
 
             NasDiscover.GetInstance().NasInfoEventHandler = updateViewList;
-            NasDiscover.GetInstance().CheckNetworkInterface(eth, dec);
+            NasDiscover.GetInstance().CheckNetworkInterface(acceptIPList, denyIPList);
 
             // No interface at all and no usable port are reported separately. A partial result
             // only warns, and scanning goes on over the accepted interfaces.
-            if (eth.Count == 0 && dec.Count == 0)
+            if (acceptIPList.Count == 0 && denyIPList.Count == 0)
             {
                 MessageBox.Show(noNetwork, qSMISMessage, MessageBoxButtons.OK,
                     MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 return;
             }
-            if (eth.Count == 0)
+            if (acceptIPList.Count == 0)
             {
                 MessageBox.Show(noNetworkInterface, qSMISMessage, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 return;
             }
-            else if (eth.Count != 0 && dec.Count != 0)
+            else if (acceptIPList.Count != 0 && denyIPList.Count != 0)
             {
                 string str = "";
 
                 {
                     str = partialNetworkInterfaceAccept;
 
-                    for (int j = 0; j < eth.Count; j++)
+                    for (int j = 0; j < acceptIPList.Count; j++)
                     {
-                        str = str + eth[j] + " ";
+                        str = str + acceptIPList[j] + " ";
                     }
                     str = str + "\r\n";
                 }
                 {
                     str = str + partialNetworkInterfaceDeny;
 
-                    for (int j = 0; j < dec.Count; j++)
+                    for (int j = 0; j < denyIPList.Count; j++)
                     {
-                        str = str + dec[j] + " ";
+                        str = str + denyIPList[j] + " ";
                     }
                     str = str + "\r\n";
                     str = str + partialNetworkInterfaceCheck;
@@ -123,12 +123,12 @@ namespace ZENRATEC.VSClient.GUI.Storages
 
             // One thread per accepted interface. Scan receives the interface as its object
             // argument.
-            for (Int32 j = 0; j < eth.Count; j++)
+            for (Int32 j = 0; j < acceptIPList.Count; j++)
             {
-                ParameterizedThreadStart sThreadPatameter = new ParameterizedThreadStart(NasDiscover.GetInstance().Scan);
-                Thread sThread = new Thread(sThreadPatameter);
+                ParameterizedThreadStart sThreadParameter = new ParameterizedThreadStart(NasDiscover.GetInstance().Scan);
+                Thread sThread = new Thread(sThreadParameter);
 
-                sThread.Start(eth[j]);
+                sThread.Start(acceptIPList[j]);
             }
 
             // Polls once a second. It ends when Enable is cleared elsewhere (closing the form does
