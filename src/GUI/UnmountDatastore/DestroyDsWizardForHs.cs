@@ -110,8 +110,8 @@ namespace ZENRATEC.VSClient.GUI.UnmountDatastore {
                         VsRemoteNas _remoteNas = selectedDs.RemoteNasList[0];
                         VsRemoteIscsi _remoteIscsi = _remoteNas as VsRemoteIscsi;
                         Nas nas = PluginCtrl.GetInstance().GetNasByIP(nasIp);
-                        List<IscsiLun> vilist = nas.GetIscsiLunList(_remoteIscsi.TargetIQN);
-                        multiple_lun = (vilist.Count >= 2) ? true : false;
+                        List<IscsiLun> lunList = nas.GetIscsiLunList(_remoteIscsi.TargetIQN);
+                        multiple_lun = (lunList.Count >= 2) ? true : false;
                     } catch {
                         multiple_lun = true;
                     }
