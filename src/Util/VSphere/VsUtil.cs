@@ -28,7 +28,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
 
         public abstract List<VsDatastore> GetDatastoreList();
 
-        public abstract VsVirtualMachine CreatVirtualMachine(Vim25Api.ManagedObjectReference vimMor);
+        public abstract VsVirtualMachine CreateVirtualMachine(Vim25Api.ManagedObjectReference vimMor);
         public abstract VsDatastore CreateDatastore(Vim25Api.ManagedObjectReference vimMor);
         public abstract VsHostSystem CreateHostSystem(Vim25Api.ManagedObjectReference vimMor);
         public abstract VsCluster CreateCluster(Vim25Api.ManagedObjectReference vimMor);

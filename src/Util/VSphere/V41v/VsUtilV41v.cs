@@ -23,7 +23,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V41v
         /// The inherited CreateVsObject and list methods call these overrides, so they also build
         /// V41v objects.
         /// </summary>
-        public override global::ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreatVirtualMachine(Vim25Api.ManagedObjectReference vimMor)
+        public override global::ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreateVirtualMachine(Vim25Api.ManagedObjectReference vimMor)
         {
             return new VsVirtualMachine(this, vimMor);
         }

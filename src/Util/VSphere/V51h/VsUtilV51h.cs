@@ -18,7 +18,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51h
         /// Every factory must return this namespace's type, because GetDatastoreList casts the host
         /// it creates to V51h.VsHostSystem.
         /// </summary>
-        public override ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreatVirtualMachine(ManagedObjectReference vimMor) { return new VsVirtualMachine(this, vimMor); }
+        public override ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreateVirtualMachine(ManagedObjectReference vimMor) { return new VsVirtualMachine(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsDatastore CreateDatastore(ManagedObjectReference vimMor) { return new VsDatastore(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsHostSystem CreateHostSystem(ManagedObjectReference vimMor) { return new VsHostSystem(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsCluster CreateCluster(ManagedObjectReference vimMor) { return new VsCluster(this, vimMor); }

@@ -66,7 +66,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
 
                 foreach (Vim25Api.ManagedObjectReference vmMor in vmMors ?? new Vim25Api.ManagedObjectReference[0])
                 {
-                    VsVirtualMachine vmMo = (VsVirtualMachine)_vsUtil.CreatVirtualMachine(vmMor);
+                    VsVirtualMachine vmMo = (VsVirtualMachine)_vsUtil.CreateVirtualMachine(vmMor);
 
                     // Every VM lands in exactly one of the two lists, split on IsConnected.
                     if (vmMo.IsConnected == true)
@@ -98,7 +98,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
 
                 foreach (Vim25Api.ManagedObjectReference vmMor in vmMors ?? new Vim25Api.ManagedObjectReference[0])
                 {
-                    VsVirtualMachine vmMo = (VsVirtualMachine)_vsUtil.CreatVirtualMachine(vmMor);
+                    VsVirtualMachine vmMo = (VsVirtualMachine)_vsUtil.CreateVirtualMachine(vmMor);
 
                     if (vmMo.IsPowerOn == true)
                     {

@@ -21,7 +21,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
 
         #region Public Function
 
-        public override global::ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreatVirtualMachine(Vim25Api.ManagedObjectReference vimMor)
+        public override global::ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreateVirtualMachine(Vim25Api.ManagedObjectReference vimMor)
         {
             return new VsVirtualMachine(this, vimMor);
         }

@@ -16,7 +16,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V60h
         /// V60h.VsHostSystem derives from V51h.VsHostSystem, so the cast in the inherited
         /// GetDatastoreList still holds.
         /// </summary>
-        public override ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreatVirtualMachine(ManagedObjectReference vimMor) { return new VsVirtualMachine(this, vimMor); }
+        public override ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreateVirtualMachine(ManagedObjectReference vimMor) { return new VsVirtualMachine(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsDatastore CreateDatastore(ManagedObjectReference vimMor) { return new VsDatastore(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsHostSystem CreateHostSystem(ManagedObjectReference vimMor) { return new VsHostSystem(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsCluster CreateCluster(ManagedObjectReference vimMor) { return new VsCluster(this, vimMor); }

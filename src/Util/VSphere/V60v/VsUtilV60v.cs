@@ -11,7 +11,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V60v
     class VsUtilV60v : ZENRATEC.VSClient.Util.VSphere.V51v.VsUtilV51v
     {
         public VsUtilV60v(AppUtil.ExtendedAppUtil cb, string uid) : base(cb, uid) { }
-        public override ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreatVirtualMachine(ManagedObjectReference vimMor) { return new VsVirtualMachine(this, vimMor); }
+        public override ZENRATEC.VSClient.Util.VSphere.VsVirtualMachine CreateVirtualMachine(ManagedObjectReference vimMor) { return new VsVirtualMachine(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsDatastore CreateDatastore(ManagedObjectReference vimMor) { return new VsDatastore(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsHostSystem CreateHostSystem(ManagedObjectReference vimMor) { return new VsHostSystem(this, vimMor); }
         public override ZENRATEC.VSClient.Util.VSphere.VsCluster CreateCluster(ManagedObjectReference vimMor) { return new VsCluster(this, vimMor); }
