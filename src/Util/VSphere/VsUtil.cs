@@ -66,7 +66,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
 
         public AppUtil.ServiceUtilV25 SvcUtil { get { return _cb.getServiceUtilV25(); } }
 
-        public AppUtil.SvcConnectionV25 ScvConnection { get { return _cb.getServiceConnectionV25(); } }
+        public AppUtil.SvcConnectionV25 SvcConnection { get { return _cb.getServiceConnectionV25(); } }
 
         public Vim25Api.VimService VimSvc { get { return _cb.getServiceConnectionV25().Service; } }
 
