@@ -93,7 +93,7 @@ namespace ZENRATEC.VSClient
 			PluginCtrl.GetInstance().DbCtrl.WriteToDatabase();
 			// Teardown of the shared client helper comes last because the steps above still go
 			// through it.
-			VscUtil.Destory();
+			VscUtil.Destroy();
 		}
 
 		#region NAS View

@@ -56,7 +56,7 @@ namespace ZENRATEC.VSClient.Tests
 			app.ServerList.Add(new ServerInfo(url, new Cookie("session", name)));
 			// As in a new client process: the client helper keeps the first app it is given, and
 			// the controller binds its datastore map list once to the first server.
-			ZENRATEC.VSClient.Util.VSphere.VscUtil.Destory();
+			ZENRATEC.VSClient.Util.VSphere.VscUtil.Destroy();
 			// Mono posts every WinForms callback, BackgroundWorker completions among them, to one
 			// control made on the first thread that used WinForms. xunit may run a later test class
 			// on another pool thread, where those callbacks would never arrive; a client has one UI

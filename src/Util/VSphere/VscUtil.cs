@@ -43,7 +43,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
 
 
         /// <summary>
-        /// The first caller's viApp wins. Later calls ignore their argument until Destory clears
+        /// The first caller's viApp wins. Later calls ignore their argument until Destroy clears
         /// the instance.
         /// </summary>
         public static VscUtil GetInstance(VIApp viApp)
@@ -56,7 +56,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
         }
 
         /// <summary>
-        /// Returns null before the first GetInstance(viApp) call and after Destory.
+        /// Returns null before the first GetInstance(viApp) call and after Destroy.
         /// </summary>
         public static VscUtil GetInstance()
         {
@@ -67,7 +67,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
         /// After this, the next GetInstance(viApp) builds a new instance around the VIApp it is
         /// given.
         /// </summary>
-        public static void Destory()
+        public static void Destroy()
         {
             _this = null;
         }
