@@ -34,7 +34,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
         public const string WSDL_TYPE_CLUSTER = "ClusterComputeResource";
         public const string WSDL_TYPE_DATACENTER = "Datacenter";
         public const string WSDL_TYPE_DATASTORE = "Datastore";
-        public const string WSDL_TYPE_VISUALMACHINE = "VirtualMachine";
+        public const string WSDL_TYPE_VIRTUALMACHINE = "VirtualMachine";
 
         private static VscUtil _this = null;
 
@@ -156,7 +156,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
                     case WSDL_TYPE_CLUSTER: return ObjectType.Cluster;
                     case WSDL_TYPE_DATACENTER: return ObjectType.DataCenter;
                     case WSDL_TYPE_DATASTORE: return ObjectType.Datastore;
-                    case WSDL_TYPE_VISUALMACHINE: return ObjectType.VirtualMachine;
+                    case WSDL_TYPE_VIRTUALMACHINE: return ObjectType.VirtualMachine;
                     default: return ObjectType.Unknow;
                 }
             }
