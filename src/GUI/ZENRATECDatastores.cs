@@ -420,13 +420,13 @@ namespace ZENRATEC.VSClient.GUI
                                 lvItem.Tag = item;
                                 DatastoreLabel dl = new DatastoreLabel();
                                 dl.UID = ds.DsUID;
-                                dl.Type = ds.DsTypeSting;
+                                dl.Type = ds.DsTypeString;
                                 item.Tag = dl;
 
                                 lveOfflineDS.Items.Add(lvItem);
                                 lveOfflineDS.AddTextSubItem(lvItem, null, (int)DS_GRID_FIELDS_OFFLINE.DsName, ds.DsName);
                                 lveOfflineDS.AddTextSubItem(lvItem, null, (int)DS_GRID_FIELDS_OFFLINE.NasName, ds.NasServer);
-                                lveOfflineDS.AddTextSubItem(lvItem, null, (int)DS_GRID_FIELDS_OFFLINE.Type, ds.DsTypeSting);
+                                lveOfflineDS.AddTextSubItem(lvItem, null, (int)DS_GRID_FIELDS_OFFLINE.Type, ds.DsTypeString);
                             }
                         }
 

@@ -81,7 +81,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     {
                         // Entries that are not VsDatastore are cast to DsMap here, so the list
                         // must hold only those two types.
-                        string dsTypeStr = ((PluginCtrl.DsMap)ds).DsTypeSting;
+                        string dsTypeStr = ((PluginCtrl.DsMap)ds).DsTypeString;
                         if (dsTypeStr == "VMFS"
                             || dsTypeStr == "iSCSI")
                         {

@@ -334,7 +334,7 @@ namespace ZENRATEC.VSClient.Util.Controller
                         writer.WriteEndElement();
                         
                         writer.WriteStartElement("DatastoreType");
-                        writer.WriteCData(dsMap.DsTypeSting);
+                        writer.WriteCData(dsMap.DsTypeString);
                         writer.WriteEndElement();
 
                         writer.WriteStartElement("NasServer");
@@ -665,7 +665,7 @@ namespace ZENRATEC.VSClient.Util.Controller
                                 writer.WriteEndElement();
 
                                 writer.WriteStartElement("DatastoreType");
-                                writer.WriteCData(dsMap.DsTypeSting);
+                                writer.WriteCData(dsMap.DsTypeString);
                                 writer.WriteEndElement();
 
                                 writer.WriteStartElement("NasServer");

@@ -305,7 +305,7 @@ namespace ZENRATEC.VSClient.Util.Controller {
                                 writer.WriteEndElement();//</DatastoreName>
 
                                 writer.WriteStartElement("DatastoreType");//<DatastoreType>
-                                writer.WriteCData(dsMap.DsTypeSting);
+                                writer.WriteCData(dsMap.DsTypeString);
                                 writer.WriteEndElement();//</DatastoreType>
 
                                 writer.WriteStartElement("NasServer");//<NasServer>

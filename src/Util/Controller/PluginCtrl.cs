@@ -487,22 +487,22 @@ namespace ZENRATEC.VSClient.Util.Controller
         {
             public string DsUID { get; set; }
             public string DsName { get; set; }
-            public string DsTypeSting { get; set; }
+            public string DsTypeString { get; set; }
             public string NasServer { get; set; }
             public int NasPort { get; set; }
 
             public abstract bool Equals(DsMap dsMap);
-            public DsMap(string dsUID, string dsName, string DsType, string nasServer, int port)
+            public DsMap(string dsUID, string dsName, string dsTypeString, string nasServer, int port)
             {
                 DsUID = dsUID;
                 DsName = dsName;
-                DsTypeSting = DsType;
+                DsTypeString = dsTypeString;
                 NasServer = nasServer;
                 NasPort = port;
             }
             public override string ToString()
             {
-                return string.Format("{0} ({1})", DsName, DsTypeSting);
+                return string.Format("{0} ({1})", DsName, DsTypeString);
             }
             public abstract VSphere.VsUtil.DsType DsType { get; }
         }
