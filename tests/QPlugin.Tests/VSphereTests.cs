@@ -149,7 +149,7 @@ namespace ZENRATEC.VSClient.Tests
 			VsHostSystem esx1 = ds.MountedHostList.First();
 			esx1.RemoveInternetScsiStaticTargets(ds);
 			esx1.RescanIscsiHba(ds);
-			Assert.Null(vs.CreateDatastore(ds.VimMor).getPreferedTarget());
+			Assert.Null(vs.CreateDatastore(ds.VimMor).getPreferredTarget());
 		}
 
 		[Fact]

@@ -271,7 +271,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     bool addStaticTargetSuccess = _addStaticTarget(hs, ds);
                     if (!addStaticTargetSuccess)
                         return false;
-                    VsRemoteIscsi preferedTarget = ds.getPreferedTarget();
+                    VsRemoteIscsi preferedTarget = ds.getPreferredTarget();
                     // A fixed path policy is set on the preferred target's path, so the LUN goes
                     // through that path.
                     if (preferedTarget != null)
@@ -347,7 +347,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                 bool addStaticTargetSuccess = _addStaticTarget(hs, ds);
                 if (!addStaticTargetSuccess)
                     return false;
-                VsRemoteIscsi preferedTarget = ds.getPreferedTarget();
+                VsRemoteIscsi preferedTarget = ds.getPreferredTarget();
                 if (preferedTarget != null)
                 {
                     string naa = hs.GetLunId(preferedTarget.RemoteHost, preferedTarget.TargetIQN);
@@ -567,7 +567,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             }
             else
             {
-                VsRemoteIscsi preferedRemoteIscsi = ds.getPreferedTarget();
+                VsRemoteIscsi preferedRemoteIscsi = ds.getPreferredTarget();
                 if (preferedRemoteIscsi == null)
                 {
                     // Without a preferred target, one static target is added per distinct IP;

@@ -313,7 +313,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
         /// NOTICE: Only iSCSI datastore can use this function. This function will return null if call by other ds type.
         /// </summary>
         /// <returns></returns>
-        public VsRemoteIscsi getPreferedTarget()
+        public VsRemoteIscsi getPreferredTarget()
         {
             if (Type != VsUtil.DsType.VMFS)
             {
@@ -336,7 +336,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
                     // target and the remaining hosts.
                     if (lunId == null)
                         continue;
-                    vsiTarget = hs.getPreferedTarget(lunId);
+                    vsiTarget = hs.getPreferredTarget(lunId);
                     if (vsiTarget != null)
                         return vsiTarget;
                 }

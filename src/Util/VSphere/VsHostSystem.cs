@@ -73,7 +73,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
             }
         }
 
-        public VsRemoteIscsi getPreferedTarget(string lunId)
+        public VsRemoteIscsi getPreferredTarget(string lunId)
         {
             VsRemoteIscsi vsTarget = null;
 
@@ -579,7 +579,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
             {
                 foreach (Vim25Api.HostMultipathInfoPath path in lun.path)
                 {
-                    // This checks path.state, while getPreferedTarget checks path.pathState.
+                    // This checks path.state, while getPreferredTarget checks path.pathState.
                     if (path.state == "dead" || path.state == "unknown")
                     {
                         continue;
