@@ -541,7 +541,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
 
         public bool rescanHbaUntilPathActive(string targetIp, string targetIqn, string initiatorIqn)
         {
-            bool isDown = false;
+            bool isUp = false;
             // Rescans every 3 seconds for up to 120 seconds, about 40 tries, until the path is
             // active or standby; the return value is true when it came up.
             int time = 120;
@@ -551,11 +551,11 @@ namespace ZENRATEC.VSClient.Util.VSphere
                 RescanHba(GetIscsiHba(initiatorIqn).device);
                 Thread.Sleep(step * 1000);
                 string state = getPathStateByTargetIqn(targetIp, targetIqn, initiatorIqn);
-                isDown = state.Equals("active") || state.Equals("standby");
+                isUp = state.Equals("active") || state.Equals("standby");
                 time -= step;
-            } while (!isDown && time > 0);
+            } while (!isUp && time > 0);
 
-            return isDown;
+            return isUp;
         }
 
         public override string ToString()
