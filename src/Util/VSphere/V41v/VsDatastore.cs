@@ -80,16 +80,16 @@ namespace ZENRATEC.VSClient.Util.VSphere.V41v
 
         protected string GetNfsUidFromUrl(string url)
         {
-            System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(url, @"^netfs://(?<remoteHost>[^/]+)/(?<remoteShare>.+)/$");
-            if (matchs.Count == 0) return null;
-            return matchs[0].Groups["remoteHost"].Value + ":" + matchs[0].Groups["remoteShare"].Value;
+            System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(url, @"^netfs://(?<remoteHost>[^/]+)/(?<remoteShare>.+)/$");
+            if (matches.Count == 0) return null;
+            return matches[0].Groups["remoteHost"].Value + ":" + matches[0].Groups["remoteShare"].Value;
         }
 
         protected string GetIscsiUidFromUrl(string url)
         {
-            System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(url, @"^sanfs://vmfs_uuid:(?<uid>.+)/$");
-            if (matchs.Count == 0) return null;
-            return matchs[0].Groups["uid"].Value;
+            System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(url, @"^sanfs://vmfs_uuid:(?<uid>.+)/$");
+            if (matches.Count == 0) return null;
+            return matches[0].Groups["uid"].Value;
         }
         #endregion
     }

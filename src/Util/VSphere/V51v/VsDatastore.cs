@@ -273,9 +273,9 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
 
         protected virtual string GetUidFromUrl(string url)
         {
-            System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(url, @"^ds:///vmfs/volumes/(?<uid>.+)/$");
-            if (matchs.Count == 0) return null;
-            return matchs[0].Groups["uid"].Value;
+            System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(url, @"^ds:///vmfs/volumes/(?<uid>.+)/$");
+            if (matches.Count == 0) return null;
+            return matches[0].Groups["uid"].Value;
         }
         #endregion
     }

@@ -48,16 +48,16 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
                     {
                         // Expects a path name of four comma-separated fields whose last part ends
                         // in "-naa"; names that don't match are skipped.
-                        System.Text.RegularExpressions.MatchCollection matchs = System.Text.RegularExpressions.Regex.Matches(path.name, @"^(?<initiatorIQN>.+),(?<targetIQN>.+),.+,.+-(?<naa>.+)$");
-                        if (matchs.Count != 0)
+                        System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(path.name, @"^(?<initiatorIQN>.+),(?<targetIQN>.+),.+,.+-(?<naa>.+)$");
+                        if (matches.Count != 0)
                         {
                             VsRemoteIscsi _remoteIscsi = new VsRemoteIscsi();
-                            string initiatorIQN = matchs[0].Groups["initiatorIQN"].Value;
+                            string initiatorIQN = matches[0].Groups["initiatorIQN"].Value;
                             // Drops the last "-" suffix from the first field. If there is no "-",
                             // LastIndexOf gives -1 and Substring throws.
                             _remoteIscsi.InitiatorIQN = initiatorIQN.Substring(0, initiatorIQN.LastIndexOf("-"));
-                            _remoteIscsi.TargetIQN = matchs[0].Groups["targetIQN"].Value;
-                            _remoteIscsi.Naa = matchs[0].Groups["naa"].Value;
+                            _remoteIscsi.TargetIQN = matches[0].Groups["targetIQN"].Value;
+                            _remoteIscsi.Naa = matches[0].Groups["naa"].Value;
 
                             // Dead or unknown paths carry no usable transport address, so the host
                             // and port come from the HBA's static target whose name equals the
@@ -81,13 +81,13 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
                             {
                                 Vim25Api.HostInternetScsiTargetTransport iScsiTransport = (Vim25Api.HostInternetScsiTargetTransport)transport;
                                 _remoteIscsi.Adapter = path.adapter;
-                                matchs = System.Text.RegularExpressions.Regex.Matches(iScsiTransport.address[0], @"^(?<remoteHost>.+):(?<remotePort>.+)$");
+                                matches = System.Text.RegularExpressions.Regex.Matches(iScsiTransport.address[0], @"^(?<remoteHost>.+):(?<remotePort>.+)$");
                                 // With no match this path is dropped, not added with an empty
                                 // address.
-                                if (matchs.Count == 0) continue;
-                                _remoteIscsi.RemoteHost = matchs[0].Groups["remoteHost"].Value;
+                                if (matches.Count == 0) continue;
+                                _remoteIscsi.RemoteHost = matches[0].Groups["remoteHost"].Value;
                                 // int.Parse throws if the text after the colon isn't numeric.
-                                _remoteIscsi.RemotePort = int.Parse(matchs[0].Groups["remotePort"].Value);
+                                _remoteIscsi.RemotePort = int.Parse(matches[0].Groups["remotePort"].Value);
                             }
 
                             _remoteIscsiList.Add(_remoteIscsi);

@@ -42,14 +42,14 @@ namespace ZENRATEC.VSClient.Util.VSphere.V60v
                                 iscsiTrgt.Adapter = path.adapter;
                                 iscsiTrgt.TargetIQN = iscsiTrans.iScsiName;
 
-                                MatchCollection mc1 = Regex.Matches(iscsiTrans.address[0], "^(?<remoteHost>.+):(?<remotePort>.+)$");
+                                MatchCollection matches = Regex.Matches(iscsiTrans.address[0], "^(?<remoteHost>.+):(?<remotePort>.+)$");
                                 // An address with no colon adds no entry at all.
-                                if (mc1.Count != 0)
+                                if (matches.Count != 0)
                                 {
-                                    iscsiTrgt.RemoteHost = mc1[0].Groups["remoteHost"].Value;
+                                    iscsiTrgt.RemoteHost = matches[0].Groups["remoteHost"].Value;
                                     // A port that is not a number throws, and the catch below then
                                     // discards every entry collected so far.
-                                    iscsiTrgt.RemotePort = int.Parse(mc1[0].Groups["remotePort"].Value);
+                                    iscsiTrgt.RemotePort = int.Parse(matches[0].Groups["remotePort"].Value);
 
                                     // The initiator name comes from the iSCSI adapter whose key
                                     // equals this path's adapter; if no adapter matches, it stays
