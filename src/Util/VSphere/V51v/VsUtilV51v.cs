@@ -171,10 +171,10 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
         /// Depth-first walk: subfolders recurse, and compute resources add their hosts. Other child
         /// types, such as datacenters, are skipped.
         /// </summary>
-        private List<global::ZENRATEC.VSClient.Util.VSphere.VsHostSystem> getHostFromFolderMor(Vim25Api.ManagedObjectReference forderMor)
+        private List<global::ZENRATEC.VSClient.Util.VSphere.VsHostSystem> getHostFromFolderMor(Vim25Api.ManagedObjectReference folderMor)
         {
             List<global::ZENRATEC.VSClient.Util.VSphere.VsHostSystem> retList = new List<global::ZENRATEC.VSClient.Util.VSphere.VsHostSystem>();
-            Vim25Api.DynamicProperty[] dp = this.GetDynamicPropertyArray(forderMor, "childEntity");
+            Vim25Api.DynamicProperty[] dp = this.GetDynamicPropertyArray(folderMor, "childEntity");
             // Assumes childEntity comes back as the first dynamic property; a null val makes the
             // foreach throw.
             Vim25Api.ManagedObjectReference[] childMor = dp[0].val as Vim25Api.ManagedObjectReference[];
