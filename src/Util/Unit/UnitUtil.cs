@@ -39,7 +39,7 @@ namespace ZENRATEC.VSClient.Util.Unit
 
         public const decimal TERA_BYTE = 1099511627776;
 
-        public const decimal PERA_BYTE = 1125899906842624;
+        public const decimal PETA_BYTE = 1125899906842624;
 
         public const decimal EXA_BYTE = 1152921504606846976;
 
