@@ -206,22 +206,22 @@ namespace ZENRATEC.VSClient.Util.Unit
                 switch (match.Groups[2].Value)
                 {
                     case @"KB":
-                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * 1024).ToString(CultureInfo.InvariantCulture);
+                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * KILO_BYTE).ToString(CultureInfo.InvariantCulture);
                         break;
                     case "MB":
-                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * 1048576).ToString(CultureInfo.InvariantCulture);
+                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * MEGA_BYTE).ToString(CultureInfo.InvariantCulture);
                         break;
                     case "GB":
-                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * 1073741824).ToString(CultureInfo.InvariantCulture);
+                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * GIGA_BYTE).ToString(CultureInfo.InvariantCulture);
                         break;
                     case "TB":
-                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * 1099511627776).ToString(CultureInfo.InvariantCulture);
+                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * TERA_BYTE).ToString(CultureInfo.InvariantCulture);
                         break;
                     case "PB":
-                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * 1125899906842624).ToString(CultureInfo.InvariantCulture);
+                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * PETA_BYTE).ToString(CultureInfo.InvariantCulture);
                         break;
                     case "EB":
-                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * 1152921504606846976).ToString(CultureInfo.InvariantCulture);
+                        fixedText = (decimal.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) * EXA_BYTE).ToString(CultureInfo.InvariantCulture);
                         break;
                     default:
                         fixedText = match.Groups[1].Value;
