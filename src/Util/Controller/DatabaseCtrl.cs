@@ -81,7 +81,7 @@ namespace ZENRATEC.VSClient.Util.Controller
             if (db2.CheckVersion() == true)
             {
                 db2.ReadFromDatabase();
-                return db4; ;
+                return db4;
             }
 
 

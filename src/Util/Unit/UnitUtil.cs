@@ -61,7 +61,6 @@ namespace ZENRATEC.VSClient.Util.Unit
                     string[] tmp = capacityString.Split(' ');
                     str = tmp[1].Trim();
                     capacity = Convert.ToDecimal(tmp[0], provider);
-                    ;
                 }
                 else
                 {
