@@ -100,7 +100,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
                                 if (path.name.Equals(prefer))
                                 {
                                     Vim25Api.HostTargetTransport transport = path.transport;
-                                    Vim25Api.HostInternetScsiTargetTransport iScsiTransport = transport is Vim25Api.HostInternetScsiTargetTransport ? (Vim25Api.HostInternetScsiTargetTransport)transport : null;
+                                    Vim25Api.HostInternetScsiTargetTransport iScsiTransport = transport as Vim25Api.HostInternetScsiTargetTransport;
                                     if (iScsiTransport != null)
                                     {
                                         vsTarget = new VsRemoteIscsi();

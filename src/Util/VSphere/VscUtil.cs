@@ -109,11 +109,11 @@ namespace ZENRATEC.VSClient.Util.VSphere
             ext.Name = extensionName;
             if(image!=null)
             {
-                ext.Image = (Image)image;
+                ext.Image = image;
             }
             if(smallImage!=null)
             {
-                ext.SmallImage = (Image)smallImage;
+                ext.SmallImage = smallImage;
             }
 
             ext.Activated += evtActivated;

@@ -73,7 +73,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V41v
             this._name = datastoreSummary.name;
             this._totalCapacity = datastoreSummary.capacity;
             this._freeCapacity = datastoreSummary.freeSpace;
-            this._accessible = (bool)datastoreSummary.accessible;
+            this._accessible = datastoreSummary.accessible;
 
             return true;
         }

@@ -265,8 +265,7 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
             this._name = datastoreSummary.name;
             this._totalCapacity = datastoreSummary.capacity;
             this._freeCapacity = datastoreSummary.freeSpace;
-            // The cast throws if the summary leaves accessible unset.
-            this._accessible = (bool)datastoreSummary.accessible;
+            this._accessible = datastoreSummary.accessible;
             
             return true;
         }
