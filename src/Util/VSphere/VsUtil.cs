@@ -289,7 +289,6 @@ namespace ZENRATEC.VSClient.Util.VSphere
         {
             try
             {
-                AppUtil.ServiceUtilV25 SvcUtil = _cb.getServiceUtilV25();
                 // Blocks until info.state reaches success or error.
                 object[] result = SvcUtil.WaitForValues(taskMor,
                                                         new string[] { "info.state", "info.error" },

@@ -182,7 +182,6 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
             {
                 Vim25Api.DynamicProperty[] hostProperty;
                 Vim25Api.ManagedObjectReference[] hostMors;
-                Vim25Api.ManagedObjectReference hostMor;
                 VsHostSystem hostSystem;
                 switch (mor.type)
                 {
@@ -193,9 +192,8 @@ namespace ZENRATEC.VSClient.Util.VSphere.V51v
                     case "ComputeResource":
                         hostProperty = this.GetDynamicPropertyArray(mor, "host");
                         hostMors = (Vim25Api.ManagedObjectReference[])hostProperty[0].val;
-                        foreach (Vim25Api.ManagedObjectReference host in hostMors)
+                        foreach (Vim25Api.ManagedObjectReference hostMor in hostMors)
                         {
-                            hostMor = host;
                             hostSystem = (VsHostSystem)this.CreateHostSystem(hostMor);
                             retList.Add(hostSystem);
                         }
