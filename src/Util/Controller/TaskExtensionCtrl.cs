@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZENRATEC.VSClient.Util.VSphere;
 using System.Threading;
-using VmomiClient;
 using Vim25Api;
 using ZENRATEC.VSClient.Util.Controller;
 
