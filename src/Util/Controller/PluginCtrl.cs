@@ -590,7 +590,7 @@ namespace ZENRATEC.VSClient.Util.Controller
 
             DsMapList.Add(dsMap);
 
-            // Upate the order
+            // Update the order
             DsMapList.Sort((dsMap1, dsMap2) => dsMap1.DsUID.CompareTo(dsMap2.DsUID));
             return true;
         }

@@ -306,10 +306,10 @@ namespace ZENRATEC.VSClient.Util.VSphere
         }
 
         /// <summary>
-        /// Get prefered target for broken datastore, we will use active path target first.
-        /// If the broken ds is mounted on the host, we will return the prefered target on the host.
-        /// If not, return any prefered target on the other unmount hosts,
-        /// If still no prefered target can be found, return null.
+        /// Get preferred target for broken datastore, we will use active path target first.
+        /// If the broken ds is mounted on the host, we will return the preferred target on the host.
+        /// If not, return any preferred target on the other unmount hosts,
+        /// If still no preferred target can be found, return null.
         /// NOTICE: Only iSCSI datastore can use this function. This function will return null if call by other ds type.
         /// </summary>
         /// <returns></returns>

@@ -83,7 +83,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
         }
 
         /// <summary>
-        /// Creates for vCenter insatnce
+        /// Creates for vCenter instance
         /// </summary>
         public static VsUtil CreateInstance(string serviceUrl, System.Net.Cookie sessionCookie)
         {
@@ -174,7 +174,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
         }
 
         /// <summary>
-        /// Requite a session to connect to vCenter
+        /// Requires a session to connect to vCenter
         /// </summary>
         public static AppUtil.ExtendedAppUtil Connect(string serviceUrl, System.Net.Cookie sessionCookie)
         {
@@ -197,7 +197,7 @@ namespace ZENRATEC.VSClient.Util.VSphere
         }
 
         /// <summary>
-        /// Requite a username and password to connect to host
+        /// Requires a username and password to connect to host
         /// </summary>
         public static AppUtil.ExtendedAppUtil Connect(string url, string username, string password)
         {
