@@ -1929,7 +1929,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
                 var allElements = from el in xElementTmp.Elements("tagService")
                                             select el;
-                var allAvaillements = from el in xElementTmp.Elements("tagServiceAvailability")
+                var availabilityElements = from el in xElementTmp.Elements("tagServiceAvailability")
                                       select el;
 
                 var serviceBindingList = new List<StructServiceBinding>();
@@ -1947,7 +1947,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     int tmpXEValue = int.Parse(tmpXE.Value);
                     // tagServiceAvailability is read at the same position as tagService. If there
                     // are fewer of them, ElementAt throws and the method returns null.
-                    int availabilityValue = int.Parse(allAvaillements.ElementAt(maxLoop).Value);
+                    int availabilityValue = int.Parse(availabilityElements.ElementAt(maxLoop).Value);
                     
                     // The appliance reports a service's bound interfaces as a number, and
                     // subtracting it from 511 (nine bits all set) inverts those bits. A '0' bit in

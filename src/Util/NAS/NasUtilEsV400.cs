@@ -1183,7 +1183,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     Array.Reverse(availabilityListBinArray);
                     Array.Reverse(enableListBinArray);
 
-                    List<bool> enbaleList = new List<bool>();
+                    List<bool> enableList = new List<bool>();
                     for (int enableId = 0; enableId < enableListCount; enableId++)
                     {
                         // An interface counts as enabled only when its port bit is set and its
@@ -1192,10 +1192,10 @@ namespace ZENRATEC.VSClient.Util.NAS
                         bool isEnable = availabilityListBinArray[enableId] == '1' ? true : false;
                         bool isTrueEnable = isport && isEnable ? true : false;
 
-                        enbaleList.Add(isTrueEnable);
+                        enableList.Add(isTrueEnable);
                     }
 
-                    structServiceBinding.interfaceEnableList = enbaleList;
+                    structServiceBinding.interfaceEnableList = enableList;
                     serverBindingList.Add(structServiceBinding);
                 }
                 structServiceBindingInfo.serviceBindingList = serverBindingList;

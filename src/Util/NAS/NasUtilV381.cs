@@ -629,8 +629,8 @@ namespace ZENRATEC.VSClient.Util.NAS
 
             // GetBasicInfo is what fills StoragePoolList, NetworkInterfaceList and
             // FreeCapacityAlert, which are read below from the nas argument.
-            bool getSatus = this.GetBasicInfo(NasUtil.DEFAULT_TIMEOUT);
-            if (!getSatus)
+            bool gotBasicInfo = this.GetBasicInfo(NasUtil.DEFAULT_TIMEOUT);
+            if (!gotBasicInfo)
             {
                 return nasStatus;
             }
@@ -1672,12 +1672,12 @@ namespace ZENRATEC.VSClient.Util.NAS
                 reader.ReadToFollowing("allowIp");
                 // The result is the share's current NFS allow list, comma-separated, or null when
                 // it cannot be read. Both callers treat "" and "*" as having no specific hosts.
-                String alloey = reader.ReadString();
+                String allowIps = reader.ReadString();
 
                 reader.ReadToFollowing("access");
                 reader.ReadString();
 
-                return alloey;
+                return allowIps;
             }
             catch
             {
@@ -2808,7 +2808,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             List<StructShareSummary> shareDdList = shareInfo.shareList;
 
             String shareName = "";
-            int volumneIndex = 0;
+            int volumeIndex = 0;
 
             bool findShare = false;
 
@@ -2816,7 +2816,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             {
                 shareName = temp.shareName;
 
-                volumneIndex = temp.selectVolume;
+                volumeIndex = temp.selectVolume;
 
                 // The share whose name is the datastore name is used, so "ds1" does not match
                 // "ds10".
@@ -2838,9 +2838,9 @@ namespace ZENRATEC.VSClient.Util.NAS
             {
                 shareName = temp.shareName;
 
-                int tmpVolumneIndex = temp.selectVolume;
+                int tmpVolumeIndex = temp.selectVolume;
 
-                if (volumneIndex == tmpVolumneIndex)
+                if (volumeIndex == tmpVolumeIndex)
                 {
                     RemoveFolder(shareName, NasUtil.DEFAULT_TIMEOUT);
                 }
@@ -2854,7 +2854,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 String postParams = String.Format("func=volume_mgmt");
                 // stop_service=yes lets the device stop services that use the volume while it is
                 // removed.
-                String postData = String.Format("vol_remove=1&volumeID={0}&stop_service=yes", volumneIndex);
+                String postData = String.Format("vol_remove=1&volumeID={0}&stop_service=yes", volumeIndex);
 
                 response = NasUtil.GetResponseByPost(_nas,
                         "/cgi-bin/disk/disk_manage.cgi",
@@ -3071,10 +3071,10 @@ namespace ZENRATEC.VSClient.Util.NAS
 
             try
             {
-                String[] volumId = (
+                String[] volumeIds = (
                    from o in volNo
                    select o.ToString()).ToArray();
-                String volumeID = String.Join(",", volumId);
+                String volumeID = String.Join(",", volumeIds);
 
                 String postBody = String.Format("volumeID={0}&Volume_Info=1", volumeID);
 
@@ -3112,11 +3112,11 @@ namespace ZENRATEC.VSClient.Util.NAS
                 XmlReader volumeListReader = reader.ReadSubtree();
                 while (volumeListReader.ReadToFollowing("row"))
                 {
-                    StructVolSummary tmpTesInfo = new StructVolSummary();
+                    StructVolSummary tmpVolSummary = new StructVolSummary();
 
                     reader.ReadToFollowing("vol_no");
                     int tmpVolId = UnitUtil.ConvertStringToInt(reader.ReadString(), -1);
-                    tmpTesInfo.volID = tmpVolId;
+                    tmpVolSummary.volID = tmpVolId;
 
                     // An unreadable vol_no makes the whole call return null rather than a partial
                     // result.
@@ -3126,70 +3126,70 @@ namespace ZENRATEC.VSClient.Util.NAS
                     }
 
                     reader.ReadToFollowing("vol_label");
-                    tmpTesInfo.volLabel = reader.ReadString();
+                    tmpVolSummary.volLabel = reader.ReadString();
 
                     reader.ReadToFollowing("capacity_bytes");
-                    tmpTesInfo.volCapacity = reader.ReadString();
+                    tmpVolSummary.volCapacity = reader.ReadString();
                     reader.ReadToFollowing("freesize_bytes");
-                    tmpTesInfo.volFreeSize = reader.ReadString();
+                    tmpVolSummary.volFreeSize = reader.ReadString();
 
                     reader.ReadToFollowing("used_percent");
-                    tmpTesInfo.volUsed = reader.ReadString().TrimEnd(' ', '%');
+                    tmpVolSummary.volUsed = reader.ReadString().TrimEnd(' ', '%');
 
                     reader.ReadToFollowing("vol_status");
-                    tmpTesInfo.volStatus = UnitUtil.ConvertStringToInt(reader.ReadString(), 1);
+                    tmpVolSummary.volStatus = UnitUtil.ConvertStringToInt(reader.ReadString(), 1);
 
                     // EncFS
                     reader.ReadToFollowing("encryptfs_bool");
-                    tmpTesInfo.bEncryptfs = NasUtil.ConvertBoolString(reader.ReadString());
+                    tmpVolSummary.bEncryptfs = NasUtil.ConvertBoolString(reader.ReadString());
 
                     reader.ReadToFollowing("encryptfs_active_bool");
-                    string isEncryfssActive = "0";
+                    string isEncryptfsActive = "0";
                     // The active flag is only looked at for encrypted volumes. A reported "0" is
                     // stored as active.
-                    if (tmpTesInfo.bEncryptfs)
+                    if (tmpVolSummary.bEncryptfs)
                     {
                         if (reader.ReadString() == "0")
                         {
-                            isEncryfssActive = "1";
+                            isEncryptfsActive = "1";
                         }
                     }
-                    tmpTesInfo.bEncryptfsActive = NasUtil.ConvertBoolString(isEncryfssActive);
+                    tmpVolSummary.bEncryptfsActive = NasUtil.ConvertBoolString(isEncryptfsActive);
 
                     reader.ReadToFollowing("vol_mount_path");
-                    tmpTesInfo.volPath = reader.ReadString();
+                    tmpVolSummary.volPath = reader.ReadString();
 
                     reader.ReadToFollowing("volume_type");
-                    tmpTesInfo.volType = UnitUtil.ConvertStringToInt(reader.ReadString(), -1);
+                    tmpVolSummary.volType = UnitUtil.ConvertStringToInt(reader.ReadString(), -1);
 
                     reader.ReadToFollowing("unclean");
-                    tmpTesInfo.unclean = reader.ReadString();
+                    tmpVolSummary.unclean = reader.ReadString();
 
                     reader.ReadToFollowing("lv_type");
                     // Only "legacy_thick" counts as a legacy volume.
-                    tmpTesInfo.bLegacy = reader.ReadString().Equals("legacy_thick");
+                    tmpVolSummary.bLegacy = reader.ReadString().Equals("legacy_thick");
 
                     reader.ReadToFollowing("poolID");
-                    tmpTesInfo.poolID = reader.ReadString();
+                    tmpVolSummary.poolID = reader.ReadString();
 
                     reader.ReadToFollowing("thin_volume");
-                    tmpTesInfo.isThinVol = false;
+                    tmpVolSummary.isThinVol = false;
                     string tmpBool = reader.ReadString();
                     if (tmpBool.ToLower() == "yes")
                     {
-                        tmpTesInfo.isThinVol = true;
+                        tmpVolSummary.isThinVol = true;
                     }
 
                     reader.ReadToFollowing("realsize_kb");
-                    tmpTesInfo.volRealSizeKB = reader.ReadString();
+                    tmpVolSummary.volRealSizeKB = reader.ReadString();
 
                     reader.ReadToFollowing("lv_threshold");
-                    tmpTesInfo.volThreshold = reader.ReadString().TrimEnd(' ', '%');
+                    tmpVolSummary.volThreshold = reader.ReadString().TrimEnd(' ', '%');
 
-                    tmpTesInfo.cifsEnable = "";
-                    tmpTesInfo.nfsEnable = "";
-                    tmpTesInfo.afpEnable = "";
-                    tmpTesInfo.ftpEnable = "";
+                    tmpVolSummary.cifsEnable = "";
+                    tmpVolSummary.nfsEnable = "";
+                    tmpVolSummary.afpEnable = "";
+                    tmpVolSummary.ftpEnable = "";
 
                     // Existing cache entries are replaced, so the cache keeps the most recent
                     // reading.
@@ -3197,8 +3197,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                     {
                         _nas.VolsInfo.Remove(tmpVolId);
                     }
-                    _nas.VolsInfo.Add(tmpVolId, tmpTesInfo);
-                    volsInfo.Add(tmpVolId, tmpTesInfo);    
+                    _nas.VolsInfo.Add(tmpVolId, tmpVolSummary);
+                    volsInfo.Add(tmpVolId, tmpVolSummary);    
                 }
 
                 return volsInfo;
@@ -3252,7 +3252,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             List<StructShareSummary> shareDdList = shareInfo.shareList;
 
             String shareName = "";
-            int volumneNo = 0;
+            int volumeNo = 0;
 
             bool findShare = false;
 
@@ -3260,7 +3260,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             {
                 shareName = temp.shareName;
 
-                volumneNo = temp.selectVolume;
+                volumeNo = temp.selectVolume;
 
                 if (shareName.Equals(datastoreName))
                 {
@@ -3281,7 +3281,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
             foreach (StructShareVolumeInfo tempVInfo in volumeInfoList)
             {  // it should be avaliable to get the infomation of selected volume by finding indexValue, it won't be larger than boundary value
-                if (tempVInfo.volumeNo == volumneNo)
+                if (tempVInfo.volumeNo == volumeNo)
                 {
                     // Volumes whose label does not start with "ds" are never reported as
                     // destroyable.
@@ -3341,7 +3341,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 String volumePath = volSummary.volLabel;
                 int indexValue = volSummary.volID;
 
-                if (indexValue == volumneNo)
+                if (indexValue == volumeNo)
                 {
                     foreach(String tempPath in pathUsed)
                     {

@@ -208,16 +208,16 @@ namespace ZENRATEC.VSClient.Util.NAS
                         reader2.ReadToDescendant("poolID");
                         pool.ID = reader2.ReadString();
                         reader2.ReadToNextSibling("Pool_Raid_Info");
-                        var reader22 = reader2.ReadSubtree();
+                        var raidReader = reader2.ReadSubtree();
                         pool.RaidLevel = new List<string>();
                         pool.RaidStatusString = new List<string>();
-                        while (reader22.ReadToFollowing("row"))
+                        while (raidReader.ReadToFollowing("row"))
                         {
-                            reader22.ReadToFollowing("raid_level");
-                            pool.RaidLevel.Add(reader22.ReadString());
+                            raidReader.ReadToFollowing("raid_level");
+                            pool.RaidLevel.Add(raidReader.ReadString());
 
-                            reader22.ReadToNextSibling("member_status");
-                            pool.RaidStatusString.Add(reader22.ReadString());
+                            raidReader.ReadToNextSibling("member_status");
+                            pool.RaidStatusString.Add(raidReader.ReadString());
                         }
                         reader2.ReadToFollowing("pool_status");
                         pool.StatusString = reader2.ReadString();

@@ -471,11 +471,11 @@ namespace ZENRATEC.VSClient.Util.NAS
                 bool tmp = nicStatusStr.Equals("1");
                 nicStatusList.Add(tmp);
             }
-            foreach (string iNdex in interfaceMemberStr.Split(','))
+            foreach (string memberIndex in interfaceMemberStr.Split(','))
             {
                 // Members are zero-based indexes into the eth status list, for example "0,1"
                 // checks eth0 and eth1. An index out of range or one that is not numeric throws.
-                if (nicStatusList[int.Parse(iNdex)] == false)
+                if (nicStatusList[int.Parse(memberIndex)] == false)
                 {
                     return STATUS_NOTOK;
                 }
@@ -610,9 +610,9 @@ namespace ZENRATEC.VSClient.Util.NAS
                     return true;
                 String[] allowIPArray = nfsAcl.allowIp.Split(new Char[] {',',' '}, StringSplitOptions.RemoveEmptyEntries);
                 String[] permissionArray = nfsAcl.permission.Split(new Char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                String[] suquashOptionArray = nfsAcl.squash_option.Split(new Char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                String[] squashOptionArray = nfsAcl.squash_option.Split(new Char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 String[] anonymous_groupArray = nfsAcl.anonymous_group.Split(new Char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                String[] anonymous_userray = nfsAcl.anonymous_user.Split(new Char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                String[] anonymous_userArray = nfsAcl.anonymous_user.Split(new Char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 for (int i = 0; i < allowIPArray.Length; i++)
                 {
@@ -625,17 +625,17 @@ namespace ZENRATEC.VSClient.Util.NAS
                         {
                             allowIPstr += allowIPArray[i];
                             permissionStr += permissionArray[i];
-                            anonymous_uidStr += suquashOptionArray[i];
+                            anonymous_uidStr += squashOptionArray[i];
                             anonymous_groupStr += anonymous_groupArray[i];
-                            anonymous_userStr += anonymous_userray[i];
+                            anonymous_userStr += anonymous_userArray[i];
                         }
                         else
                         {
                             allowIPstr += ("," + allowIPArray[i]);
                             permissionStr += ("," + permissionArray[i]);
-                            anonymous_uidStr += ("," + suquashOptionArray[i]);
+                            anonymous_uidStr += ("," + squashOptionArray[i]);
                             anonymous_groupStr += ("," + anonymous_groupArray[i]);
-                            anonymous_userStr += ("," + anonymous_userray[i]);
+                            anonymous_userStr += ("," + anonymous_userArray[i]);
                         }
                     }
                 }
