@@ -216,9 +216,9 @@ namespace ZENRATEC.VSClient.GUI.Storages
 
                 // The marker is appended to the shown text before the row is added. The checks
                 // below run again on these marked strings.
-                if (!NasDiscover.GetInstance().CheckFirmware(config.ModelName, config.Frimware))
+                if (!NasDiscover.GetInstance().CheckFirmware(config.ModelName, config.Firmware))
                 {
-                    config.Frimware = config.Frimware + " " + firmwareNotSupport1;
+                    config.Firmware = config.Firmware + " " + firmwareNotSupport1;
                 }
 
                 if (!NasDiscover.GetInstance().CheckSupportNAS(config.ModelName))
@@ -226,9 +226,9 @@ namespace ZENRATEC.VSClient.GUI.Storages
                     config.ModelName = config.ModelName + " " + modelNotSupport1;
                 }
                 
-                dataGridView_SCAN_NAS.Rows.Add(config.Name, config.ModelName, config.IP, config.Frimware, config.MAC);
+                dataGridView_SCAN_NAS.Rows.Add(config.Name, config.ModelName, config.IP, config.Firmware, config.MAC);
 
-                if (!NasDiscover.GetInstance().CheckFirmware(config.ModelName, config.Frimware))
+                if (!NasDiscover.GetInstance().CheckFirmware(config.ModelName, config.Firmware))
                 {
                     dataGridView_SCAN_NAS.Rows[dataGridView_SCAN_NAS.Rows.Count - 1].DefaultCellStyle.ForeColor = Color.Gray;
                 }

@@ -75,7 +75,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             public string ModelName { get; set; }
 
             public byte[] fw { get; set; }
-            public String Frimware { get; set; }
+            public String Firmware { get; set; }
             public String Name { get; set; }
             public String MAC { get; set; }
 
@@ -87,18 +87,18 @@ namespace ZENRATEC.VSClient.Util.NAS
             /// build is byte 1 in decimal followed by the low nibble of byte 2. For example, {0x43,
             /// 1, 0x25} gives "4.3.15".
             /// </summary>
-            public void SetFrimware(byte[] value)
+            public void SetFirmware(byte[] value)
             {
                 int release = value[0] >> 4;
                 int revise = value[0] & 0x0F;
                 string Build = (value[1] == 254) ? Convert.ToString((char)value[2]) : Convert.ToString(value[1]) + Convert.ToString(value[2] & 0x0F);
-                Frimware = release + "." + revise + "." + Build;
+                Firmware = release + "." + revise + "." + Build;
             }
 
             public SearchConfig()
             {
                 fw = new byte[8];
-                Frimware = "";
+                Firmware = "";
             }
         }
         protected List<SearchConfig> _sConfigList = new List<SearchConfig>();
@@ -207,7 +207,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                             sConfig.Name = GetFinderTagString(result, ref i);
                             break;
                         case FINDER_TAG_VERSION:
-                            sConfig.SetFrimware(GetFinderTagBytes(result, ref i));
+                            sConfig.SetFirmware(GetFinderTagBytes(result, ref i));
                             break;
                         case FINDER_TAG_PORT_NUMBER:
                             SkipFinderTagData(result, ref i);
