@@ -588,7 +588,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 // The removal runs in the background, so the method polls until the LUN index
                 // disappears; the return value of that polling is ignored, and success is reported
                 // once the request is accepted.
-                ComfirmToDelete(lunIndex);
+                ConfirmToDelete(lunIndex);
                 return true;
             }
             catch
@@ -996,7 +996,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        protected bool ComfirmToDelete(string lunIndex)
+        protected bool ConfirmToDelete(string lunIndex)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -1019,7 +1019,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                         response.Close();
                         response = null;
                         if (!_retrying && Login(DEFAULT_TIMEOUT))
-                            return Retry(() => ComfirmToDelete(lunIndex));
+                            return Retry(() => ConfirmToDelete(lunIndex));
 
                         return false;
                     }

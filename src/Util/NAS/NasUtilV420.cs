@@ -79,7 +79,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 else
                 {
                     // Called only after the device accepted the removal.
-                    ComfirmToDelete(lunIndex);
+                    ConfirmToDelete(lunIndex);
                 }
                 return true;
             }
