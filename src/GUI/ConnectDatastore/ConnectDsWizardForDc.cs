@@ -608,7 +608,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                         if (nic.IsDataPort && nic.Status && nic.IpV4 != preferedRemoteIscsi.RemoteHost
                             && Nas.validNasIpAddr(nic.IpV4))
                         {
-                            string altTargetIQN = nas.Util.GetTargetIqnByOtherTargetIqn(preferedRemoteIscsi.TargetIQN, nic.InterfaceSoltID);
+                            string altTargetIQN = nas.Util.GetTargetIqnByOtherTargetIqn(preferedRemoteIscsi.TargetIQN, nic.InterfaceSlotID);
                             // Extra paths use port 3260 rather than the remote entry's port.
                             hs.AddInternetScsiStaticTargets(nic.IpV4,
                                         3260,

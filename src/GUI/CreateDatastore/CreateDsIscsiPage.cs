@@ -521,7 +521,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
 
             // A slot ID of 0 maps to "SCA" and any other value to "SCB"; pools owned by the other
             // group are hidden.
-            String controllerName = (_wizard.SelectedNasObject.NetInterface.InterfaceSoltID == 0) ? "SCA"
+            String controllerName = (_wizard.SelectedNasObject.NetInterface.InterfaceSlotID == 0) ? "SCA"
                 : "SCB";
 
             foreach (ZENRATEC.VSClient.Util.NAS.IscsiPool ipool in _wizard.SelectedNasObject.Nas.IscsiPoolList)

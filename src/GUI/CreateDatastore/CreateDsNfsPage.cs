@@ -384,7 +384,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             // A pool is listed only when it has no owner or is owned by the controller slot of the
             // selected interface: slot 0 is "SCA", any other slot is "SCB".
             string controllerName = "none";
-            if (_wizard.SelectedNasObject.NetInterface.InterfaceSoltID == 0)
+            if (_wizard.SelectedNasObject.NetInterface.InterfaceSlotID == 0)
             {
                 controllerName = "SCA";
             }

@@ -303,7 +303,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                             // The target IQN comes from the target name plus the slot of the
                             // chosen interface. It is rebuilt on every pass so that each host
                             // attaches to the same target.
-                            string tdn = SelectedNasObject.Nas.Util.GetTargetIqn(_pageIscsi.TargetName, SelectedNasObject.NetInterface.InterfaceSoltID);
+                            string tdn = SelectedNasObject.Nas.Util.GetTargetIqn(_pageIscsi.TargetName, SelectedNasObject.NetInterface.InterfaceSlotID);
                             progress += fragment;
 
                             #region set iscsi ACL seperately
@@ -399,7 +399,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
                                         && Nas.validNasIpAddr(ni.IpV4))
                                     {
                                         // each NAS controller has its own target IQN, taken from the interface slot
-                                        string standby_tdn = SelectedNasObject.Nas.Util.GetTargetIqn(_pageIscsi.TargetName, ni.InterfaceSoltID);
+                                        string standby_tdn = SelectedNasObject.Nas.Util.GetTargetIqn(_pageIscsi.TargetName, ni.InterfaceSlotID);
                                         hsObj.Hs.AddInternetScsiStaticTargets(ni.IpV4, 3260, standby_tdn, hsObj.SelectedHbaIqn);
                                         portalCount++;
                                     }

@@ -732,9 +732,9 @@ namespace ZENRATEC.VSClient.Util.NAS
             set { _targetIQNPostfix = value; }
         }
 
-        public String GetTargetIqn(String tragetName, int interfaceSoltID)
+        public String GetTargetIqn(String targetName, int interfaceSlotID)
         {
-            return this.Util.GetTargetIqn(tragetName, interfaceSoltID);
+            return this.Util.GetTargetIqn(targetName, interfaceSlotID);
         }
 
         private List<NetworkInterface> _netInterfaceList = null;

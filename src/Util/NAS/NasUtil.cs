@@ -558,8 +558,8 @@ namespace ZENRATEC.VSClient.Util.NAS
         public abstract bool IsTargetAclEnabled { get; }
         public abstract bool IsCreateVolumeOnPoolAvaliabled { get; }
         public abstract string GetShareFolderRemotePath(string shareName);
-        public abstract string GetTargetIqn(string tragetName, int interfaceSoltID);
-        public abstract string GetTargetIqnByOtherTargetIqn(string targetIqn, int interfaceSoltID);
+        public abstract string GetTargetIqn(string targetName, int interfaceSlotID);
+        public abstract string GetTargetIqnByOtherTargetIqn(string targetIqn, int interfaceSlotID);
         public abstract bool EditIscsiTargetStatus(string targetAlias, string targetName, int targetIndex, bool targetEnable, int timeout = DEFAULT_TIMEOUT);
         public abstract bool RemoveVolume(string remotePath, int timeout = DEFAULT_TIMEOUT);
         public abstract bool IsDatastoreDestroyable(string remotePath, bool cacheUsed = true, int timeout = DEFAULT_TIMEOUT);

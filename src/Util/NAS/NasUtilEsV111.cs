@@ -230,7 +230,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     nif.InterfaceName = newReader.ReadString();
 
                     newReader.ReadToFollowing("interfaceSlotid");
-                    nif.InterfaceSoltID = int.Parse(newReader.ReadString());
+                    nif.InterfaceSlotID = int.Parse(newReader.ReadString());
 
                     newReader.ReadToFollowing("isManagePort");
                     // Every port is treated as a data port unless isManagePort is exactly "1".
@@ -274,7 +274,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     nif.ControllerName = DEFAULT_CONTROLLER;
                     
                     // Slot 1 belongs to controller SCB; every other slot keeps DEFAULT_CONTROLLER.
-                    if (nif.InterfaceSoltID == 1)
+                    if (nif.InterfaceSlotID == 1)
                     {
                         nif.ControllerName= NasUtilEsV111.ControllerName.SCB;      
                     }
@@ -1145,15 +1145,15 @@ namespace ZENRATEC.VSClient.Util.NAS
         }
 
         /// <summary>
-        /// 根據 tragetName 產出 TargetIqn (String)
+        /// 根據 targetName 產出 TargetIqn (String)
         /// </summary>
-        /// <param name="tragetName"></param>
+        /// <param name="targetName"></param>
         /// <returns></returns>
-        public override string GetTargetIqn(string tragetName, int interfaceSoltID)
+        public override string GetTargetIqn(string targetName, int interfaceSlotID)
         {
-            // Example: prefix "iqn.x:", name "tst2", empty postfix, slot 1 gives "iqn.x:tst21.1".
+            // Example: prefix "iqn.x:", name "tst2", empty postfix, slot 1 gives "iqn.x:tst2.1".
             // The slot number is always the last segment, after a dot.
-            return string.Format("{0}{1}{2}.{3}", this._nas.TargetIQNPrefix, tragetName, this._nas.TargetIQNPostfix, interfaceSoltID);
+            return string.Format("{0}{1}{2}.{3}", this._nas.TargetIQNPrefix, targetName, this._nas.TargetIQNPostfix, interfaceSlotID);
         }
 
         /// <summary>
@@ -1163,12 +1163,12 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// </summary>
         /// <param name="targetIqn"></param>
         /// <returns></returns>
-        public override string GetTargetIqnByOtherTargetIqn(string targetIqn, int interfaceSoltID)
+        public override string GetTargetIqnByOtherTargetIqn(string targetIqn, int interfaceSlotID)
         { 
             // Drops the two-character slot suffix (".0" or ".1") and appends the one for the
             // requested slot. Slot 0 gives ".0" and any other slot gives ".1".
             targetIqn = targetIqn.Substring(0, targetIqn.Length - 2);
-            if (interfaceSoltID == 0)
+            if (interfaceSlotID == 0)
                 targetIqn += ".0";
             else
                 targetIqn += ".1";

@@ -239,7 +239,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     iPInfo.ReadToFollowing("interfaceName");
                     networkinterface.InterfaceName = iPInfo.ReadString();
                     iPInfo.ReadToFollowing("interfaceSlotid");
-                    networkinterface.InterfaceSoltID = int.Parse(iPInfo.ReadString());
+                    networkinterface.InterfaceSlotID = int.Parse(iPInfo.ReadString());
                     iPInfo.ReadToFollowing("isManagePort");
                     // isManagePort "1" marks a management port. Every other value counts as a data
                     // port.
@@ -275,7 +275,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     networkinterface.ControllerName = DEFAULT_CONTROLLER;
                     // Slot 1 belongs to controller SCB. Every other slot keeps the default
                     // controller name.
-                    if( networkinterface.InterfaceSoltID == 1)
+                    if( networkinterface.InterfaceSlotID == 1)
                     {
                         networkinterface.ControllerName = "SCB";
                     }
@@ -931,21 +931,21 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override string GetTargetIqn(string tragetName, int interfaceSoltID)
+        public override string GetTargetIqn(string targetName, int interfaceSlotID)
         {
             // The IQN is the prefix, the target name, the postfix, a dot and the slot id. For
             // example prefix "p:", name "t", postfix ".x" and slot 1 give "p:t.x.1". GetIscsiInfo
             // must have filled the prefix and postfix first.
-            return string.Format("{0}{1}{2}.{3}", _nas.TargetIQNPrefix, tragetName, _nas.TargetIQNPostfix, interfaceSoltID);
+            return string.Format("{0}{1}{2}.{3}", _nas.TargetIQNPrefix, targetName, _nas.TargetIQNPostfix, interfaceSlotID);
         }
 
-        public override string GetTargetIqnByOtherTargetIqn(string targetIqn, int interfaceSoltID)
+        public override string GetTargetIqnByOtherTargetIqn(string targetIqn, int interfaceSlotID)
         {
             // This removes the last two characters, the "." and the slot digit that GetTargetIqn
             // appends. For example "...target.1" with slot 0 becomes "...target.0". Any nonzero
             // slot maps to ".1".
             targetIqn = targetIqn.Substring(0, targetIqn.Length - 2);
-            if (interfaceSoltID == 0)
+            if (interfaceSlotID == 0)
             {
                 targetIqn += ".0";
             }

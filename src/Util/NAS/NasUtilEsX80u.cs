@@ -70,7 +70,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     sub.ReadToFollowing("interfaceName");
                     ni.InterfaceName = sub.ReadString();
                     sub.ReadToFollowing("interfaceSlotid");
-                    ni.InterfaceSoltID = int.Parse( sub.ReadString() );
+                    ni.InterfaceSlotID = int.Parse( sub.ReadString() );
                     sub.ReadToFollowing("interfaceMember");
                     ni.interfaceMember = sub.ReadString(); 
                     // Every interface returned by this request is treated as a data port with
@@ -108,7 +108,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
                     //If SlotID equals 1, it is SCB.
                     ni.ControllerName = DEFAULT_CONTROLLER;
-                    if (ni.InterfaceSoltID == 1)
+                    if (ni.InterfaceSlotID == 1)
                         ni.ControllerName = "SCB";
                    
                     nInterfaces.Add(ni);

@@ -538,7 +538,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // rely on that value.
                     interfaceIp.bondingType = _bondingTypeStrToInt(subSubReader.ReadString());
                     //controllerName
-                    interfaceIp.InterfaceSoltID = 0;
+                    interfaceIp.InterfaceSlotID = 0;
                     //InterfaceArea
                     interfaceIp.IsDataPort = true;
                     // VlanID
@@ -2677,12 +2677,12 @@ namespace ZENRATEC.VSClient.Util.NAS
             return string.Format("/share/{0}", shareName);
         }
 
-        public override string GetTargetIqn(string tragetName, int interfaceSoltID)
+        public override string GetTargetIqn(string targetName, int interfaceSlotID)
         {
             // For example, prefix "iqn.x:", name "ds1" and postfix ".abc" give "iqn.x:ds1.abc".
             return (String.Format("{0}{1}{2}",
                         _nas.TargetIQNPrefix,
-                        tragetName,
+                        targetName,
                         _nas.TargetIQNPostfix
                         ));
         }
@@ -2691,9 +2691,9 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// IMPORTANT: FW cannot know the target iqn. So Messgae Trigger can't know either. Don't use this for ESX 4 - 380, iSCSIcmd*
         /// </summary>
         /// <param name="targetIqn"></param>
-        /// <param name="interfaceSoltID"></param>
+        /// <param name="interfaceSlotID"></param>
         /// <returns></returns>
-        public override string GetTargetIqnByOtherTargetIqn(String targetIqn, int interfaceSoltID)
+        public override string GetTargetIqnByOtherTargetIqn(String targetIqn, int interfaceSlotID)
         {
             // The IQN cannot be derived here, so the given one is returned unchanged.
             return targetIqn;

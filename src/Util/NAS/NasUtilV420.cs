@@ -317,7 +317,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     networkInterface.interfaceMember = subReader.ReadString();
                     subReader.ReadToFollowing("bondingType");
                     networkInterface.bondingType = _bondingTypeStrToInt(subReader.ReadString());
-                    networkInterface.InterfaceSoltID = 0;
+                    networkInterface.InterfaceSlotID = 0;
                     networkInterface.IsDataPort =  true;
                     subReader.ReadToFollowing("IPType");
                     string iPType = subReader.ReadString();

@@ -125,7 +125,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             get;
             set;
         }
-        public int InterfaceSoltID {
+        public int InterfaceSlotID {
             get;
             set;
         }
