@@ -214,7 +214,7 @@ namespace ZENRATEC.VSClient.GUI.CreateDatastore
             }
             else if ((_wizard.SelectedNasObject.Nas.IscsiPoolList.Count != 0) && 
                      (_wizard.SelectedNasObject.Nas.NfsPoolList.Count == 0) && 
-                     (_wizard.SelectedNasObject.Nas.Util.IsCreateVolumeOnPoolAvaliabled == false))
+                     (_wizard.SelectedNasObject.Nas.Util.IsCreateVolumeOnPoolAvailable == false))
             {
                 this.rbNfs.Enabled = false;
             }

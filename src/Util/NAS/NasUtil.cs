@@ -556,7 +556,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         }
 
         public abstract bool IsTargetAclEnabled { get; }
-        public abstract bool IsCreateVolumeOnPoolAvaliabled { get; }
+        public abstract bool IsCreateVolumeOnPoolAvailable { get; }
         public abstract string GetShareFolderRemotePath(string shareName);
         public abstract string GetTargetIqn(string targetName, int interfaceSlotID);
         public abstract string GetTargetIqnByOtherTargetIqn(string targetIqn, int interfaceSlotID);

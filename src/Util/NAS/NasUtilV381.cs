@@ -2667,7 +2667,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             get { return false; }
         }
 
-        public override Boolean IsCreateVolumeOnPoolAvaliabled
+        public override Boolean IsCreateVolumeOnPoolAvailable
         {
             get { return false; }
         }

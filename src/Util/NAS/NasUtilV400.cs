@@ -27,7 +27,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         }
 
         public override bool IsTargetAclEnabled { get { return true; } }
-        public override bool IsCreateVolumeOnPoolAvaliabled { get { return true; } }
+        public override bool IsCreateVolumeOnPoolAvailable { get { return true; } }
 
         public override bool GetIscsiInfo(int timeout = 30 * 1000)
         {
