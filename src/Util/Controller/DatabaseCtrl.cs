@@ -408,7 +408,7 @@ namespace ZENRATEC.VSClient.Util.Controller
 
                     nasSubtree.ReadToNextSibling("ProtocolType");
                     String protocol_string = nasSubtree.ReadString();
-                    NasUtil.PROTOCOL_TYPE protocol = NasUtil.ConverProtocolTypeString(protocol_string);
+                    NasUtil.PROTOCOL_TYPE protocol = NasUtil.ConvertProtocolTypeString(protocol_string);
 
                     nasSubtree.ReadToNextSibling("Username");
                     String username = nasSubtree.ReadString();
@@ -523,7 +523,7 @@ namespace ZENRATEC.VSClient.Util.Controller
 
                                 nasSubtree.ReadToNextSibling("ProtocolType");
                                 String protocol_string = nasSubtree.ReadString();
-                                NasUtil.PROTOCOL_TYPE protocol = NasUtil.ConverProtocolTypeString(protocol_string);
+                                NasUtil.PROTOCOL_TYPE protocol = NasUtil.ConvertProtocolTypeString(protocol_string);
 
                                 nasSubtree.ReadToNextSibling("Username");
                                 String username = nasSubtree.ReadString();

@@ -371,7 +371,7 @@ namespace ZENRATEC.VSClient.Util.Controller {
                     int port = int.Parse(nasListReader.ReadString());
 
                     nasListReader.ReadToNextSibling("ProtocolType");
-                    NasUtil.PROTOCOL_TYPE protocolType = NasUtil.ConverProtocolTypeString(nasListReader.ReadString());
+                    NasUtil.PROTOCOL_TYPE protocolType = NasUtil.ConvertProtocolTypeString(nasListReader.ReadString());
 
                     nasListReader.ReadToNextSibling("Username");
                     String username = nasListReader.ReadString();

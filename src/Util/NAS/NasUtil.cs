@@ -436,7 +436,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             return b ? "yes" : "no";
         }
 
-        public static PROTOCOL_TYPE ConverProtocolTypeString(string s)
+        public static PROTOCOL_TYPE ConvertProtocolTypeString(string s)
         {
             if (String.Equals(s, "HTTP", StringComparison.OrdinalIgnoreCase))
             {
