@@ -283,7 +283,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                         reader3.ReadToNextSibling("volume_type");
                         var volumeType = reader2.ReadString();
                         reader3.ReadToNextSibling("lv_type");
-                        pool.bLagecy = reader2.ReadString().Equals("legacy_thick");
+                        pool.bLegacy = reader2.ReadString().Equals("legacy_thick");
                         reader3.ReadToNextSibling("thin_volume");
                         pool.ThinVolume = reader2.ReadString();
                         reader3.ReadToNextSibling("lv_threshold");

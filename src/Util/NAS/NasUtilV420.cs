@@ -395,7 +395,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             foreach (StoragePool pool in nas.StoragePoolList)
             {
                 // Only legacy NFS pools are counted. Other NfsPool entries are skipped.
-                if (pool is NfsPool && !((NfsPool)pool).bLagecy)
+                if (pool is NfsPool && !((NfsPool)pool).bLegacy)
                 {
                     continue;
                 }

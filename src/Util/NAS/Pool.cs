@@ -408,7 +408,7 @@ namespace ZENRATEC.VSClient.Util.NAS
     public class NfsPool : StoragePool
     {
         public string Label { get; set; }
-        public bool bLagecy { get; set; }
+        public bool bLegacy { get; set; }
         [System.ComponentModel.DefaultValue("")]
         public string ThinVolume { get; set; }
     }
