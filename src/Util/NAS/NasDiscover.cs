@@ -61,11 +61,6 @@ namespace ZENRATEC.VSClient.Util.NAS
                 Tag = 0;
                 Len = 0;
                 Buff = new byte[128];
-                byte[] BArray;
-                if ((BArray = Buff) != null)
-                {
-                    int Length = BArray.Length;
-                }
             }
         }
 
@@ -150,14 +145,14 @@ namespace ZENRATEC.VSClient.Util.NAS
             return 0;
         }
 
-        private bool RecvTSMessage(Socket sock, IPEndPoint iep1, Socket responseSock, IPEndPoint responeseiep1)
+        private bool RecvTSMessage(Socket sock, IPEndPoint localEndPoint, Socket responseSock, IPEndPoint responseEndPoint)
         {
             byte[] result = new byte[2048];
             // Replies whose first six bytes are all zero are discarded; otherwise those six bytes
             // are taken as the device MAC and formatted as "00:11:22:33:44:55".
             byte[] Header = new byte[6] { 0, 0, 0, 0, 0, 0 };
 
-            EndPoint remote = (EndPoint)(iep1);
+            EndPoint remote = localEndPoint;
 
             SearchConfig sConfig = new SearchConfig();
             // This value stays in place when the reply has no storage-version extension tag.
@@ -274,9 +269,9 @@ namespace ZENRATEC.VSClient.Util.NAS
         {
             GetFinderTagLen(packageData, ref currentIdx);
 
-            Int32 int32 = ToInt32(packageData, currentIdx);
+            Int32 extTagId = ToInt32(packageData, currentIdx);
             currentIdx += 4;
-            return int32;
+            return extTagId;
         }
         public static String GetFinderTagString(byte[] packageData, ref Int32 currentIdx)
         {
@@ -334,7 +329,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     packageData[currentIdx];
         }
 
-        private bool SendResponse(byte[] Data, IPEndPoint iep1, Socket sock)
+        private bool SendResponse(byte[] Data, IPEndPoint endPoint, Socket sock)
         {
             bool isReceive = true;
             return isReceive;
@@ -427,17 +422,17 @@ namespace ZENRATEC.VSClient.Util.NAS
             SetPackage(buffSend);
             using (Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
             {
-                IPEndPoint iep1 = new IPEndPoint(IPAddress.Parse(localAddress), 8097);
-                IPEndPoint temp = new IPEndPoint(IPAddress.Broadcast, 8097);
+                IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(localAddress), 8097);
+                IPEndPoint broadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, 8097);
 
                 sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
                 sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                sock.Bind(iep1);
+                sock.Bind(localEndPoint);
 
                 // The request is broadcast three times because UDP datagrams can be lost.
-                sock.SendTo(buffSend, temp);
-                sock.SendTo(buffSend, temp);
-                sock.SendTo(buffSend, temp);
+                sock.SendTo(buffSend, broadcastEndPoint);
+                sock.SendTo(buffSend, broadcastEndPoint);
+                sock.SendTo(buffSend, broadcastEndPoint);
 
                 // Clearing before receiving keeps devices from an earlier scan from being filtered
                 // out as duplicates.
@@ -455,7 +450,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                         {
                             // Exceptions from a short or malformed reply are caught here, so one
                             // bad packet does not end the scan.
-                            RecvTSMessage(sock, iep1, sock, iep1);
+                            RecvTSMessage(sock, localEndPoint, sock, localEndPoint);
                         }
                         catch (Exception ex)
                         {
