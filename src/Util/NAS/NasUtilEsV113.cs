@@ -19,7 +19,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Returns the LUN index reported by the appliance, or null on no response, a negative
         /// result, a LUN that never finishes creating, or any exception.
         /// </summary>
-        public override string CreateIscsiLun(string lunName, IscsiPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup,int timeout = 30000)
+        public override string CreateIscsiLun(string lunName, IscsiPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup,int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse resp = null;
             XmlReader xmlReader = null;

@@ -32,7 +32,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// sections have to be read in document order because one forward-only reader is shared by
         /// all of them.
         /// </summary>
-        public override bool GetIscsiInfo(int timeout = 30000)
+        public override bool GetIscsiInfo(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -189,7 +189,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool GetNetworkInfo(int timeout = 30000)
+        public override bool GetNetworkInfo(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -329,7 +329,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override string CreateIscsiLun(string lunName, IscsiPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup, int timeout = 30000)
+        public override string CreateIscsiLun(string lunName, IscsiPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -389,7 +389,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override string CreateIscsiTarget(string targetName, string controllerName, int timeout = 30000)
+        public override string CreateIscsiTarget(string targetName, string controllerName, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -450,7 +450,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool EnableNfs(int timeout = 30000)
+        public override bool EnableNfs(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -503,7 +503,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Returns the NFS allowed hosts for a share as one space-separated string, the literal
         /// "none", or null on any failure. This method never re-logs in.
         /// </summary>
-        private string GetNfsAllowIps(string shareName, int timeout = 30000)
+        private string GetNfsAllowIps(string shareName, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -631,7 +631,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// With it on, the new IPs are merged into the current allow list and any that are unknown
         /// are registered as hosts first.
         /// </summary>
-        public override bool SetNfsAcl(string shareName, string[] hostIps, int timeout = 30000)
+        public override bool SetNfsAcl(string shareName, string[] hostIps, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -751,7 +751,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// the initiator is already listed. The cached ACL list is updated only after the appliance
         /// reports result 0.
         /// </summary>
-        public override bool AddIscsiAcl(string targetIqn, string initIqn, int timeout = 30000)
+        public override bool AddIscsiAcl(string targetIqn, string initIqn, int timeout = DEFAULT_TIMEOUT)
         {
             if (!_nas.IscsiSecurityEnabled)
             {
@@ -829,7 +829,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Pools are added before their fields are parsed, so a parse error leaves a partly filled
         /// entry in the list.
         /// </summary>
-        public override bool GetPoolInfo(int timeout = 30000)
+        public override bool GetPoolInfo(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -957,7 +957,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             return targetIqn;
         }
 
-        public override StructCacheVolInfo GetCacheVolInfo( int timeout = 30000 )
+        public override StructCacheVolInfo GetCacheVolInfo( int timeout = DEFAULT_TIMEOUT )
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -1037,7 +1037,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             };
         }
 
-        public override bool DeleteIscsiTarget(string targetIndex, int timeout = 30000)
+        public override bool DeleteIscsiTarget(string targetIndex, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -1092,7 +1092,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override StructServiceBindingInfo GetServiceBindingInfo(int timeout = 30000)
+        public override StructServiceBindingInfo GetServiceBindingInfo(int timeout = DEFAULT_TIMEOUT)
         {
             StructServiceBindingInfo structServiceBindingInfo = new StructServiceBindingInfo();
             HttpWebResponse response = null;
@@ -1220,7 +1220,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool EditIscsiTargetStatus(string targetAlias, string targetName, int targetIndex, bool targetEnable, int timeout = 30000)
+        public override bool EditIscsiTargetStatus(string targetAlias, string targetName, int targetIndex, bool targetEnable, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -1281,7 +1281,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public bool CreateHost(string ipaddr_v4, int timeout = 30000)
+        public bool CreateHost(string ipaddr_v4, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -1323,7 +1323,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public bool DelAccessRight(string ipaddr_v4, int timeout = 30000)
+        public bool DelAccessRight(string ipaddr_v4, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;
@@ -1369,7 +1369,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Returns every host with its IQNs and network addresses, or null on failure. cacheUsed is
         /// only passed on to the retry.
         /// </summary>
-        public List<StructHostInfo> GetHostList(bool cacheUsed = true, int timeout = 30000)
+        public List<StructHostInfo> GetHostList(bool cacheUsed = true, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader xmlReader = null;

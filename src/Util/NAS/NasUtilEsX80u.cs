@@ -19,7 +19,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Replaces the appliance's interface list and then refreshes the service bindings. Returns
         /// false on no response, a failed re-login or any parse error.
         /// </summary>
-        public override bool GetNetworkInfo(int timeout = 30000)
+        public override bool GetNetworkInfo(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse resp = null;
             XmlReader xmlReader = null;

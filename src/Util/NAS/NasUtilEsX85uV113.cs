@@ -24,7 +24,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             int ssdCache,
             int compress,
             int dedup,
-            int timeout = 30000)
+            int timeout = DEFAULT_TIMEOUT)
         {
             // Returns the created LUN index, or null on no response, a negative result, a creation
             // timeout or any exception.

@@ -29,7 +29,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         public override bool IsTargetAclEnabled { get { return true; } }
         public override bool IsCreateVolumeOnPoolAvailable { get { return true; } }
 
-        public override bool GetIscsiInfo(int timeout = 30 * 1000)
+        public override bool GetIscsiInfo(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -171,7 +171,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool GetPoolInfo(int timeout = 30 * 1000)
+        public override bool GetPoolInfo(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -315,7 +315,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool GetNasLimitation(int timeout = 30 * 1000)
+        public override bool GetNasLimitation(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -370,7 +370,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool AddIscsiAcl(string targetIqn, string initIqn, int timeout = 30 * 1000)
+        public override bool AddIscsiAcl(string targetIqn, string initIqn, int timeout = DEFAULT_TIMEOUT)
         {
             if (!_nas.IscsiSecurityEnabled)
                 return true;
@@ -482,7 +482,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool DeleteIscsiAcl(string targetIqn, string initIqn, int timeout = 30 * 1000)
+        public override bool DeleteIscsiAcl(string targetIqn, string initIqn, int timeout = DEFAULT_TIMEOUT)
         {
             if (!_nas.IscsiSecurityEnabled)
                 return true;
@@ -558,7 +558,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool DeleteIscsiLun(string lunIndex, int timeout = 30 * 1000)
+        public override bool DeleteIscsiLun(string lunIndex, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -604,7 +604,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override string CreateIscsiLun(string lunName, IscsiPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup, int timeout = 30 * 1000)
+        public override string CreateIscsiLun(string lunName, IscsiPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -649,7 +649,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override string CreateIscsiLun(string lunName, NfsPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup, int timeout = 30 * 1000)
+        public override string CreateIscsiLun(string lunName, NfsPool pool, string capacity, bool thin, string targetIndex, int ssdCache, int compress, int dedup, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -692,7 +692,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool CreateNfsShareOnPool(string shareName, string poolID, string capacity, bool thin, int ssdCache, int compress, int dedup, int timeout = 30 * 1000)
+        public override bool CreateNfsShareOnPool(string shareName, string poolID, string capacity, bool thin, int ssdCache, int compress, int dedup, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -751,7 +751,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override bool CreateNfsShareOnVolume(string shareName, string volumeID, int timeout = 30 * 1000)
+        public override bool CreateNfsShareOnVolume(string shareName, string volumeID, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -915,7 +915,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        protected bool WaitLunCreating(string lunIndex, int timeout = 30 * 1000)
+        protected bool WaitLunCreating(string lunIndex, int timeout = DEFAULT_TIMEOUT)
         {
             DateTime stime = DateTime.Now;
             HttpWebResponse response = null;
@@ -1064,7 +1064,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
         }
 
-        public override StructCacheVolInfo GetCacheVolInfo(int timeout = 30 * 1000)
+        public override StructCacheVolInfo GetCacheVolInfo(int timeout = DEFAULT_TIMEOUT)
         {
             var info = new StructCacheVolInfo();
             info.ssdcache_enable = false;
@@ -1088,7 +1088,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             return featureSet;
         }
 
-        public override StructServiceBindingInfo GetServiceBindingInfo(int timeout = 30 * 1000)
+        public override StructServiceBindingInfo GetServiceBindingInfo(int timeout = DEFAULT_TIMEOUT)
         {
             var ret = new StructServiceBindingInfo();
 

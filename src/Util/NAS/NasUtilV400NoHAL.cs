@@ -16,7 +16,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         public NasUtilV400NoHAL(Nas nas) : base(nas)
         { }
 
-        public override StructServiceBindingInfo GetServiceBindingInfo(int timeout = 30000)
+        public override StructServiceBindingInfo GetServiceBindingInfo(int timeout = DEFAULT_TIMEOUT)
         {
             var info = new StructServiceBindingInfo();
             HttpWebResponse resp = null;

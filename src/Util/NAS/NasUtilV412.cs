@@ -16,7 +16,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Fills the device limits on the Nas object. Returns false on no response, a failed
         /// re-login or any parse error.
         /// </summary>
-        public override bool GetNasLimitation(int timeout = 30000)
+        public override bool GetNasLimitation(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse resp = null;
             XmlReader xmlReader = null;

@@ -42,7 +42,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Returns true only when the device reports result "0". A reply that cannot be parsed, or
         /// a thrown exception, gives false.
         /// </summary>
-        public override bool DeleteIscsiLun(string lunIndex, int timeout = 30000)
+        public override bool DeleteIscsiLun(string lunIndex, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             System.Xml.XmlReader xmlReader = null;
@@ -103,7 +103,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// A null response counts as failure, as in DeleteIscsiLun. Only the auth flag is
         /// checked, and no result code is read.
         /// </summary>
-        public override bool EnableNfs(int timeout = 30000)
+        public override bool EnableNfs(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             System.Xml.XmlReader xmlReader = null;
@@ -145,7 +145,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 }
             }
         }
-        public override string CreateIscsiTarget(string targetName, string controllerName, int timeout = 30000)
+        public override string CreateIscsiTarget(string targetName, string controllerName, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             System.Xml.XmlReader xmlReader = null;
@@ -206,7 +206,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// missing tag makes later reads come back empty. This order must match the order of the
         /// reply.
         /// </summary>
-        private NfsAclSetting getNfsAcl(String shareName, int timeout = 30000)
+        private NfsAclSetting getNfsAcl(String shareName, int timeout = DEFAULT_TIMEOUT)
         {
             NfsAclSetting setting = new NfsAclSetting();
             HttpWebResponse response = null;
@@ -272,7 +272,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Rebuilds _nas.NetworkInterfaceList from the net_setting reply, then sets each
         /// interface's trunk status from the per-NIC eth* link flags.
         /// </summary>
-        public override bool GetNetworkInfo(int timeout = 30000)
+        public override bool GetNetworkInfo(int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             System.Xml.XmlReader xmlReader = null;
@@ -384,7 +384,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// enum being ordered by severity. It refreshes basic info first and returns Unknow if that
         /// fails.
         /// </summary>
-        public override NasUtil.NAS_STATUS GetNasStatus(Nas nas, int timeout = 30000)
+        public override NasUtil.NAS_STATUS GetNasStatus(Nas nas, int timeout = DEFAULT_TIMEOUT)
         {
             NasUtil.NAS_STATUS status = NasUtil.NAS_STATUS.Unknow;
             bool result = GetBasicInfo(DEFAULT_TIMEOUT);
@@ -486,7 +486,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Adds hostIps to the share's NFS list. When NFS security is off, the share is opened to
         /// "*" instead. A null response is treated as failure.
         /// </summary>
-        public override bool SetNfsAcl(string shareName, string[] hostIps, int timeout = 30000)
+        public override bool SetNfsAcl(string shareName, string[] hostIps, int timeout = DEFAULT_TIMEOUT)
         {
             HttpWebResponse response = null;
             System.Xml.XmlReader xmlReader = null;
@@ -580,7 +580,7 @@ namespace ZENRATEC.VSClient.Util.NAS
         /// Removes the given IPs from the share's NFS list. It does nothing and returns true when
         /// security is off or the share is open to "*".
         /// </summary>
-        public override bool DeleteNfsAcl(string sharePath, string[] allowIP, int timeout = 30000)
+        public override bool DeleteNfsAcl(string sharePath, string[] allowIP, int timeout = DEFAULT_TIMEOUT)
         {
             if(_nas.NfsSecurityEnabled == false)
             {
