@@ -92,15 +92,15 @@ namespace ZENRATEC.VSClient.Util.NAS
             this._modelName = null;
             this._fwVersion = null;
 
-            this._totalCapacity = new decimal(-1);
-            this._freeCapacity = new decimal(-1);
+            this._totalCapacity = -1;
+            this._freeCapacity = -1;
 
             // The alert value is reset to 0, not -1, because its own flag tracks whether it has
             // been fetched.
             this._freeCapacityAlertInfoNoCache = true;
-            this._freeCapacityAlert = new decimal(0);
+            this._freeCapacityAlert = 0;
 
-            this._maxVolumeSize = new decimal(-1);
+            this._maxVolumeSize = -1;
 
             this._statusNoCache = true;
 

@@ -703,8 +703,8 @@ namespace ZENRATEC.VSClient.Util.NAS
             {
                 string thin_pro = (thin) ? "1" : "0";
                 //VSClient use GB.
-                decimal temp1 = int.Parse(capacity) * UnitUtil.GB;
-                string realCap = temp1.ToString();
+                decimal capacityBytes = int.Parse(capacity) * UnitUtil.GB;
+                string realCap = capacityBytes.ToString();
                 // The share is created hidden, with only NFS enabled and a usage threshold of 80.
                 string postData = string.Format("vol_name={0}&vol_size={1}&pool_name={2}&thin_pro={3}&hidden=1&threshold=80&dedup={4}&compression={5}&cache={6}&nfs_enable=1&cifs_enable=0&afp_enable=0&ftp_enable=0&encryption=0&password=&password_save=0&comment=&oplocks=1&sync=always&wizard_filter=&user_wizard_filter=&userd_len=0&userw_len=0&useno_len=0&access_r=setup_users&img_file_path=&path_type=auto&recycle_bin=1&recycle_bin_administrators_only=0", 
                                                 shareName, realCap, poolName, thin_pro, dedup, compress, ssdCache);
@@ -1959,8 +1959,8 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // index 0, so index i matches the i-th tagEthnet entry. Example: availability
                     // 7 with four interfaces becomes "0111", then "1110", so interfaces 0 to 2
                     // exist and interface 3 does not.
-                    char[] interfaceExistArray = Convert.ToString((int)availabilityValue, 2).PadLeft(interfaceCount, '0').ToCharArray();
-                    char[] interfaceBindingArray = Convert.ToString((int)serviceAvailability, 2).PadLeft(interfaceCount, '0').ToCharArray();
+                    char[] interfaceExistArray = Convert.ToString(availabilityValue, 2).PadLeft(interfaceCount, '0').ToCharArray();
+                    char[] interfaceBindingArray = Convert.ToString(serviceAvailability, 2).PadLeft(interfaceCount, '0').ToCharArray();
 
                     Array.Reverse(interfaceBindingArray);
                     Array.Reverse(interfaceExistArray);

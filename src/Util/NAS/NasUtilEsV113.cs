@@ -24,9 +24,8 @@ namespace ZENRATEC.VSClient.Util.NAS
             HttpWebResponse resp = null;
             XmlReader xmlReader = null;
             string str_dedupe = "";
-            int dedup_ = dedup;
             // Only 1 turns deduplication on; every other value, including negatives, sends "off".
-            switch (dedup_)
+            switch (dedup)
             {
                 case 0:
                     str_dedupe = "off";
@@ -124,8 +123,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             HttpWebResponse resp = null;
             XmlReader xmlReader = null;
             string str_dedupe = "";
-            int dedup_ = dedup;
-            switch (dedup_)
+            switch (dedup)
             {
                 case 0:
                     str_dedupe = "off";
@@ -144,7 +142,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 string thinStr = thin ? "1" : "0";
                 // Example: "10" becomes 10 * UnitUtil.GB bytes. Decimal arithmetic avoids
                 // overflowing int on large sizes. A non-integer string throws and returns false.
-                decimal capacityByte = (decimal) int.Parse(capacity) * UnitUtil.GB; 
+                decimal capacityByte = int.Parse(capacity) * UnitUtil.GB; 
                 string request
                     = string.Format("vol_name={0}&vol_size={1}&pool_name={2}&thin_pro={3}&hidden=1&threshold=80&dedup={4}&compression={5}&cache={6}&nfs_enable=1&cifs_enable=0&afp_enable=0&ftp_enable=0&encryption=0&password=&password_save=0&comment=&oplocks=1&sync=always&wizard_filter=&user_wizard_filter=&userd_len=0&userw_len=0&useno_len=0&access_r=setup_users&img_file_path=&path_type=auto&recycle_bin=1&recycle_bin_administrators_only=0",
                                     shareName, capacityByte.ToString(), poolName, thinStr, str_dedupe, compress, ssdCache); //threshold=80 means threshold = 80%

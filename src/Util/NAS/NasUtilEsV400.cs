@@ -567,7 +567,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 string strThin = thin ? "1" : "0";
                 // capacity is a whole number of GB, scaled by UnitUtil.GB into the size the
                 // request expects. Non-integer text throws, and the method returns false.
-                decimal capacityNum = (decimal)int.Parse(capacity) * UnitUtil.GB;
+                decimal capacityNum = int.Parse(capacity) * UnitUtil.GB;
                 string size = capacityNum.ToString();
 
                 string POST_CreateNfsShareOnPool = string.Format(

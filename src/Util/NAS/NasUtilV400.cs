@@ -233,7 +233,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                         pool.HddList = null;
                         pool.IsEncryptedFS = false;
                         pool.EncryptFsEnabled = false;
-                        _nas.StoragePoolList.Add((StoragePool)pool);
+                        _nas.StoragePoolList.Add(pool);
                     }
                 }
                 catch (Exception e)
@@ -291,7 +291,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                         // Only volumes with free space, a volume type of 1, 0 or -1, and no
                         // enabled encryption are offered as NFS pools.
                         if (pool.FreeCapacity != 0 && (volumeType == "1" || volumeType == "0" || volumeType == "-1") && !pool.EncryptFsEnabled)
-                            _nas.StoragePoolList.Add((StoragePool)pool);
+                            _nas.StoragePoolList.Add(pool);
                     }
                     return true;
                 }
