@@ -368,7 +368,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
             //check trunking port setting
             NasUtil.NAS_STATUS nifTrunkStatus = NasUtil.NAS_STATUS.Unknow;
-            foreach (ZENRATEC.VSClient.Util.NAS.NetworkInterface nif in nas.NetworkInterfaceList)
+            foreach (NetworkInterface nif in nas.NetworkInterfaceList)
             {
                 // Only bonding type 1 with trunk status 0 raises a trunk warning.
                 if (nif.bondingType == 1 && nif.trunkPortStatus == 0)

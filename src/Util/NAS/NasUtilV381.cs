@@ -85,7 +85,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 }
 
                 //check protocol
-                ZENRATEC.VSClient.Util.NAS.NasUtil.PROTOCOL_TYPE protocolType = (ZENRATEC.VSClient.Util.NAS.NasUtil.PROTOCOL_TYPE)Enum.Parse(typeof(ZENRATEC.VSClient.Util.NAS.NasUtil.PROTOCOL_TYPE), response.ResponseUri.Scheme.ToUpper());
+                PROTOCOL_TYPE protocolType = (PROTOCOL_TYPE)Enum.Parse(typeof(PROTOCOL_TYPE), response.ResponseUri.Scheme.ToUpper());
                 if (protocolType != _nas.ProtocolType)
                 {
                     return false;
@@ -1226,7 +1226,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                             pIscsi.Path = testPath;
                         }
                     }
-                    foreach (ZENRATEC.VSClient.Util.NAS.NfsPool pNfs in _nas.NfsPoolList)
+                    foreach (NfsPool pNfs in _nas.NfsPoolList)
                     {
                         if (isTheSameVolume(testName, pNfs.RaidLevel, pNfs.HddList))
                         {
