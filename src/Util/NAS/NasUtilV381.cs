@@ -1208,29 +1208,29 @@ namespace ZENRATEC.VSClient.Util.NAS
                 reader.ReadToFollowing("VolumeList");
                 XmlReader subTreeReader = reader.ReadSubtree();
 
-                String testName;
-                String testPath;
+                String volumeName;
+                String volumePath;
                 while (subTreeReader.ReadToFollowing("volumeInfo"))
                 {
                     subTreeReader.ReadToDescendant("volumeName");
-                    testName = subTreeReader.ReadString();
+                    volumeName = subTreeReader.ReadString();
                     subTreeReader.ReadToNextSibling("volumePath");
-                    testPath = subTreeReader.ReadString();
+                    volumePath = subTreeReader.ReadString();
                     foreach (IscsiPool pIscsi in _nas.IscsiPoolList)
                     {
                         // volumeName has the form "<raid level>: <disk list>", and it is matched
                         // against the pool's RAID level and disk list. For example, "RAID 5: 1 2
                         // 3" matches RAID level "RAID 5" with disks 1, 2 and 3.
-                        if (isTheSameVolume(testName, pIscsi.RaidLevel, pIscsi.HddList))
+                        if (isTheSameVolume(volumeName, pIscsi.RaidLevel, pIscsi.HddList))
                         {
-                            pIscsi.Path = testPath;
+                            pIscsi.Path = volumePath;
                         }
                     }
                     foreach (NfsPool pNfs in _nas.NfsPoolList)
                     {
-                        if (isTheSameVolume(testName, pNfs.RaidLevel, pNfs.HddList))
+                        if (isTheSameVolume(volumeName, pNfs.RaidLevel, pNfs.HddList))
                         {
-                            pNfs.Path = testPath;
+                            pNfs.Path = volumePath;
                         }
                     }
                 }
@@ -1815,14 +1815,14 @@ namespace ZENRATEC.VSClient.Util.NAS
             // Accepts "/share/<name>" or "/<name>". For example, both "/share/ds1" and "/ds1" give
             // folderName "ds1".
             Regex sharePathReg = new Regex("^(?<fullName>(?<share>/share)?/(?<folderName>.+))$");
-            Match d = sharePathReg.Match(sharePath);
+            Match pathMatch = sharePathReg.Match(sharePath);
 
-            if (!d.Success)
+            if (!pathMatch.Success)
             {
                 return false;
             }
 
-            String shareName = d.Groups["folderName"].Value;
+            String shareName = pathMatch.Groups["folderName"].Value;
             //these operation do not have confirm about addEnv, deleteEnv, remove volume's ACL; 
             HttpWebResponse response = null;
             XmlReader reader = null;
@@ -2609,8 +2609,8 @@ namespace ZENRATEC.VSClient.Util.NAS
             String alias = "";
             // The alias is whatever follows the last '-'. For example, "iqn.x:host-esx1" gives
             // "esx1", and a value with no '-' is returned whole.
-            String[] li = iqn.Split(new Char[] { '-' });
-            alias = li[li.Length - 1];
+            String[] parts = iqn.Split(new Char[] { '-' });
+            alias = parts[parts.Length - 1];
             return alias;
         }
 
@@ -2796,14 +2796,14 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
 
             Regex sharePathReg = new Regex("^(?<fullName>(?<share>/share)?/(?<folderName>.+))$");
-            Match d = sharePathReg.Match(remotePath);
+            Match pathMatch = sharePathReg.Match(remotePath);
 
-            if (!d.Success)
+            if (!pathMatch.Success)
             {
                 return false;
             }
 
-            String datastoreName = d.Groups["folderName"].Value;
+            String datastoreName = pathMatch.Groups["folderName"].Value;
 
             List<StructShareSummary> shareDdList = shareInfo.shareList;
 
@@ -3240,14 +3240,14 @@ namespace ZENRATEC.VSClient.Util.NAS
             }
 
             Regex sharePathReg = new Regex("^(?<fullName>(?<share>/share)?/(?<folderName>.+))$");
-            Match d = sharePathReg.Match(remotePath);
+            Match pathMatch = sharePathReg.Match(remotePath);
 
-            if (!d.Success)
+            if (!pathMatch.Success)
             {
                 return false;
             }
 
-            String datastoreName = d.Groups["folderName"].Value;
+            String datastoreName = pathMatch.Groups["folderName"].Value;
 
             List<StructShareSummary> shareDdList = shareInfo.shareList;
 
