@@ -277,7 +277,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     // controller name.
                     if( networkinterface.InterfaceSlotID == 1)
                     {
-                        networkinterface.ControllerName = "SCB";
+                        networkinterface.ControllerName = ControllerName.SCB;
                     }
 
                     lstIface.Add(networkinterface);

@@ -109,7 +109,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     //If SlotID equals 1, it is SCB.
                     ni.ControllerName = DEFAULT_CONTROLLER;
                     if (ni.InterfaceSlotID == 1)
-                        ni.ControllerName = "SCB";
+                        ni.ControllerName = ControllerName.SCB;
                    
                     nInterfaces.Add(ni);
                     sub.Close();
