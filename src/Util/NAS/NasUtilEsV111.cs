@@ -769,7 +769,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     }
 
                     // 取出NAS上的IP字串
-                    List<string> nasIpList = new List<string>(); ;
+                    List<string> nasIpList = new List<string>();
                     foreach (StructHostInfo shi in hostList)
                     {
                         nasIpList.Add(shi.name);
@@ -1216,7 +1216,7 @@ namespace ZENRATEC.VSClient.Util.NAS
             XmlReader reader = null;
             try
             {
-                string cmdArgs = string.Format("func=volume_mgmt", new string[0]);
+                string cmdArgs = "func=volume_mgmt";
                 string prm = string.Format("vol_remove=1&volumeID={0}&stop_service=no", volIndex);
                 response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/disk/disk_manage.cgi", cmdArgs, prm, timeout);
                 if (response == null) { return false; }
@@ -1736,7 +1736,7 @@ namespace ZENRATEC.VSClient.Util.NAS
 
             try
             {
-                string postData = String.Format("store=cacheVolInfo&func=cache_vol_mgmt&cache_vol_info=1", new string[0]);
+                string postData = "store=cacheVolInfo&func=cache_vol_mgmt&cache_vol_info=1";
                 response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/disk/disk_manage.cgi", postData, timeout);
                 if (response == null) { return null; }
                 reader = XmlReader.Create(response.GetResponseStream());
@@ -2020,7 +2020,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                 // Enabling sends status 0; disabling sends -1.
                 int targetStatus = ((targetEnable) ? 0 : -1);
                 string postData = string.Format("bTargetDataDigest=1&bTargetHeaderDigest=1&targetAlias={0}&targetIndex={1}&targetName={2}&targetStatus={3}", targetAlias, targetIndex, targetName, targetStatus);
-                string cmdArgs = string.Format("func=edit_target", new object[0]);
+                string cmdArgs = "func=edit_target";
                 response = NasUtil.GetResponseByPost(_nas, "/cgi-bin/disk/iscsi_target_setting.cgi", cmdArgs, postData, timeout);
                 if (response == null) { return false; }
                 reader = XmlReader.Create(response.GetResponseStream());

@@ -66,7 +66,7 @@ namespace ZENRATEC.VSClient.Util.NAS
                     response = null;
                     if (!_retrying && Login(DEFAULT_TIMEOUT))
                     {
-                        return Retry(() => DeleteIscsiLun(lunIndex, DEFAULT_TIMEOUT)); ;
+                        return Retry(() => DeleteIscsiLun(lunIndex, DEFAULT_TIMEOUT));
                     }
                     return false;
                 }
