@@ -8,7 +8,6 @@ using System.Windows.Forms;
 
 using Vim25Api;
 using VMware.CustomControls;
-using VirtualInfrastructure.Utilities;
 
 using ZENRATEC.VSClient.DesignPattern.Observer;
 using ZENRATEC.VSClient.Strings;

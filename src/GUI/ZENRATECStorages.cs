@@ -14,7 +14,6 @@ namespace ZENRATEC.VSClient.GUI {
   using ZENRATEC.VSClient.Util.Unit;
   using VpxClientCommon;
   using VpxClientCommon.Localization;
-  using VpxClientCommon.Log;
   using ZENRATEC.VSClient.Util;
   using ZENRATEC.VSClient.GUI.Storages;
 

@@ -1,5 +1,5 @@
 // Stand-in for the desktop client program's libraries: common helpers (namespaces VpxClientCommon,
-// VpxClientCommon.Localization, VpxClientCommon.Log, VirtualInfrastructure), written only from
+// VpxClientCommon.Localization, VirtualInfrastructure), written only from
 // what the plug-in calls. Not the client's code.
 using System;
 using System.Collections.Generic;
@@ -98,12 +98,6 @@ namespace VpxClientCommon.Localization
             }
         }
     }
-}
-
-namespace VpxClientCommon.Log
-{
-    /// <summary>The plug-in imports this namespace but uses nothing from it.</summary>
-    public sealed class LogPlaceholder { }
 }
 
 namespace VirtualInfrastructure

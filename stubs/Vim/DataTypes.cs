@@ -71,7 +71,3 @@ namespace Vim25Api
 	public class VmfsDatastoreCreateSpec : VmfsDatastoreSpec { public HostVmfsSpec vmfs; }
 	public class VmfsDatastoreOption { public VmfsDatastoreSpec spec; }
 }
-
-// Namespaces the plug-in imports without using anything from them.
-namespace VmomiClient { public sealed class VimStandInPlaceholder { } }
-namespace VirtualInfrastructure.Utilities { public sealed class VimStandInPlaceholder { } }
