@@ -271,13 +271,13 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     bool addStaticTargetSuccess = _addStaticTarget(hs, ds);
                     if (!addStaticTargetSuccess)
                         return false;
-                    VsRemoteIscsi preferedTarget = ds.getPreferredTarget();
+                    VsRemoteIscsi preferredTarget = ds.getPreferredTarget();
                     // A fixed path policy is set on the preferred target's path, so the LUN goes
                     // through that path.
-                    if (preferedTarget != null)
+                    if (preferredTarget != null)
                     {
-                        string naa = hs.GetLunId(preferedTarget.RemoteHost, preferedTarget.TargetIQN);
-                        string pn = hs.GetIscsiPathName(preferedTarget.RemoteHost, preferedTarget.TargetIQN);
+                        string naa = hs.GetLunId(preferredTarget.RemoteHost, preferredTarget.TargetIQN);
+                        string pn = hs.GetIscsiPathName(preferredTarget.RemoteHost, preferredTarget.TargetIQN);
                         if (naa != null && pn != null)
                         {
                             hs.SetMultipathInfoLogicalUnitPolicyToFix(naa, pn);
@@ -303,13 +303,13 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     return true;
                 }
                 //same with for_Ds
-                string preferedTargetIQN = this._getPreferedTargetIqnByDs(ds);
-                if (preferedTargetIQN == null)
+                string preferredTargetIQN = this._getPreferredTargetIqnByDs(ds);
+                if (preferredTargetIQN == null)
                     return false;
                 Nas nas = PluginCtrl.GetInstance().GetNasByIP(ds.RemoteNasList[0].RemoteHost);
-                if (!nas.IsInitiatorIqnInTargetAcl(preferedTargetIQN, this._pageSelectHba.getSelectedHbaIqn(ds.Name)))
+                if (!nas.IsInitiatorIqnInTargetAcl(preferredTargetIQN, this._pageSelectHba.getSelectedHbaIqn(ds.Name)))
                 {
-                    bool addOk = nas.Util.AddIscsiAcl(preferedTargetIQN, this._pageSelectHba.getSelectedHbaIqn(ds.Name), NasUtil.DEFAULT_TIMEOUT);
+                    bool addOk = nas.Util.AddIscsiAcl(preferredTargetIQN, this._pageSelectHba.getSelectedHbaIqn(ds.Name), NasUtil.DEFAULT_TIMEOUT);
                     if (!addOk)
                         return false;
                 }
@@ -347,11 +347,11 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                 bool addStaticTargetSuccess = _addStaticTarget(hs, ds);
                 if (!addStaticTargetSuccess)
                     return false;
-                VsRemoteIscsi preferedTarget = ds.getPreferredTarget();
-                if (preferedTarget != null)
+                VsRemoteIscsi preferredTarget = ds.getPreferredTarget();
+                if (preferredTarget != null)
                 {
-                    string naa = hs.GetLunId(preferedTarget.RemoteHost, preferedTarget.TargetIQN);
-                    string pn = hs.GetIscsiPathName(preferedTarget.RemoteHost, preferedTarget.TargetIQN);
+                    string naa = hs.GetLunId(preferredTarget.RemoteHost, preferredTarget.TargetIQN);
+                    string pn = hs.GetIscsiPathName(preferredTarget.RemoteHost, preferredTarget.TargetIQN);
                     if (naa != null && pn != null)
                     {
                         hs.SetMultipathInfoLogicalUnitPolicyToFix(naa, pn);
@@ -457,7 +457,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
         }
 
         // called by ConnectIscsiDs
-        private string _getPreferedTargetIqnByDs(VsDatastore ds)
+        private string _getPreferredTargetIqnByDs(VsDatastore ds)
         {
             if (ds.Type == VsUtil.DsType.NFS)
                 return null;
@@ -479,17 +479,17 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
         {
             if (ds.Type == VsUtil.DsType.NFS)
                 return false;
-            string preferedTargetIQN = this._getPreferedTargetIqnByDs(ds);
-            if (preferedTargetIQN == null)
+            string preferredTargetIQN = this._getPreferredTargetIqnByDs(ds);
+            if (preferredTargetIQN == null)
                 return false;
             VsRemoteNas remoteNas = ds.RemoteNasList[0];
             Nas nas = PluginCtrl.GetInstance().GetNasByIP(remoteNas.RemoteHost);
             HostInternetScsiHba hba = hs.GetIscsiHba(hbaIqn);
             // The ACL is added only when it is missing, so a repeat run does not add a duplicate
             // entry.
-            if (!nas.IsInitiatorIqnInTargetAcl(preferedTargetIQN, hba.iScsiName))
+            if (!nas.IsInitiatorIqnInTargetAcl(preferredTargetIQN, hba.iScsiName))
             {
-                if (!nas.Util.AddIscsiAcl(preferedTargetIQN, hba.iScsiName, NasUtil.DEFAULT_TIMEOUT))
+                if (!nas.Util.AddIscsiAcl(preferredTargetIQN, hba.iScsiName, NasUtil.DEFAULT_TIMEOUT))
                     return false;
             }
             return true;
@@ -567,8 +567,8 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
             }
             else
             {
-                VsRemoteIscsi preferedRemoteIscsi = ds.getPreferredTarget();
-                if (preferedRemoteIscsi == null)
+                VsRemoteIscsi preferredRemoteIscsi = ds.getPreferredTarget();
+                if (preferredRemoteIscsi == null)
                 {
                     // Without a preferred target, one static target is added per distinct IP;
                     // repeated IPs are skipped.
@@ -589,12 +589,12 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                 }
                 else
                 {
-                    hs.AddInternetScsiStaticTargets(preferedRemoteIscsi.RemoteHost,
-                                preferedRemoteIscsi.RemotePort,
-                                preferedRemoteIscsi.TargetIQN,
+                    hs.AddInternetScsiStaticTargets(preferredRemoteIscsi.RemoteHost,
+                                preferredRemoteIscsi.RemotePort,
+                                preferredRemoteIscsi.TargetIQN,
                                 hba.iScsiName);
-                    if (!hs.rescanHbaUntilPathActive(preferedRemoteIscsi.RemoteHost,
-                        preferedRemoteIscsi.TargetIQN, hba.iScsiName))
+                    if (!hs.rescanHbaUntilPathActive(preferredRemoteIscsi.RemoteHost,
+                        preferredRemoteIscsi.TargetIQN, hba.iScsiName))
                     {
                         return false;
                     }
@@ -605,10 +605,10 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                     {
                         // Only online data ports with a valid address, other than the preferred
                         // IP, get an extra path.
-                        if (nic.IsDataPort && nic.Status && nic.IpV4 != preferedRemoteIscsi.RemoteHost
+                        if (nic.IsDataPort && nic.Status && nic.IpV4 != preferredRemoteIscsi.RemoteHost
                             && Nas.validNasIpAddr(nic.IpV4))
                         {
-                            string altTargetIQN = nas.Util.GetTargetIqnByOtherTargetIqn(preferedRemoteIscsi.TargetIQN, nic.InterfaceSlotID);
+                            string altTargetIQN = nas.Util.GetTargetIqnByOtherTargetIqn(preferredRemoteIscsi.TargetIQN, nic.InterfaceSlotID);
                             // Extra paths use port 3260 rather than the remote entry's port.
                             hs.AddInternetScsiStaticTargets(nic.IpV4,
                                         3260,
@@ -618,7 +618,7 @@ namespace ZENRATEC.VSClient.GUI.ConnectDatastore
                         }
                     }
                     hs.RescanHba(hs.GetIscsiHba(hba.iScsiName).device);
-                    string naa = hs.GetLunId(preferedRemoteIscsi.RemoteHost, preferedRemoteIscsi.TargetIQN);
+                    string naa = hs.GetLunId(preferredRemoteIscsi.RemoteHost, preferredRemoteIscsi.TargetIQN);
                     // Fewer active paths than expected only produces a warning; the method still
                     // returns true.
                     if (hs.GetLunActivePathCount(naa) < activePathCount)
